@@ -1,0 +1,113 @@
+using DBImporter.Models;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace DBImporter.Importer
+{
+    public class DataPointImporter
+    {
+        /// <summary>
+        /// Returns an empty string when the file is absent, so callers get no records rather than
+        /// an error.
+        /// </summary>
+        private static string getStringFromFile(string path)
+        {
+            string text = string.Empty;
+            if(File.Exists(path))
+                using (StreamReader sr = new StreamReader(path, Encoding.Default, true))
+                {
+                    text = sr.ReadToEnd();
+                    sr.Close();
+                }
+            return text;
+        }
+
+        public static List<DataPointModel> ImportDataPoints(out string err,string path)
+        {
+            err = "";
+            List<DataPointModel> dataPoints = new List<DataPointModel>();
+            if (File.Exists(path))
+            {
+                var text = getStringFromFile(path);
+                // Each record ends with ";" and its fields sit on separate lines, so a record is
+                // split again on CRLF.
+                var models = Regex.Split(text, ";");
+                
+
+                foreach (var model in models)
+                {
+                    var m = Regex.Split(model,"\r\n");
+                    // Any record that is short, has a non-numeric field or is the empty tail after
+                    // the last ";" throws here and is skipped silently; err stays empty.
+                    try
+                    {
+                        DataPointModel data = new DataPointModel();
+
+                        // Index 0 is the leading IID field, or the line break left after the
+                        // previous ";", and is not read.
+                        data.NameRef = m[1];
+                        data.Name = m[2];
+                        data.Value = m[3];
+                        data.DefaultValue = m[4];
+                        data.MinValue = m[5];
+                        data.MaxValue = m[6];
+                        data.DisplayFormat = Convert.ToInt32(m[11]);
+                        data.ValueLocation = Convert.ToInt32(m[16]);
+                        data.DataType = Convert.ToInt32(m[11]);
+                        data.Unit = Convert.ToInt32(m[12]);
+                        // Index 22 must exist even when empty, otherwise the whole record is
+                        // dropped.
+                        if (!string.IsNullOrEmpty(m[22]))
+                        {
+                           data.CollectionRefName = m[22];
+                        }
+                        dataPoints.Add(data);
+
+                    }
+                    catch
+                    {
+
+                    }
+                }
+                
+                
+
+            }
+            return dataPoints;
+        }
+
+        /// <summary>
+        /// Each line after the header is "NameRef DisplayName"; the result maps the display name to
+        /// the reference name.
+        /// </summary>
+        public static Dictionary<string,string> ImportDataPointsTranslation(string filename)
+        {
+            Dictionary<string, string> translations = new Dictionary<string, string>();
+
+            var text = getStringFromFile(filename);
+            var models = Regex.Split(text, "\r\n");
+
+            for(int i = 1; i < models.Length; i++)
+            {
+                if(!string.IsNullOrEmpty(models[i]))
+                {
+                    var m = models[i].TrimStart().TrimEnd();
+                    // A line with no space makes IndexOf return -1 and Substring throws, which is
+                    // not caught.
+                    var namerRef = m.Substring(0, m.IndexOf(" "));
+                    m = m.Remove(0, m.IndexOf(" "));
+                    m = m.TrimStart();
+                    // A display name repeated with a different reference name still reaches Add
+                    // and throws on the duplicate key.
+                    if(!translations.ContainsKey(m) || translations[m] != namerRef)    
+                        translations.Add(m, namerRef);
+                }
+            }
+
+            return translations;
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+
+namespace SOLDERIA.Converters
+{
+    /// <summary>
+    /// Maps a user-type code from 0 to 3 to a role name; any other code gives an empty string.
+    /// </summary>
+    public class UserTypeToStringConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // The unboxing cast requires a boxed int, so null or a value of another type throws.
+            int userType = (int)value;
+            string text = "";
+            switch (userType)
+            {
+                case 0:
+                    text = "User";
+                    break;
+                case 1:
+                    text = "User, read only";
+                    break;
+                case 2:
+                    text = "Manufacturer";
+                    break;
+                case 3:
+                    text = "Specialist";
+                    break;
+            }
+            return text;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

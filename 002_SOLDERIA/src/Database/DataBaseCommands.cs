@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Data.SqlServerCe;
+using SOLDERIA.Models;
+using SOLDERIA.Enums;
+
+namespace SOLDERIA.Database
+{
+    public class DataBaseCommands
+    {
+        #region Users
+        public static void InsertUser(SqlCeConnection conn, string userName, string password,
+           int isAdmin, Guid id)
+        {
+            SqlCeCommand cmd = new SqlCeCommand("INSERT INTO " +
+                                             "[Users] ([ID],[UserName],[Password],[IsAdmin]) VALUES " +
+                                             "(@id,@userName,@password,@isAdmin)", conn);
+            cmd.Parameters.AddWithValue("@id", id.ToString());
+            cmd.Parameters.AddWithValue("@userName", userName);
+            cmd.Parameters.AddWithValue("@password", password);
+            cmd.Parameters.AddWithValue("@isAdmin", isAdmin);
+            cmd.ExecuteNonQuery();
+        }
+
+        public static void UpdateUser(SqlCeConnection conn, string userName, string password, int isAdmin, Guid id)
+        {
+            SqlCeCommand cmd = new SqlCeCommand("UPDATE [Users] SET [UserName]=@userName," +
+                                             "[Password]=@password,[IsAdmin]=@isAdmin WHERE [ID] = @id", conn);
+            cmd.Parameters.AddWithValue("@userName", userName);
+            cmd.Parameters.AddWithValue("@password", password);
+            cmd.Parameters.AddWithValue("@isAdmin", isAdmin);
+            cmd.Parameters.AddWithValue("@id", id.ToString());
+            cmd.ExecuteNonQuery();
+        }
+
+        public static List<User> SelectUsers(SqlCeConnection conn)
+        {
+            List<User> loads = new List<User>();
+
+            SqlCeCommand cmd = new SqlCeCommand("select * from [Users]", conn);
+            SqlCeDataReader reader = cmd.ExecuteReader();
+
+            while (reader.Read())
+            {
+                User u = new User();
+                u.Id = reader[0].ToString();
+                u.UserName = reader[1].ToString();
+                u.Password = reader[2].ToString();
+                u.IsAdmin = Convert.ToInt32(reader[3].ToString());
+                loads.Add(u);
+            }
+            return loads;
+        }
+
+        public static void DeleteUser(SqlCeConnection conn, Guid id)
+        {
+            SqlCeCommand command = new SqlCeCommand("delete from [Users] where ID = @id", conn);
+            command.Parameters.AddWithValue("@id", id.ToString());
+            command.ExecuteNonQuery();
+        }
+        #endregion
+        #region DataSelector
+        public static void InsertDataSelector(SqlCeConnection conn, DeviceNode node, DeviceCategoryEnum category, Guid id)
+        {
+            string str1 = node.Name;
+            int category1 = (int)category;
+
+
+            SqlCeCommand cmd = new SqlCeCommand("INSERT INTO " +
+                                             "[Selectors] ([ID],[Name],[Category]) VALUES " +
+                                             "(@id,@name,@category)", conn);
+            cmd.Parameters.AddWithValue("@id", id.ToString());
+            cmd.Parameters.AddWithValue("@name", str1);
+            cmd.Parameters.AddWithValue("@category", category1);
+            cmd.ExecuteNonQuery();
+        }
+
+        public static void InsertDataSelectorItem(SqlCeConnection conn, DeviceNode deviceNode, Guid id)
+        {
+            string str1 = null;
+
+            str1 = deviceNode.Name;
+            int attribute = (int)deviceNode.NodeAttribute;
+
+            SqlCeCommand cmd = new SqlCeCommand("INSERT INTO " +
+                                             "[SelectorItems] ([ID], [SelectorID], [Name], [Attribute]) VALUES " +
+                                             "(@id, @selectorId, @name, @attribute)", conn);
+            cmd.Parameters.AddWithValue("@id", Guid.NewGuid().ToString());
+            cmd.Parameters.AddWithValue("@selectorId", id.ToString());
+            cmd.Parameters.AddWithValue("@name", str1);
+            cmd.Parameters.AddWithValue("@attribute", attribute);
+            cmd.ExecuteNonQuery();
+        }
+
+        #endregion
+        #region DataPoints
+        public static void InsertDataPoint(SqlCeConnection conn, DeviceNode node, DeviceCategoryEnum category)
+        {
+            string str1 = node.Name;
+            string str2 = "";
+            int category1 = (int)category;
+
+            if (node.CollectionRefName != null)
+            {
+                str2 = node.CollectionRefName;
+            }
+
+            SqlCeCommand cmd = new SqlCeCommand("INSERT INTO [Datapoints]\r\n           ([ID]\r\n           ,[Name]\r\n           ,[DataPointID]\r\n           ,[MinValue]\r\n           ,[MaxValue]\r\n           ,[Attribute]\r\n           ,[Command]\r\n           ,[Unit]\r\n           ,[SelectionName]\r\n            ,[Category])\r\n     VALUES\r\n           (@id\r\n           ,@name\r\n           ,@dataPointId\r\n           ,@minValue\r\n           ,@maxValue\r\n           ,@attribute\r\n           ,@command\r\n           ,@unit\r\n           ,@selectionName\r\n            ,@category)", conn);
+            cmd.Parameters.AddWithValue("@id", Guid.NewGuid().ToString());
+            cmd.Parameters.AddWithValue("@name", str1);
+            cmd.Parameters.AddWithValue("@dataPointId", (object)node.OId ?? DBNull.Value);
+            cmd.Parameters.AddWithValue("@minValue", (object)node.ParamMinValue ?? DBNull.Value);
+            cmd.Parameters.AddWithValue("@maxValue", (object)node.ParamMaxValue ?? DBNull.Value);
+            cmd.Parameters.AddWithValue("@attribute", (int)node.NodeAttribute);
+            cmd.Parameters.AddWithValue("@command", (int)node.Command);
+            cmd.Parameters.AddWithValue("@unit", (object)node.Unit ?? string.Empty);
+            cmd.Parameters.AddWithValue("@selectionName", str2);
+            cmd.Parameters.AddWithValue("@category", category1);
+            cmd.ExecuteNonQuery();
+        }
+
+        public static void DeleteDataPoint(SqlCeConnection conn, DeviceNode node)
+        {
+            SqlCeCommand command = new SqlCeCommand("delete from [Datapoints] where ID = @id", conn);
+            command.Parameters.AddWithValue("@id", (object)node.Id ?? string.Empty);
+            command.ExecuteNonQuery();
+        }
+
+        public static List<DeviceNode> SelectDataPoints(SqlCeConnection conn)
+        {
+            List<DeviceNode> loads = new List<DeviceNode>();
+
+            SqlCeCommand cmd = new SqlCeCommand("select * from [Datapoints]", conn);
+            SqlCeDataReader reader = cmd.ExecuteReader();
+
+            while (reader.Read())
+            {
+                DeviceNode deviceNode = new DeviceNode(reader[0].ToString());
+                deviceNode.Name = reader[1].ToString();
+                deviceNode.OId = reader[2].ToString();
+                deviceNode.ParamMinValue = reader[3].ToString();
+                deviceNode.ParamMaxValue = reader[4].ToString();
+                deviceNode.NodeAttribute = (DataPointAttributeEnum)Convert.ToInt32(reader[5]);
+                deviceNode.Command = (CommandTypeEnum)Convert.ToInt32(reader[6]);
+                deviceNode.Unit = reader[7].ToString();
+                deviceNode.CollectionRefName = reader[8].ToString();
+                deviceNode.Category = (DeviceCategoryEnum)Convert.ToInt32(reader[9]);
+                loads.Add(deviceNode);
+            }
+            return loads;
+        }
+        public static List<DeviceNode> SelectDataPointsByName(SqlCeConnection conn, string name)
+        {
+            List<DeviceNode> loads = new List<DeviceNode>();
+
+            var sqlCeCommand = "select * from [Datapoints] where Name like @name";
+
+            SqlCeCommand cmd = new SqlCeCommand(sqlCeCommand, conn);
+            cmd.Parameters.AddWithValue("@name", "%" + name + "%");
+            SqlCeDataReader reader = cmd.ExecuteReader();
+
+            while (reader.Read())
+            {
+                DeviceNode deviceNode = new DeviceNode(reader[0].ToString());
+                deviceNode.Name = reader[1].ToString();
+                deviceNode.OId = reader[2].ToString();
+                deviceNode.ParamMinValue = reader[3].ToString();
+                deviceNode.ParamMaxValue = reader[4].ToString();
+                deviceNode.NodeAttribute = (DataPointAttributeEnum)Convert.ToInt32(reader[5]);
+                deviceNode.Command = (CommandTypeEnum)Convert.ToInt32(reader[6]);
+                deviceNode.Unit = reader[7].ToString();
+                deviceNode.CollectionRefName = reader[8].ToString();
+                deviceNode.Category = (DeviceCategoryEnum)Convert.ToInt32(reader[9]);
+                loads.Add(deviceNode);
+            }
+            return loads;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlServerCe;
+using SOLDERIA.Models;
+using SOLDERIA.Enums;
+
+namespace SOLDERIA.Database
+{
+    public class DatabaseManager
+    {
+        static string path = "";
+        static SqlCeConnection sqlConn;
+                
+        static DatabaseManager()
+        {
+            Init();
+        }
+
+        public static void Init()
+        {
+            path = DataBaseHelper.GetDatabaseDirectory() + "\\SOLDERIA Service Tool\\DataBase\\" + DataBaseHelper.DataBaseName;
+            sqlConn = new SqlCeConnection();            
+            sqlConn.ConnectionString = "Data Source = " + path + ";Persist Security Info=False";
+        }
+
+        private static bool Connect()
+        {
+            if (sqlConn == null)
+                return false;
+
+            if (sqlConn.State == System.Data.ConnectionState.Open) return true;
+            sqlConn.Open();
+            if (sqlConn.State == System.Data.ConnectionState.Open) return true;
+            return false;
+        }
+
+        private static void Disconnect()
+        {
+            if(sqlConn!=null)
+                sqlConn.Close();
+        }
+
+        public static bool InsertDataPoint(DeviceNode node, DeviceCategoryEnum category)
+        {
+            if (Connect())
+            {
+                DataBaseCommands.InsertDataPoint(sqlConn, node, category);
+                Disconnect();
+                return true;
+            }
+            return false;
+        }
+
+        public static bool InsertDataSelector(DeviceNode node, DeviceCategoryEnum category, Guid id)
+        {
+            if (node.ChildNodes == null || node.ChildNodes.Count == 0)
+                return false;
+
+            if (Connect())
+            {                
+                DataBaseCommands.InsertDataSelector(sqlConn, node, category, id);
+
+                foreach (var child in node.ChildNodes)
+                {
+                    DataBaseCommands.InsertDataSelectorItem(sqlConn, child, id);                    
+                }
+                return true;
+            }
+            return false;
+        }
+
+        public static bool InsertDataPoints(List<DeviceNode> nodes, DeviceCategoryEnum category)
+        {
+            if (Connect())
+            {
+                foreach (DeviceNode node in nodes)
+                {                    
+                    DataBaseCommands.InsertDataPoint(sqlConn, node, category);
+                }
+                Disconnect();
+                return true;
+            }
+            return false;
+        }
+
+        public static List<DeviceNode> SelectDataPoints()
+        {
+            List<DeviceNode> nodes = new List<DeviceNode>();
+            if (Connect())
+            {
+                List<DeviceNode> nodeEf = DataBaseCommands.SelectDataPoints(sqlConn);
+                Disconnect();
+                return nodeEf;
+            }
+            return null;
+        }
+        public static List<DeviceNode> SelectDataPointsByName(string name)
+        {
+            List<DeviceNode> nodes = new List<DeviceNode>();
+            if (Connect())
+            {
+                List<DeviceNode> nodeEf = DataBaseCommands.SelectDataPointsByName(sqlConn, name);
+                Disconnect();
+                return nodeEf;
+            }
+            return null;
+        }
+
+        ///////////////////////
+        // DELETE DataPoints //
+        ///////////////////////
+        public static bool DeleteDataPoint(DeviceNode node)
+        {
+            if (Connect())
+            {
+                DataBaseCommands.DeleteDataPoint(sqlConn, node);
+                Disconnect();
+                return true;
+            }
+            return false;
+        }
+
+        #region Users
+        public static bool DeleteUser(Guid id)
+        {
+            if (Connect())
+            {
+                DataBaseCommands.DeleteUser(sqlConn, id);
+                Disconnect();
+                return true;
+            }
+            return false;
+        }
+
+        public static bool AddUser(string userName, string password, int isAdmin, Guid id)
+        {
+            if (Connect())
+            {
+                DataBaseCommands.InsertUser(sqlConn, userName, password, isAdmin, id);
+                Disconnect();
+                return true;
+            }
+            return false;
+        }
+
+        public static bool UpdateUser(string userName, string password, int isAdmin, Guid id)
+        {
+            if (Connect())
+            {
+                DataBaseCommands.UpdateUser(sqlConn, userName, password, isAdmin, id);
+                Disconnect();
+                return true;
+            }
+            return false;
+        }
+
+        public static List<User> SelectUsers()
+        {
+            List<User> users = new List<User>();
+            if (Connect())
+            {
+                List<User> userEf = DataBaseCommands.SelectUsers(sqlConn);
+                Disconnect();
+                return userEf;
+            }
+            return null;
+        }
+        #endregion
+    }
+}

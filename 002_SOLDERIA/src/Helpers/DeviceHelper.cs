@@ -1,0 +1,18 @@
+namespace SOLDERIA.Helpers
+{
+    using SOLDERIA.Communication;
+    using SOLDERIA.DevCommands;
+    using SOLDERIA.Models;
+    using SOLDERIA.Resources;
+    using System.Windows;
+    using Xceed.Wpf.Toolkit;
+
+    public static class DeviceHelper
+    {
+        public static void UploadDeviceParameters(string filePath)
+        {
+            DevicePreferences dp = XMLHelper.BuildProjectbyXML(filePath, false);
+            XMLHelper.GetDeviceTree(dp.DeviceParameters, TransMode.NoTranslation, null, false);
+        }
+    }
+}
