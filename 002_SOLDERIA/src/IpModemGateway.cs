@@ -283,7 +283,7 @@ namespace SOLDERIA
         /// Marked async but has no await, so it completes synchronously and blocks the calling
         /// thread for up to timeout ms.
         /// </summary>
-        public async Task<ExtModemResponse> SendCommand(string command, int timeout, int maxRetry)
+        public async Task<ExtModemResponse> SendCommand(string command, int timeout = 2000, int maxRetry = 1)
         {
             if (DuringDisconnectionIPModem || DuringDisconnectionLegacyModem )
             {

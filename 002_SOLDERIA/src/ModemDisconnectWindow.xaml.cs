@@ -7,7 +7,7 @@ using System.Windows.Media;
 namespace SOLDERIA
 {
     /// <summary>
-    /// Interaction logic for ModemWaitWindow.xaml
+    /// Interaction logic for ModemDisconnectWindow.xaml
     /// </summary>
     public partial class ModemDisconnectWindow : Window
     {

@@ -5,7 +5,6 @@ namespace SOLDERIA.Helpers
     using SOLDERIA.Converters;
     using SOLDERIA.DevCommands;
     using SOLDERIA.Enums;
-    using SOLDERIA.Interfaces;
     using SOLDERIA.Resources;
     using SOLDERIA.ViewModels;
     using SOLDERIA.Models;

@@ -480,7 +480,7 @@ namespace SOLDERIA.Helpers
         /// </summary>
         private bool noPoint(DeviceNode grabbingNode)
         {
-            if ((grabbingNode.ParamType == DeviceParameterType.Root) ||
+            if ((grabbingNode.ParamType == ParamTypeEnum.ROOT) ||
                 grabbingNode.OId.Contains("NULL"))
             {
                 return true;
@@ -582,7 +582,7 @@ namespace SOLDERIA.Helpers
         #endregion
         public DeviceNode GetRootPoint(string xmlpath)
         {
-            DevicePreferences prnNodesFromXML;
+            Data.SolderiaProject prnNodesFromXML;
             prnNodesFromXML = XMLHelper.BuildProjectbyXML(xmlpath, false);
 
             return prnNodesFromXML.DeviceParameters[0];

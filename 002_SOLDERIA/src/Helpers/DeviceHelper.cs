@@ -11,7 +11,7 @@ namespace SOLDERIA.Helpers
     {
         public static void UploadDeviceParameters(string filePath)
         {
-            DevicePreferences dp = XMLHelper.BuildProjectbyXML(filePath, false);
+            Data.SolderiaProject dp = XMLHelper.BuildProjectbyXML(filePath, false);
             XMLHelper.GetDeviceTree(dp.DeviceParameters, TransMode.NoTranslation, null, false);
         }
     }

@@ -1,10 +1,5 @@
-using SOLDERIA.Content;
 using SOLDERIA.Enums;
-using SOLDERIA.Expert;
-using SOLDERIA.LogIn;
 using SOLDERIA.Models;
-using SOLDERIA.Popup;
-using SOLDERIA.Project;
 using SOLDERIA.Properties;
 using System.IO;
 

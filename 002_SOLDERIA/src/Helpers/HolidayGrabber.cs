@@ -1,6 +1,5 @@
 using SOLDERIA.Data;
 using SOLDERIA.DevCommands;
-using SOLDERIA.Diagnostics;
 using SOLDERIA.Enums;
 using SOLDERIA.Models;
 using SOLDERIA.Properties;

@@ -1,5 +1,4 @@
 using SOLDERIA.Enums;
-using SOLDERIA.Expert;
 using SOLDERIA.Properties;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using SOLDERIA.Converters;
 using SOLDERIA.Data;
-using SOLDERIA.Diagnostics;
 using SOLDERIA.Enums;
 using SOLDERIA.Models;
 using SOLDERIA.Resources;
@@ -224,7 +223,7 @@ namespace SOLDERIA.Helpers
         /// <returns> the root point of the device tree </returns>
         public DeviceNode GetRootPoint(String xmlpath)
         {
-            Project.Project temp = XMLHelper.BuildProjectbyXML(xmlpath, false);
+            SolderiaProject temp = XMLHelper.BuildProjectbyXML(xmlpath, false);
             // Only the first root of the project's device parameters is dumped.
             return temp.DeviceParameters[0];
         }

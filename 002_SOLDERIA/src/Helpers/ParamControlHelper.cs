@@ -16,7 +16,7 @@ namespace SOLDERIA.Helpers
     /// Builds WPF editing controls bound to a DeviceNode's EditValue, applying display format,
     /// limits and role-dependent read-only or disabled state.
     /// </summary>
-    public class ParamControlHelper
+    public static class ParamControlHelper
     {
         // Textbox creator
         private static object CreateTextBoxControl(DeviceNode node)
@@ -574,7 +574,7 @@ namespace SOLDERIA.Helpers
         }
 
         // translate value index
-        public static int GetDictionaryIndex(SortedDictionary<string, string> dictionary, int key)
+        public static int GetDictionaryIndex(this SortedDictionary<string, string> dictionary, int key)
         {
             try
             {
@@ -623,7 +623,7 @@ namespace SOLDERIA.Helpers
         /// An exact match comes first; otherwise the first entry containing key is returned. An
         /// empty key matches index 0 of a non-empty list.
         /// </summary>
-        public static int GetListIndex(List<string> list, string key)
+        public static int GetListIndex(this List<string> list, string key)
         {
             if (list.IndexOf(key) != -1)
             {
@@ -644,7 +644,7 @@ namespace SOLDERIA.Helpers
             return -1;
         }
 
-        public static string GetListValue(List<string> list, string key)
+        public static string GetListValue(this List<string> list, string key)
         {
             if (list.IndexOf(key) != -1)
             {

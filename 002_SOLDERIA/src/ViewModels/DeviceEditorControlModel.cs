@@ -10,9 +10,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Data;
-using DatabaseCommon.Model;
-using DatabaseCommon;
-using SOLDERIA.Controllers;
 
 namespace SOLDERIA.ViewModels
 {

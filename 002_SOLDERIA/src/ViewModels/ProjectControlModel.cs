@@ -27,7 +27,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.Primitives;
 
 namespace SOLDERIA.ViewModels
 {
@@ -400,7 +399,7 @@ namespace SOLDERIA.ViewModels
                 {
                     t.Text += "[Circuit: " + AppIdConverter.Convert(node.ApplicationId) + "]";
                 }
-                if (SOLDERIA.Helpers.ApplicationManager.Instance.DeviceType == DevicesEnum.RDO244)
+                if (SOLDERIA.ApplicationManager.Instance.DeviceType == DevicesEnum.RDO244)
                 {
                     if (node.OId == "300" || node.OId == "301" || node.OId == "302")
                     {
@@ -1763,7 +1762,7 @@ namespace SOLDERIA.ViewModels
 
                 if (SOLDERIA.Helpers.RDOHelper.IsRDO())
                 {
-                    if (SOLDERIA.Helpers.ApplicationManager.Instance.DeviceType == DevicesEnum.RDO244)
+                    if (SOLDERIA.ApplicationManager.Instance.DeviceType == DevicesEnum.RDO244)
                     {
                         if (node.OId == "300" || node.OId == "301" || node.OId == "302")
                         {

@@ -7,7 +7,6 @@ using System.Text;
 using System.Windows;
 using DBImporter.Importer;
 using DBImporter.Models;
-using SOLDERIA.Config;
 using SOLDERIA.Enums;
 using SOLDERIA.Helpers;
 using SOLDERIA.WindowsModels;

@@ -51,7 +51,7 @@ namespace SOLDERIA.Windows
             ApplicationManager.Instance.OldModemInit = false;
             IpModemGateway.DuringDisconnectionIPModem = false;
             IpModemGateway.DuringDisconnectionLegacyModem = false;
-            if (SOLDERIA.Communication.Timers.QueueTimeoutTimer == null)
+            if (SOLDERIA.Timers.QueueTimeoutTimer == null)
                 CommunicationManager.ConfigureQueue();
             // The queue timeout is set to 10 s for as long as this dialog is in use; the value is
             // shared through the static Timers class.

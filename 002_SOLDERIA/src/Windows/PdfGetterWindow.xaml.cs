@@ -10,7 +10,6 @@ using System.ComponentModel;
 using System.Threading;
 using System.Threading.Tasks;
 using SOLDERIA.Devices;
-using SOLDERIA.DataProviders;
 using SOLDERIA.Models;
 using System.Collections.Generic;
 
@@ -257,8 +256,8 @@ namespace SOLDERIA.Windows
                     // be rendered. Only the Courier font is actually used for text.
                     BaseFont bfTimes = BaseFont.CreateFont(iTextSharp.text.pdf.BaseFont.HELVETICA, BaseFont.CP1257, true);
                     BaseFont bf = BaseFont.CreateFont(iTextSharp.text.pdf.BaseFont.COURIER, BaseFont.CP1257, true);
-                    Font fTimes = new Font(bf, 8, Font.NORMAL, BaseColor.BLACK);
-                    Font fTime9 = new Font(bf, 9, Font.NORMAL, BaseColor.BLACK);
+                    Font fTimes = new Font(bf, 8, Font.NORMAL, BaseColor.Black);
+                    Font fTime9 = new Font(bf, 9, Font.NORMAL, BaseColor.Black);
                     string fullStr = sr.ReadToEnd();
                     // Tabs are expanded to spaces so columns stay aligned in the fixed-width
                     // Courier font; iText does not lay out tab stops in a plain paragraph.

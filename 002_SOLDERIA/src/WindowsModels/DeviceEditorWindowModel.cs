@@ -1,6 +1,4 @@
 using SOLDERIA.Base;
-using SOLDERIA.MDevice;
-using SOLDERIA.WindowsEditOrAdd;
 using Microsoft.Win32;
 using System.Windows;
 using SOLDERIA.Windows;

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
 using SOLDERIA.Helpers;
-using SOLDERIA.EventArguments;
 using SOLDERIA.Windows.EditorWindows;
 using System.Xml.Linq;
 
@@ -161,7 +160,7 @@ namespace SOLDERIA.Controls.Editor
                 return;
             }
             // Child groups may only go under Namespace nodes.
-            if (ViewModel.SelectedNode.ParamType != Models.DeviceNodeType.Namespace)
+            if (ViewModel.SelectedNode.ParamType != Enums.ParamTypeEnum.ROOT)
             {
                 this.Focus();
                 System.Windows.MessageBox.Show(SOLDERIA.Resources.Resources.Cannotaddnotetodatapoint);
@@ -222,7 +221,7 @@ namespace SOLDERIA.Controls.Editor
         private void btn_CopyDataPoint_Click(object sender, RoutedEventArgs e)
         {
             // Namespace nodes are never copied, only data points.
-            if (ViewModel.SelectedNode == null || ViewModel.SelectedNode.ParamType == Models.DeviceNodeType.Namespace)
+            if (ViewModel.SelectedNode == null || ViewModel.SelectedNode.ParamType == Enums.ParamTypeEnum.ROOT)
                 return;
             // Only the reference is stored, so edits made between copy and paste appear in the
             // pasted clone.
@@ -233,7 +232,7 @@ namespace SOLDERIA.Controls.Editor
         {
             // A paste needs a copied point and a Namespace node as the target.
             if (ViewModel.SelectedNode == null || ViewModel.DPToCopy == null ||
-                ViewModel.SelectedNode.ParamType != Models.DeviceNodeType.Namespace)
+                ViewModel.SelectedNode.ParamType != Enums.ParamTypeEnum.ROOT)
                 return;
             // The copy constructor gives the pasted node its own instance, so later edits to
             // either node stay separate.

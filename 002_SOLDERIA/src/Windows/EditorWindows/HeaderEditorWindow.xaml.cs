@@ -1,4 +1,3 @@
-using DBImporter.Database.ORMTypeLibrary;
 using SOLDERIA.Resources;
 using SOLDERIA.ViewModels;
 using System.Windows;

@@ -1,0 +1,11 @@
+namespace SOLDERIA.Enums
+{
+    /// <summary>
+    /// The two kinds of modem the program connects through.
+    /// </summary>
+    public enum ModemTypeEnum
+    {
+        DIALUP,
+        IP
+    }
+}
