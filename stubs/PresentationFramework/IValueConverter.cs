@@ -1,0 +1,14 @@
+// Stands in for WPF's System.Windows.Data.IValueConverter under Mono (tests only): the
+// program's converters implement it, so their classes need it to load.
+using System;
+using System.Globalization;
+
+namespace System.Windows.Data
+{
+    public interface IValueConverter
+    {
+        object Convert(object value, Type targetType, object parameter, CultureInfo culture);
+
+        object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture);
+    }
+}
