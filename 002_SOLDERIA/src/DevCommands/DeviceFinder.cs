@@ -26,8 +26,8 @@ namespace SOLDERIA.DevCommands
                 // for afterwards.
                 if (ApplicationManager.Instance.Connect(Port, DevicesEnum.UNKNOWN, 6.0, false))
                 {
-                    AskAboutDeviceType(ApplicationManager.Instance.Device);
                     CheckedCom = Port;
+                    AskAboutDeviceType(ApplicationManager.Instance.Device);
                     // Marked as directly connected even when the type query fails, so the last
                     // port tried keeps this setting.
                     ApplicationManager.Instance.ControllerTypeName = ControllerTypeEnum.DIRECTLY_CONNECTED;

@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace SOLDERIA.Tests
+{
+    /// <summary>
+    /// Starts the controller stand-in (stubs/Controller) on one end of a socat pseudo-terminal
+    /// pair whose other end is a port that the program's own port search finds.
+    /// </summary>
+    public sealed class ControllerStandIn : IDisposable
+    {
+        internal const string Config = @"address 1
+dp 0 1 94
+dp 0 2 5.7
+dp 0 5 1
+dp 0 350 2
+dp 0 351 1
+dp 0 389 1
+dp 0 100 21.5
+dp 0 101 55
+readonly 0 101
+dp 0 102 3
+hidden 0 102
+dp 0 201 0
+dp 1 512 45.5
+refuse 0 999
+str 0 300 Boiler room
+clock 2026-01-02 03:04:05
+";
+
+        private readonly Process socat;
+        private readonly Process controller;
+        private readonly string statePath;
+
+        public string PortName { get; }
+
+        public ControllerStandIn() : this("/dev/ttyUSB40", "direct", Config, null)
+        {
+        }
+
+        internal ControllerStandIn(string portName, string front, string config, string tcpListen)
+        {
+            PortName = portName;
+            string dir = Path.Combine(Path.GetTempPath(), "solderia-controller-" + Path.GetFileName(portName));
+            Directory.CreateDirectory(dir);
+            string controllerEnd = Path.Combine(dir, "ctl");
+            string configPath = Path.Combine(dir, "config.txt");
+            statePath = Path.Combine(dir, "state.txt");
+            File.WriteAllText(configPath, config);
+            File.Delete(statePath);
+
+            socat = Start("socat", "pty,raw,echo=0,link=" + portName + " pty,raw,echo=0,link=" + controllerEnd);
+            WaitFor(() => File.Exists(portName) && File.Exists(controllerEnd));
+
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Controller.exe");
+            string args = "--port " + controllerEnd + " --config " + configPath + " --state " + statePath + " --front " + front
+                + (tcpListen != null ? " --tcp-listen " + tcpListen : "");
+            controller = Type.GetType("Mono.Runtime") != null ? Start("mono", exe + " " + args) : Start(exe, args);
+            WaitFor(() => File.Exists(statePath));
+        }
+
+        private static Process Start(string file, string args)
+        {
+            var info = new ProcessStartInfo(file, args)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            // The stand-ins run without the test host's serial-line library.
+            info.EnvironmentVariables.Remove("LD_PRELOAD");
+            var process = Process.Start(info);
+            process.OutputDataReceived += (s, e) => { };
+            process.ErrorDataReceived += (s, e) => { };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            return process;
+        }
+
+        internal static void WaitFor(Func<bool> condition, int milliseconds = 10000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.ElapsedMilliseconds > milliseconds)
+                {
+                    throw new TimeoutException("the stand-in did not start");
+                }
+
+                Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>
+        /// The stand-in's state file, one entry per line.
+        /// </summary>
+        public List<string> State()
+        {
+            for (int attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    return File.ReadAllLines(statePath).ToList();
+                }
+                catch (IOException) when (attempt < 10)
+                {
+                    Thread.Sleep(50);
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            foreach (var process in new[] { controller, socat })
+            {
+                try
+                {
+                    if (!process.HasExited)
+                    {
+                        process.Kill();
+                        process.WaitForExit(5000);
+                    }
+                }
+                catch (InvalidOperationException)
+                {
+                }
+            }
+        }
+    }
+
+    [CollectionDefinition("Controller")]
+    public class ControllerCollection : ICollectionFixture<ControllerStandIn>
+    {
+    }
+}
