@@ -39,14 +39,24 @@ clock 2026-01-02 03:04:05
 
         public string PortName { get; }
 
-        public ControllerStandIn() : this("/dev/ttyUSB40", "direct", Config, null)
+        public ControllerStandIn() : this(PortPrefix + "40", "direct", Config, null)
         {
+        }
+
+        /// <summary>
+        /// The program's ends of the stand-ins' lines are PortPrefix followed by a number, under
+        /// /dev/ttyUSB unless SOLDERIA_TEST_PORT_PREFIX names another prefix that the port search
+        /// lists.
+        /// </summary>
+        internal static string PortPrefix
+        {
+            get { return Environment.GetEnvironmentVariable("SOLDERIA_TEST_PORT_PREFIX") ?? "/dev/ttyUSB"; }
         }
 
         internal ControllerStandIn(string portName, string front, string config, string tcpListen)
         {
             PortName = portName;
-            string dir = Path.Combine(Path.GetTempPath(), "solderia-controller-" + Path.GetFileName(portName));
+            string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "controller-" + Path.GetFileName(portName));
             Directory.CreateDirectory(dir);
             string controllerEnd = Path.Combine(dir, "ctl");
             string configPath = Path.Combine(dir, "config.txt");

@@ -26,7 +26,9 @@ namespace SOLDERIA.Tests
 
         internal static string WriteFile(string name, string text)
         {
-            string path = Path.Combine(Path.GetTempPath(), "solderia-tests-" + name);
+            string dir = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "data");
+            Directory.CreateDirectory(dir);
+            string path = Path.Combine(dir, name);
             File.WriteAllText(path, text, Encoding.Default);
             return path;
         }
