@@ -206,7 +206,8 @@ namespace SOLDERIA
 				appmanumum.IsProjectOpen = false;
 			}
 
-			var projectWindow = new ProjectWindow(true);
+			// Open project comes here too, with the project window in its open style.
+			var projectWindow = new ProjectWindow(sender != mItemOpenProject);
 			var result = projectWindow.ShowDialog();
 
 			if (result == true)
@@ -414,27 +415,7 @@ namespace SOLDERIA
 		/// <param name="e">The <see cref="RoutedEventArgs" /> instance containing the event data.</param>
 		private void mItemOpenProject_Click(object sender, RoutedEventArgs e)
 		{
-			ApplicationManager.Instance.DatapointCollectionRunned = false;
-			ApplicationManager.Instance.Disconnect();
-
-			ViewModel.SetEvents();
-
-			var projectWindow = new ProjectWindow(false)
-				{
-					Owner = this
-				};
-			var result = projectWindow.ShowDialog();
-			if (result == true)
-			{
-				if (ApplicationManager.Instance.Device == null)
-				{
-					ApplicationManager.Instance.ResetAppInstance();
-					return;
-				}
-
-				ApplicationManager.Instance.Device.ModemDisconnected -= Device_ModemDisconnected;
-				ApplicationManager.Instance.Device.ModemDisconnected += Device_ModemDisconnected;
-			}
+			mItemNewProject_Click(mItemOpenProject, e);
 		}
 
 		/// <summary>

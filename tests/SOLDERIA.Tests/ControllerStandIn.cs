@@ -26,6 +26,8 @@ dp 0 101 55
 readonly 0 101
 dp 0 102 3
 hidden 0 102
+dp 0 103 1
+dp 0 110 50
 dp 0 201 0
 dp 1 512 45.5
 refuse 0 999
@@ -63,6 +65,8 @@ clock 2026-01-02 03:04:05
             statePath = Path.Combine(dir, "state.txt");
             File.WriteAllText(configPath, config);
             File.Delete(statePath);
+            // A link left by a stand-in that was killed would otherwise stay in the port list.
+            File.Delete(portName);
 
             socat = Start("socat", "pty,raw,echo=0,link=" + portName + " pty,raw,echo=0,link=" + controllerEnd);
             WaitFor(() => File.Exists(portName) && File.Exists(controllerEnd));
@@ -124,6 +128,15 @@ clock 2026-01-02 03:04:05
             }
         }
 
+        /// <summary>
+        /// The number the stand-in holds for a data point.
+        /// </summary>
+        public double Value(int app, int id)
+        {
+            string prefix = "dp " + app + " " + id + " ";
+            return double.Parse(State().Single(l => l.StartsWith(prefix)).Substring(prefix.Length), System.Globalization.CultureInfo.InvariantCulture);
+        }
+
         public void Dispose()
         {
             foreach (var process in new[] { controller, socat })
@@ -140,6 +153,8 @@ clock 2026-01-02 03:04:05
                 {
                 }
             }
+
+            File.Delete(PortName);
         }
     }
 

@@ -41,6 +41,8 @@ namespace SOLDERIA.Tests
         [Fact]
         public void ConnectsAndIdentifiesTheController()
         {
+            // As when the program starts: no project yet, whose nodes would decode the replies.
+            ApplicationManager.Instance.Project = null;
             ApplicationManager.Instance.Disconnect();
             Assert.True(ApplicationManager.Instance.Connect(controller.PortName, DevicesEnum.UNKNOWN, 6.0));
             DeviceBase device = ApplicationManager.Instance.Device;
@@ -70,8 +72,8 @@ namespace SOLDERIA.Tests
             }
 
             var all = replies.ToList();
-            Assert.Equal(2, all.Count(r => r.Type == CommandTypeEnum.DATAPOINT && r.Id == 100 && (float)r.Data == 21.5f));
-            Assert.Equal(2, all.Count(r => r.Type == CommandTypeEnum.DATAPOINT && r.Id == 512 && (float)r.Data == 45.5f));
+            Assert.Equal(2, all.Count(r => r.Type == CommandTypeEnum.DATAPOINT && r.Id == 100 && (float)r.Data == (float)controller.Value(0, 100)));
+            Assert.Equal(2, all.Count(r => r.Type == CommandTypeEnum.DATAPOINT && r.Id == 512 && (float)r.Data == (float)controller.Value(1, 512)));
             // The extended read tells a hidden point; the simple read shows every point.
             Assert.Contains(all, r => r.Id == 102 && !r.Displayed);
             Assert.Contains(all, r => r.Id == 102 && r.Displayed);

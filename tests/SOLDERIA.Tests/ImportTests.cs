@@ -24,11 +24,14 @@ namespace SOLDERIA.Tests
             return string.Join("\r\n", fields) + "\r\n;";
         }
 
+        internal static string DataDirectory
+        {
+            get { return Directory.CreateDirectory(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "data")).FullName; }
+        }
+
         internal static string WriteFile(string name, string text)
         {
-            string dir = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "data");
-            Directory.CreateDirectory(dir);
-            string path = Path.Combine(dir, name);
+            string path = Path.Combine(DataDirectory, name);
             File.WriteAllText(path, text, Encoding.Default);
             return path;
         }

@@ -592,7 +592,7 @@ namespace SOLDERIA.ViewModels
             {
                 return;
             }
-            if (controlToUpdate.Children.Count < 2)
+            if (controlToUpdate.Children.Count < 3)
             {
                 return;
             }
