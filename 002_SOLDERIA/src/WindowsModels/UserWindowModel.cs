@@ -27,5 +27,23 @@ namespace SOLDERIA.WindowsModels
             }
         }
 
+        /// <summary>
+        /// Checks the entries of the user window before the user is saved.
+        /// </summary>
+        /// <param name="userName">user name</param>
+        /// <param name="password">password</param>
+        /// <param name="retypePassword">password typed again</param>
+        /// <returns>The text for the first entry that is wrong, or null when the user can be saved.</returns>
+        public string CheckUser(string userName, string password, string retypePassword)
+        {
+            if (string.IsNullOrEmpty(userName))
+                return SOLDERIA.Resources.Resources.UserMgMt_EmptyUsername;
+            if (string.IsNullOrEmpty(password))
+                return SOLDERIA.Resources.Resources.UserMgMt_EmptyPassword;
+            if (password != retypePassword)
+                return SOLDERIA.Resources.Resources.UserMgMt_RetypeFailed;
+            return null;
+        }
+
     }
     }
