@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Controls;
 
 namespace SOLDERIA.Windows
 {
@@ -10,6 +11,14 @@ namespace SOLDERIA.Windows
         public ThemeSelectorWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Each item carries its theme in Tag; the choice is applied at once.
+        /// </summary>
+        private void lb_Themes_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            Helpers.ThemesManager.ChangeTheme((Enums.ThemesEnum)((ListBoxItem)lb_Themes.SelectedItem).Tag);
         }
     }
 }
