@@ -70,9 +70,8 @@ namespace SOLDERIA.Windows
                 {
                     string FType;
                     byte[] FString;
-                    // GetResourceData returns the stored bytes as-is, without turning them back
-                    // into the original object, so what gets written to disk may carry extra
-                    // leading bytes besides the file content.
+                    // GetResourceData returns the stored bytes as-is: a help page is stored as a
+                    // stream, which starts with its 4-byte length before the file content.
                     reader.GetResourceData(s, out FType, out FString);
                     if (FString != null)
                     {
@@ -80,7 +79,7 @@ namespace SOLDERIA.Windows
                         // help/ all land in one flat folder, and a later file with the same name
                         // overwrites an earlier one.
                         string Fname = s.Split('/').Last();                        
-                        File.WriteAllBytes(path + "\\"+ Fname, FString);                       
+                        File.WriteAllBytes(path + "\\"+ Fname, FString.Skip(4).ToArray());                       
                     }
                    
                 }
