@@ -150,10 +150,11 @@ namespace SOLDERIA.Controls
             e.Handled = true;
             TreeView tree = sender as TreeView;
 
-            // This depends on the control sitting in a TabItem, inside a TabControl, inside a Grid
-            // whose parent is the ProjectControl. Any other hosting throws.
-            ProjectControl project = ((Grid)((TabControl)((TabItem)this.Parent).Parent).Parent).Parent as ProjectControl;
-            project.LastEventArgsForDoubleClick = e;
+            // The ProjectControl is found when the control sits in a TabItem, inside a TabControl,
+            // inside a Grid whose parent is the ProjectControl; other hosts have none.
+            ProjectControl project = ((((this.Parent as TabItem)?.Parent as TabControl)?.Parent as Grid)?.Parent) as ProjectControl;
+            if (project != null)
+                project.LastEventArgsForDoubleClick = e;
             DeviceNode node = tree.SelectedItem as DeviceNode;
             if (TreeViewItemDoubleClick != null)
                 TreeViewItemDoubleClick(node);
