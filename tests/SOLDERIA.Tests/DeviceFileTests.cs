@@ -101,5 +101,101 @@ namespace SOLDERIA.Tests
             SolderiaProject project = XMLHelper.BuildProjectbyXML(folder + "\\Hauptmenue.edf", false);
             Assert.Equal(2, project.DeviceParameters[0].ChildNodes[0].ChildNodes.Count);
         }
+
+        [Fact]
+        public void EditorTreeBuiltCopiedRemovedAndSaved()
+        {
+            var editor = new DeviceEditorControlModel();
+            Assert.True(editor.CanAddRoot);
+
+            // btn_AddRoot_Click
+            editor.AddRoot("Device", -1);
+            DeviceNode root = editor.SelectedNode;
+            Assert.False(editor.CanAddRoot);
+            Assert.True(editor.CanAddNode);
+
+            // btn_AddNode_Click
+            DeviceNode circuit = new DeviceNode(Guid.NewGuid().ToString()) { Name = "Circuit" };
+            circuit.Parent = root;
+            circuit.ParentId = root.Id;
+            editor.AddNode(circuit, root, -1);
+
+            // btn_AddDataPoint_Click with the point NewNodeWindow makes and names
+            editor.SelectedNode = circuit;
+            Assert.True(editor.CanAddDp);
+            DeviceNode point = new DeviceNode(Guid.NewGuid().ToString())
+            {
+                Name = "Flow", OId = "512", ParamMinValue = 10, ParamMaxValue = 90, Unit = "°C",
+                DisplayFormat = 1, ParamType = ParamTypeEnum.T_FLOAT, Command = CommandTypeEnum.DATAPOINT, NodeAttribute = DataPointAttributeEnum.H02
+            };
+            new NewNodeWindowModel { DataPoint = point }.UpdateDataPointName();
+            point.Parent = circuit;
+            point.ParentId = circuit.Id;
+            editor.AddDataPoint(point, circuit, -1);
+
+            // btn_CopyDataPoint_Click, then btn_PasteDataPoint_Click on the circuit
+            editor.SelectedNode = point;
+            Assert.True(editor.CanCopyDp);
+            Assert.False(editor.CanAddNode);
+            editor.DPToCopy = editor.SelectedNode;
+            editor.SelectedNode = circuit;
+            Assert.True(editor.CanPasteDp);
+            DeviceNode copy = new DeviceNode(editor.DPToCopy);
+            copy.Parent = editor.SelectedNode;
+            copy.ParentId = editor.SelectedNode.Id;
+            if (editor.SelectedNode.ChildNodes.FirstOrDefault(n => n.ParentId == copy.ParentId && n.Name == copy.Name) != null)
+            {
+                string name = copy.Name;
+                for (int i = 1; i < 20; ++i)
+                {
+                    if (editor.SelectedNode.ChildNodes.FirstOrDefault(n => n.Name == name + "_" + i) == null)
+                    {
+                        copy.Name = name + "_" + i;
+                        break;
+                    }
+                }
+            }
+            editor.AddDataPoint(copy, editor.SelectedNode, -1);
+
+            // btn_Remove_Click on the original
+            editor.SelectedNode = point;
+            editor.Remove(editor.SelectedNode);
+            Assert.Null(editor.SelectedNode);
+            Assert.False(editor.CanDelete);
+
+            // the header edited (HeaderEditorWindow), then DeviceEditorWindow.mItemSaveDevice_Click
+            editor.DeviceBackup = DevicesEnum.ECM350;
+            editor.SVBackup = 7;
+            editor.DescriptionBackup = "Edited";
+            string fileName = Folder("editor") + "\\Edited.edf";
+            ApplicationManager.Instance.Project = new SolderiaProject();
+            ApplicationManager.Instance.Project.ProjectName = "Edited";
+            ApplicationManager.Instance.Project.ProjectDescription = editor.DescriptionBackup;
+            ApplicationManager.Instance.Project.DeviceParameters = new List<DeviceNode>(editor.deviceParameters);
+            ApplicationManager.Instance.Project.SV = editor.SVBackup;
+            ApplicationManager.Instance.Project.Device = editor.DeviceBackup.ToString();
+            ApplicationManager.Instance.DeviceType = editor.DeviceBackup;
+            ApplicationManager.Instance.SoftwareVersion = ApplicationManager.Instance.Project.SV;
+            string responseText;
+            File.WriteAllText(fileName, XMLHelper.BuildXML(out responseText, null, true).ToString(), Encoding.UTF8);
+
+            var reopened = new DeviceEditorControlModel();
+            reopened.LoadProjectFile(fileName);
+            Assert.Equal(DevicesEnum.ECM350, reopened.DeviceBackup);
+            Assert.Equal(7d, reopened.SVBackup);
+            Assert.Equal("Edited", reopened.DescriptionBackup);
+            DeviceNode savedRoot = reopened.deviceParameters.Single();
+            Assert.Equal(ParamTypeEnum.ROOT, savedRoot.ParamType);
+            DeviceNode savedCircuit = savedRoot.ChildNodes.Single();
+            Assert.Equal("Circuit", savedCircuit.Name);
+            Assert.Equal(ParamTypeEnum.ROOT, savedCircuit.ParamType);
+            DeviceNode savedPoint = savedCircuit.ChildNodes.Single();
+            Assert.Equal("512: Flow_1", savedPoint.Name);
+            Assert.Equal("512", savedPoint.OId);
+            Assert.Equal(ParamTypeEnum.T_FLOAT, savedPoint.ParamType);
+            Assert.Equal("°C", savedPoint.Unit);
+            Assert.Equal("90", savedPoint.ParamMaxValue);
+            Assert.NotEqual(point.Id, savedPoint.Id);
+        }
     }
 }

@@ -124,7 +124,7 @@ namespace SOLDERIA.Windows.EditorWindows
         {
             get
             {
-                ViewModel.UpdateDataPointName();
+                new WindowsModels.EditorWindowsModels.NewNodeWindowModel { DataPoint = ViewModel.DataPoint }.UpdateDataPointName();
                 return this.ViewModel.DataPoint;
             }
 
