@@ -103,6 +103,35 @@ namespace SOLDERIA.Tests
         }
 
         [Fact]
+        public void ImportedSelectorsSavedToDatabaseAndListed()
+        {
+            ProgramStart.Run();
+            List<DeviceNode> imported = ImportDeviceTree();
+
+            // ImportDeviceDataWindow.btnSaveToDb_Click, category ECR chosen
+            foreach (DeviceNode node in imported)
+            {
+                if (!XMLHelper.IsDeviceTree(node))
+                {
+                    DatabaseManager.InsertDataSelector(node, DeviceCategoryEnum.ECR, Guid.NewGuid());
+                }
+            }
+
+            // SelectorsWindow: listed, searched, deleted
+            var selectors = new SelectorsWindowModel();
+            selectors.LoadSelectorsByNameFromDb("BA_LI");
+            DeviceNode selector = selectors.Selectors.Single();
+            Assert.Equal(DeviceCategoryEnum.ECR, selector.Category);
+            Assert.Equal(new[] { "0: Aus", "1: Automatik" }, selector.ChildNodes.Select(c => c.Name));
+            selectors.LoadSelectorsByNameFromDb("Hauptmenue");
+            Assert.Empty(selectors.Selectors);
+
+            selectors.LoadSelectorsByNameFromDb("BA_LI");
+            selectors.DeleteSelectors(selectors.Selectors, "BA_LI");
+            Assert.Empty(selectors.Selectors);
+        }
+
+        [Fact]
         public void EditorTreeBuiltCopiedRemovedAndSaved()
         {
             var editor = new DeviceEditorControlModel();
@@ -196,6 +225,47 @@ namespace SOLDERIA.Tests
             Assert.Equal("°C", savedPoint.Unit);
             Assert.Equal("90", savedPoint.ParamMaxValue);
             Assert.NotEqual(point.Id, savedPoint.Id);
+        }
+
+        [Fact]
+        public void DataPointSavedToCatalogueAndPickedAgain()
+        {
+            ProgramStart.Run();
+            // NewNodeWindow's model with the point its Init makes and the user fills in
+            var editor = new DeviceEditorControlModel();
+            editor.DataPoint = new DeviceNode(Guid.NewGuid().ToString()) { OId = "0", ParamMinValue = 0, ParamMaxValue = 0, DisplayFormat = 2, ParamType = ParamTypeEnum.T_INT };
+            editor.DataPoint.Name = "Catalogue flow";
+            editor.DataPoint.OId = "512";
+            editor.DataPoint.ParamMinValue = 10;
+            editor.DataPoint.ParamMaxValue = 90;
+
+            // btn_SaveToDb_Click
+            editor.DataPoint.NodeAttribute = DataPointAttributeEnum.H02;
+            editor.DataPoint.ParamType = ParamTypeEnum.T_FLOAT;
+            editor.DataPoint.Command = CommandTypeEnum.DATAPOINT;
+            Assert.True(editor.SaveDataPoint());
+            Assert.Equal("0", editor.DataPoint.OId);
+
+            // dpSelectButton_Click: DataPointsWindow lists, searches and selects
+            var catalogue = new DataPointsWindowModel();
+            catalogue.LoadPointsFromDb();
+            Assert.Contains(catalogue.ImportedPoints, p => p.Name == "Catalogue flow");
+            catalogue.LoadPointsByNameFromDb("logue fl");
+            catalogue.SelectedRow = catalogue.ImportedPoints.Single();
+            editor.DataPoint = catalogue.SelectedRow;
+            editor.DataPoint.ParamType = ParamTypeEnum.T_INT;
+            editor.DataPoint.DisplayFormat = 2;
+
+            Assert.Equal("512", editor.DataPoint.OId);
+            Assert.Equal("10", editor.DataPoint.ParamMinValue);
+            Assert.Equal("90", editor.DataPoint.ParamMaxValue);
+            Assert.Equal(DataPointAttributeEnum.H02, editor.DataPoint.NodeAttribute);
+            Assert.Equal(CommandTypeEnum.DATAPOINT, editor.DataPoint.Command);
+            Assert.Equal(DeviceCategoryEnum.NONE, editor.DataPoint.Category);
+
+            // DataPointsWindow "Delete"
+            catalogue.DeleteDataPoint();
+            Assert.DoesNotContain(catalogue.ImportedPoints, p => p.Name == "Catalogue flow");
         }
     }
 }

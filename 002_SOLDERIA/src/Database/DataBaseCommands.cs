@@ -93,6 +93,50 @@ namespace SOLDERIA.Database
             cmd.ExecuteNonQuery();
         }
 
+        public static List<DeviceNode> SelectDataSelectors(SqlCeConnection conn, string name)
+        {
+            List<DeviceNode> selectors = new List<DeviceNode>();
+
+            SqlCeCommand cmd = new SqlCeCommand("select [ID], [Name], [Category] from [Selectors] where Name like @name", conn);
+            cmd.Parameters.AddWithValue("@name", "%" + name + "%");
+            SqlCeDataReader reader = cmd.ExecuteReader();
+            while (reader.Read())
+            {
+                DeviceNode selector = new DeviceNode(reader[0].ToString());
+                selector.Name = reader[1].ToString();
+                selector.Category = (DeviceCategoryEnum)Convert.ToInt32(reader[2]);
+                selector.ChildNodes = new System.Collections.ObjectModel.ObservableCollection<DeviceNode>();
+                selectors.Add(selector);
+            }
+
+            SqlCeCommand items = new SqlCeCommand("select [ID], [SelectorID], [Name], [Attribute] from [SelectorItems]", conn);
+            reader = items.ExecuteReader();
+            while (reader.Read())
+            {
+                DeviceNode selector = selectors.Find(s => s.Id == reader[1].ToString());
+                if (selector != null)
+                {
+                    DeviceNode item = new DeviceNode(reader[0].ToString());
+                    item.Name = reader[2].ToString();
+                    item.NodeAttribute = (DataPointAttributeEnum)Convert.ToInt32(reader[3]);
+                    item.SetParent(selector);
+                    selector.ChildNodes.Add(item);
+                }
+            }
+            return selectors;
+        }
+
+        public static void DeleteDataSelector(SqlCeConnection conn, DeviceNode node)
+        {
+            SqlCeCommand items = new SqlCeCommand("delete from [SelectorItems] where SelectorID = @id", conn);
+            items.Parameters.AddWithValue("@id", node.Id);
+            items.ExecuteNonQuery();
+
+            SqlCeCommand command = new SqlCeCommand("delete from [Selectors] where ID = @id", conn);
+            command.Parameters.AddWithValue("@id", node.Id);
+            command.ExecuteNonQuery();
+        }
+
         #endregion
         #region DataPoints
         public static void InsertDataPoint(SqlCeConnection conn, DeviceNode node, DeviceCategoryEnum category)

@@ -69,6 +69,31 @@ namespace SOLDERIA.Database
             return false;
         }
 
+        /// <summary>
+        /// Selectors whose name contains the text, each with its items as child nodes.
+        /// </summary>
+        public static List<DeviceNode> SelectDataSelectors(string name)
+        {
+            if (Connect())
+            {
+                List<DeviceNode> selectors = DataBaseCommands.SelectDataSelectors(sqlConn, name);
+                Disconnect();
+                return selectors;
+            }
+            return null;
+        }
+
+        public static bool DeleteDataSelector(DeviceNode node)
+        {
+            if (Connect())
+            {
+                DataBaseCommands.DeleteDataSelector(sqlConn, node);
+                Disconnect();
+                return true;
+            }
+            return false;
+        }
+
         public static bool InsertDataPoints(List<DeviceNode> nodes, DeviceCategoryEnum category)
         {
             if (Connect())
