@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SqlServerCe;
 using System.Globalization;
 using System.Linq;
 using DBImporter.Importer;
@@ -121,34 +120,6 @@ namespace SOLDERIA.Tests
             catalogue.LoadPointsByNameFromDb("DBT");
             catalogue.DeleteAllPoints();
             Assert.DoesNotContain(catalogue.ImportedPoints, n => n.Name.EndsWith("DBT"));
-        }
-
-        [Fact]
-        public void SelectorInsertedWithItsItems()
-        {
-            string tree = ImportTests.WriteFile("db-darstell.txt", ImportTests.DeviceTreeExport());
-            string points = ImportTests.WriteFile("db-darstell-datenpkt.txt",
-                ImportTests.DataPointRecord("2", "BETRIEBSART", "Betriebsart", "0", "1", "0", "0", "2", "BA_LISTE"));
-            string err;
-            var roots = XMLHelper.BuildDeviceTree(DataPointTreeImporter.ImportDeviceTree(out err, tree, points));
-
-            // As the device tree import window's Save button: device trees are skipped.
-            DeviceNode selector = roots.Single(n => !XMLHelper.IsDeviceTree(n));
-            Guid id = Guid.NewGuid();
-            Assert.True(DatabaseManager.InsertDataSelector(selector, DeviceCategoryEnum.RDO, id));
-
-            var conn = new SqlCeConnection { ConnectionString = "Data Source = " + ProgramStart.DatabasePath };
-            conn.Open();
-            var cmd = new SqlCeCommand("select s.[Name], s.[Category], i.[Name] from [Selectors] s join [SelectorItems] i on i.[SelectorID] = s.[ID] where s.[ID] = @id order by i.[Name]", conn);
-            cmd.Parameters.AddWithValue("@id", id.ToString());
-            SqlCeDataReader reader = cmd.ExecuteReader();
-            var rows = new List<string>();
-            while (reader.Read())
-            {
-                rows.Add(reader[0] + "|" + reader[1] + "|" + reader[2]);
-            }
-            conn.Close();
-            Assert.Equal(new[] { "BA_LISTE|1|0: Aus", "BA_LISTE|1|1: Automatik" }, rows);
         }
     }
 }

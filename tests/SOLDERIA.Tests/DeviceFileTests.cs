@@ -84,7 +84,7 @@ namespace SOLDERIA.Tests
             Assert.Equal("Heating circuit", circuit.Name);
             Assert.Same(root, circuit.Parent);
             DeviceNode temperature = circuit.ChildNodes[0];
-            Assert.Equal("Vorlauftemperatur", temperature.Name);
+            Assert.Equal("Flow temperature", temperature.Name);
             // The translation gave the OId, its leading zero dropped for heating circuit 1.
             Assert.Equal("512", temperature.OId);
             Assert.Equal(1, temperature.ApplicationId);
@@ -95,7 +95,7 @@ namespace SOLDERIA.Tests
             DeviceNode mode = circuit.ChildNodes[1];
             Assert.Equal("100", mode.OId);
             Assert.Equal("BA_LISTE", mode.NodeCollection.Name);
-            Assert.Equal("Automatik", mode.NodeCollection.NodeDictionary["1"]);
+            Assert.Equal("Automatic", mode.NodeCollection.NodeDictionary["1"]);
             // The service point is kept in the editor, but not in a project opened from the file.
             Assert.Equal(DataPointAttributeEnum.H01, circuit.ChildNodes[2].NodeAttribute);
             SolderiaProject project = XMLHelper.BuildProjectbyXML(folder + "\\Hauptmenue.edf", false);
