@@ -1,4 +1,6 @@
+using System;
 using System.Windows;
+using SOLDERIA.WindowsModels;
 
 namespace SOLDERIA.Windows
 {
@@ -7,9 +9,37 @@ namespace SOLDERIA.Windows
     /// </summary>
     public partial class SetTimeWindow : Window
     {
+        /// <summary>
+        /// The model created by the XAML; it polls the device clock from its construction on.
+        /// </summary>
+        public SetTimeWindowModel ViewModel
+        {
+            get
+            {
+                return (SetTimeWindowModel)DataContext;
+            }
+        }
+
         public SetTimeWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Writes the entered date and time to the device.
+        /// </summary>
+        private async void btnSet_Click(object sender, RoutedEventArgs e)
+        {
+            await ViewModel.SetDeviceDate();
+        }
+
+        /// <summary>
+        /// Stops the polling and gives the device back to the other windows.
+        /// </summary>
+        protected override void OnClosed(EventArgs e)
+        {
+            ViewModel.OnClose();
+            base.OnClosed(e);
         }
     }
 }
