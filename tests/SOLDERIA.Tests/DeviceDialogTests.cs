@@ -48,5 +48,40 @@ namespace SOLDERIA.Tests
                 model.OnClose();
             }
         }
+
+        [Fact]
+        public async Task UploadsDownloadsCopiesAndClearsAZoneClockProgram()
+        {
+            DeviceLinkTests.Connect(controller);
+            var model = new ClockProgramWindowModel();
+            model.ResetComboBoxes();
+            await model.DownloadZone(1);
+
+            // Monday 6:00-8:00 and 17:00-22:00, Wednesday 12:00-13:30; the rest stays empty.
+            model.SZ11_1 = 24;
+            model.SZ11_2 = 32;
+            model.SZ11_3 = 68;
+            model.SZ11_4 = 88;
+            model.SZ13_1 = 48;
+            model.SZ13_2 = 54;
+            await model.UploadZone(1);
+            Assert.Contains("clockprog 1 21 18 A0 44 D8 FF FF", controller.State());
+            Assert.Contains("clockprog 1 23 30 B6 FF FF FF FF", controller.State());
+
+            var read = new ClockProgramWindowModel();
+            read.ResetComboBoxes();
+            await read.DownloadZone(1);
+            Assert.Equal(new[] { 24, 32, 68, 88, 255, 127 }, new[] { read.SZ11_1, read.SZ11_2, read.SZ11_3, read.SZ11_4, read.SZ11_5, read.SZ11_6 });
+            Assert.Equal(new[] { 48, 54, 255, 127 }, new[] { read.SZ13_1, read.SZ13_2, read.SZ13_3, read.SZ13_4 });
+            Assert.Equal(new[] { 255, 127 }, new[] { read.SZ12_1, read.SZ12_2 });
+
+            await model.UploadCopiedZone(1, 2);
+            Assert.Contains("clockprog 2 21 18 A0 44 D8 FF FF", controller.State());
+            Assert.Contains("clockprog 2 23 30 B6 FF FF FF FF", controller.State());
+
+            await model.UploadNullZone(1);
+            Assert.Contains("clockprog 1 21 FF FF FF FF FF FF", controller.State());
+            Assert.Contains("clockprog 1 23 FF FF FF FF FF FF", controller.State());
+        }
     }
 }
