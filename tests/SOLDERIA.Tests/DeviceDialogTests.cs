@@ -83,5 +83,36 @@ namespace SOLDERIA.Tests
             Assert.Contains("clockprog 1 21 FF FF FF FF FF FF", controller.State());
             Assert.Contains("clockprog 1 23 FF FF FF FF FF FF", controller.State());
         }
+
+        [Fact]
+        public async Task SendsReadsBackCopiesAndClearsAZoneHolidays()
+        {
+            DeviceLinkTests.Connect(controller);
+            var model = new HolidayWindowModel();
+            ControllerStandIn.WaitFor(() => model.IsEnabled, 30000);
+
+            model.Zone11 = new DateTime(2026, 7, 1);
+            model.Zone11a = new DateTime(2026, 7, 15);
+            model.Zone13 = new DateTime(2026, 12, 24);
+            model.Zone13a = new DateTime(2027, 1, 2);
+            await model.UploadZones2(1);
+            Assert.Contains("holiday 1 11 1A 07 01 1A 07 0F", controller.State());
+            Assert.Contains("holiday 1 13 1A 0C 18 1B 01 02", controller.State());
+
+            var read = new HolidayWindowModel();
+            ControllerStandIn.WaitFor(() => read.IsEnabled, 30000);
+            Assert.Equal(new DateTime?[] { model.Zone11, model.Zone11a, null, null, model.Zone13, model.Zone13a },
+                new[] { read.Zone11, read.Zone11a, read.Zone12, read.Zone12a, read.Zone13, read.Zone13a });
+
+            await model.UploadCopiedZone(1, 2);
+            Assert.Contains("holiday 2 11 1A 07 01 1A 07 0F", controller.State());
+            Assert.Contains("holiday 2 13 1A 0C 18 1B 01 02", controller.State());
+
+            await model.UploadNullZones(1);
+            await model.DownloadZones(1);
+            Assert.Null(model.Zone11);
+            Assert.Null(model.Zone13a);
+            Assert.Contains("holiday 1 11 FF FF FF FF FF FF", controller.State());
+        }
     }
 }
