@@ -1,0 +1,118 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Threading.Tasks;
+using SOLDERIA.WindowsModels;
+using Xunit;
+
+namespace SOLDERIA.Tests
+{
+    /// <summary>
+    /// The device dialogs (set time, clock programs, holidays) through their models, as the
+    /// windows' handlers call them, against the controller stand-in.
+    /// </summary>
+    [Collection("Controller")]
+    public class DeviceDialogTests
+    {
+        private readonly ControllerStandIn controller;
+
+        public DeviceDialogTests(ControllerStandIn controller)
+        {
+            this.controller = controller;
+        }
+
+        private DateTime StandInClock()
+        {
+            string line = controller.State().First(l => l.StartsWith("clock "));
+            return DateTime.ParseExact(line.Substring(6), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+        }
+
+        [Fact]
+        public async Task ReadsSetsAndReadsBackTheDeviceTime()
+        {
+            DeviceLinkTests.Connect(controller);
+            DateTime before = StandInClock();
+            var model = new SetTimeWindowModel();
+            try
+            {
+                ControllerStandIn.WaitFor(() => model.DeviceDate.Year > 1);
+                Assert.InRange(model.DeviceDate, before.AddSeconds(-1), before.AddHours(1));
+
+                model.SelectedDate = new DateTime(2031, 5, 6, 7, 8, 9);
+                await model.SetDeviceDate();
+                ControllerStandIn.WaitFor(() => model.DeviceDate >= model.SelectedDate && model.DeviceDate < model.SelectedDate.AddMinutes(1));
+                Assert.InRange(StandInClock(), model.SelectedDate, model.SelectedDate.AddSeconds(5));
+            }
+            finally
+            {
+                model.OnClose();
+            }
+        }
+
+        [Fact]
+        public async Task UploadsDownloadsCopiesAndClearsAZoneClockProgram()
+        {
+            DeviceLinkTests.Connect(controller);
+            var model = new ClockProgramWindowModel();
+            model.ResetComboBoxes();
+            await model.DownloadZone(1);
+
+            // Monday 6:00-8:00 and 17:00-22:00, Wednesday 12:00-13:30; the rest stays empty.
+            model.SZ11_1 = 24;
+            model.SZ11_2 = 32;
+            model.SZ11_3 = 68;
+            model.SZ11_4 = 88;
+            model.SZ13_1 = 48;
+            model.SZ13_2 = 54;
+            await model.UploadZone(1);
+            Assert.Contains("clockprog 1 21 18 A0 44 D8 FF FF", controller.State());
+            Assert.Contains("clockprog 1 23 30 B6 FF FF FF FF", controller.State());
+
+            var read = new ClockProgramWindowModel();
+            read.ResetComboBoxes();
+            await read.DownloadZone(1);
+            Assert.Equal(new[] { 24, 32, 68, 88, 255, 127 }, new[] { read.SZ11_1, read.SZ11_2, read.SZ11_3, read.SZ11_4, read.SZ11_5, read.SZ11_6 });
+            Assert.Equal(new[] { 48, 54, 255, 127 }, new[] { read.SZ13_1, read.SZ13_2, read.SZ13_3, read.SZ13_4 });
+            Assert.Equal(new[] { 255, 127 }, new[] { read.SZ12_1, read.SZ12_2 });
+
+            await model.UploadCopiedZone(1, 2);
+            Assert.Contains("clockprog 2 21 18 A0 44 D8 FF FF", controller.State());
+            Assert.Contains("clockprog 2 23 30 B6 FF FF FF FF", controller.State());
+
+            await model.UploadNullZone(1);
+            Assert.Contains("clockprog 1 21 FF FF FF FF FF FF", controller.State());
+            Assert.Contains("clockprog 1 23 FF FF FF FF FF FF", controller.State());
+        }
+
+        [Fact]
+        public async Task SendsReadsBackCopiesAndClearsAZoneHolidays()
+        {
+            DeviceLinkTests.Connect(controller);
+            var model = new HolidayWindowModel();
+            ControllerStandIn.WaitFor(() => model.IsEnabled, 30000);
+
+            model.Zone11 = new DateTime(2026, 7, 1);
+            model.Zone11a = new DateTime(2026, 7, 15);
+            model.Zone13 = new DateTime(2026, 12, 24);
+            model.Zone13a = new DateTime(2027, 1, 2);
+            await model.UploadZones2(1);
+            Assert.Contains("holiday 1 11 1A 07 01 1A 07 0F", controller.State());
+            Assert.Contains("holiday 1 13 1A 0C 18 1B 01 02", controller.State());
+
+            var read = new HolidayWindowModel();
+            ControllerStandIn.WaitFor(() => read.IsEnabled, 30000);
+            Assert.Equal(new DateTime?[] { model.Zone11, model.Zone11a, null, null, model.Zone13, model.Zone13a },
+                new[] { read.Zone11, read.Zone11a, read.Zone12, read.Zone12a, read.Zone13, read.Zone13a });
+
+            await model.UploadCopiedZone(1, 2);
+            Assert.Contains("holiday 2 11 1A 07 01 1A 07 0F", controller.State());
+            Assert.Contains("holiday 2 13 1A 0C 18 1B 01 02", controller.State());
+
+            await model.UploadNullZones(1);
+            await model.DownloadZones(1);
+            Assert.Null(model.Zone11);
+            Assert.Null(model.Zone13a);
+            Assert.Contains("holiday 1 11 FF FF FF FF FF FF", controller.State());
+        }
+    }
+}
