@@ -33,6 +33,8 @@ dp 1 512 45.5
 refuse 0 999
 str 0 300 Boiler room
 clock 2026-01-02 03:04:05
+clockprog 2 23 1C A8 44 D0 FF FF
+holiday 2 12 1A 0C 18 1B 01 06
 ";
 
         private readonly Process socat;

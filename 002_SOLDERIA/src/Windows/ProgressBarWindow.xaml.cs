@@ -722,6 +722,12 @@ namespace SOLDERIA.Windows
             ApplicationManager.Instance.DatapointCollectionRunned = false;
             // The device queue is cleared after every run, whether it finished or was cancelled.
             ApplicationManager.Instance.Device.man.ClearQueue(false);
+            // The values the device refused during an upload.
+            if (this.Message != null && this.Message.Length > 0)
+            {
+                MessageBox.Show(this, this.Message.ToString());
+            }
+
             this.Close();
         }
 
