@@ -686,9 +686,9 @@ namespace SOLDERIA
 		{
 			var stdAppWindow = new StandardApplicationsWindow();
 			
-			stdAppWindow.ShowDialog();
-			
 			stdAppWindow.Owner = this;
+			
+			stdAppWindow.ShowDialog();
 		}
 
 		/// <summary>

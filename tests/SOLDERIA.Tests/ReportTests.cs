@@ -115,5 +115,35 @@ namespace SOLDERIA.Tests
             Assert.Equal(outside, controller.Value(0, 100));
             Assert.Equal("Parameter 'Comfort setpoint' could not be set." + Environment.NewLine, uploader.SummaryBuilder.ToString());
         }
+
+        [Fact]
+        public async Task StandardApplicationIsListedAndWrittenBack()
+        {
+            await ProjectTests.ReadValues(ProjectTests.NewProject(controller));
+            string folder = Path.Combine(ImportTests.DataDirectory, "Standard applications");
+            if (Directory.Exists(folder))
+            {
+                Directory.Delete(folder, true);
+            }
+
+            Directory.CreateDirectory(folder);
+            string error;
+            XMLHelper.BuildXML(out error).Save(Path.Combine(folder, ApplicationManager.Instance.Project.ProjectName + ".edf"));
+            double flow = controller.Value(1, 512);
+            ApplicationManager.Instance.Device.SetDataPoint(512, (float)flow + 2, 1);
+            ApplicationManager.Instance.Device.SetDataPoint(103, 3f);
+            ControllerStandIn.WaitFor(() => controller.Value(0, 103) == 3);
+
+            var model = new StandardApplicationsWindowModel();
+            Assert.True(model.GetFilesFromFolder(folder));
+            model.SelectedFile = model.DeviceFiles.Single(f => f.Name == "Plant");
+            // The save worker with the window's filePath: the file's stored values are loaded.
+            ApplicationManager.Instance.PrepareForLoad = true;
+            var project = XMLHelper.BuildProjectbyXML(model.SelectedFile.FilePath, false);
+            Upload(ProjectTests.Flatten(project.DeviceParameters.Take(1)));
+
+            Assert.Equal(flow, controller.Value(1, 512));
+            Assert.Equal(1, controller.Value(0, 103));
+        }
     }
 }
