@@ -18,7 +18,7 @@ namespace SOLDERIA.Tests
 dp 0 1 94
 dp 0 2 5.7
 dp 0 5 1
-dp 0 350 2
+dp 0 350 3
 dp 0 351 1
 dp 0 389 1
 dp 0 100 21.5

@@ -75,9 +75,9 @@ namespace SOLDERIA.Tests
             Assert.Equal(new[] { 48, 54, 255, 127 }, new[] { read.SZ13_1, read.SZ13_2, read.SZ13_3, read.SZ13_4 });
             Assert.Equal(new[] { 255, 127 }, new[] { read.SZ12_1, read.SZ12_2 });
 
-            await model.UploadCopiedZone(1, 2);
-            Assert.Contains("clockprog 2 21 18 A0 44 D8 FF FF", controller.State());
-            Assert.Contains("clockprog 2 23 30 B6 FF FF FF FF", controller.State());
+            await model.UploadCopiedZone(1, 3);
+            Assert.Contains("clockprog 3 21 18 A0 44 D8 FF FF", controller.State());
+            Assert.Contains("clockprog 3 23 30 B6 FF FF FF FF", controller.State());
 
             await model.UploadNullZone(1);
             Assert.Contains("clockprog 1 21 FF FF FF FF FF FF", controller.State());
@@ -104,9 +104,9 @@ namespace SOLDERIA.Tests
             Assert.Equal(new DateTime?[] { model.Zone11, model.Zone11a, null, null, model.Zone13, model.Zone13a },
                 new[] { read.Zone11, read.Zone11a, read.Zone12, read.Zone12a, read.Zone13, read.Zone13a });
 
-            await model.UploadCopiedZone(1, 2);
-            Assert.Contains("holiday 2 11 1A 07 01 1A 07 0F", controller.State());
-            Assert.Contains("holiday 2 13 1A 0C 18 1B 01 02", controller.State());
+            await model.UploadCopiedZone(1, 3);
+            Assert.Contains("holiday 3 11 1A 07 01 1A 07 0F", controller.State());
+            Assert.Contains("holiday 3 13 1A 0C 18 1B 01 02", controller.State());
 
             await model.UploadNullZones(1);
             await model.DownloadZones(1);
