@@ -186,6 +186,8 @@ namespace SOLDERIA.Windows
 
             ViewModel.DeviceXmlPath = Data.Clipboard.xmlPath;
 
+            // A specialist's new project can be saved among the standard applications.
+            ApplicationManager.Instance.IsStandardApplication = SelectedAction == Actions.New && cb_StandardApplication.IsChecked == true;
             ApplicationManager.Instance.Project.Device = ApplicationManager.Instance.DeviceType.ToString();
             ApplicationManager.Instance.Project.SV = ApplicationManager.Instance.SoftwareVersion;
             DialogResult = true;
