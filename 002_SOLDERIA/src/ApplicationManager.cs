@@ -644,8 +644,8 @@ namespace SOLDERIA
 
         #region Device connection and other method for handling the com port
         /// <summary>
-        /// Over a modem, the existing DeviceBase is reused and no port is opened; its device is
-        /// closed first and not reopened here. The modem path sets IsDeviceConnected, which raises
+        /// Over a modem, the existing DeviceBase is reused with its port open; nothing is closed or
+        /// opened here. The modem path sets IsDeviceConnected, which raises
         /// the state update event. The serial path sets only the field, so no event is raised
         /// there.
         /// </summary>
@@ -654,7 +654,7 @@ namespace SOLDERIA
             this.softwareVersion = ver;
             int result = 0;
 
-            if (this.device != null)
+            if (this.device != null && !isModemConnected)
             {
                 this.device.CloseDevice();
             }

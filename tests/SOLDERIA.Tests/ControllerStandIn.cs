@@ -74,11 +74,14 @@ clock 2026-01-02 03:04:05
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Controller.exe");
             string args = "--port " + controllerEnd + " --config " + configPath + " --state " + statePath + " --front " + front
                 + (tcpListen != null ? " --tcp-listen " + tcpListen : "");
-            controller = Type.GetType("Mono.Runtime") != null ? Start("mono", exe + " " + args) : Start(exe, args);
-            WaitFor(() => File.Exists(statePath));
+            // Ready once it has opened its end of the line: a modem front answers only from then on.
+            bool open = false;
+            Action<string> onLine = line => open |= line != null && line.StartsWith("serial " + controllerEnd + " open");
+            controller = Type.GetType("Mono.Runtime") != null ? Start("mono", exe + " " + args, onLine) : Start(exe, args, onLine);
+            WaitFor(() => open && File.Exists(statePath));
         }
 
-        private static Process Start(string file, string args)
+        private static Process Start(string file, string args, Action<string> onLine = null)
         {
             var info = new ProcessStartInfo(file, args)
             {
@@ -89,7 +92,7 @@ clock 2026-01-02 03:04:05
             // The stand-ins run without the test host's serial-line library.
             info.EnvironmentVariables.Remove("LD_PRELOAD");
             var process = Process.Start(info);
-            process.OutputDataReceived += (s, e) => { };
+            process.OutputDataReceived += (s, e) => onLine?.Invoke(e.Data);
             process.ErrorDataReceived += (s, e) => { };
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();

@@ -709,9 +709,9 @@ namespace SOLDERIA.Windows
                     response.echo = "AT+IPR=9600";
                     response.state = IpModemState.InternalError;
                     FailNew("Unable to switch baudrate", response);
-                    // FailNew already calls DropConn, so this second call shows the message again;
-                    // the loop never ends here, because maxTry is not decremented on this branch.
+                    // FailNew already calls DropConn, so this second call shows the message again.
                     DropConn(false);
+                    return response;
                 }
             }
 

@@ -247,6 +247,8 @@ namespace SOLDERIA.Windows
             {
                 gateway = new IpModemGateway();
                 gateway.Legacy = true;
+                if (Timers.QueueTimeoutTimer == null)
+                    Communication.CommunicationManager.ConfigureQueue();
                 Timers.QueueTimeoutTimer.Interval = 100;
                 Task t = ConnectToModem();
             }));
