@@ -138,8 +138,21 @@ holiday 2 12 1A 0C 18 1B 01 06
         /// </summary>
         public double Value(int app, int id)
         {
-            string prefix = "dp " + app + " " + id + " ";
-            return double.Parse(State().Single(l => l.StartsWith(prefix)).Substring(prefix.Length), System.Globalization.CultureInfo.InvariantCulture);
+            return double.Parse(Entry("dp", app, id), System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// The text the stand-in holds for a string point.
+        /// </summary>
+        public string Text(int app, int id)
+        {
+            return Entry("str", app, id);
+        }
+
+        private string Entry(string kind, int app, int id)
+        {
+            string prefix = kind + " " + app + " " + id + " ";
+            return State().Single(l => l.StartsWith(prefix)).Substring(prefix.Length);
         }
 
         public void Dispose()

@@ -79,7 +79,7 @@ namespace SOLDERIA.Tests
             Assert.Contains(all, r => r.Id == 102 && !r.Displayed);
             Assert.Contains(all, r => r.Id == 102 && r.Displayed);
             Assert.True(all.Count(r => r.Type == CommandTypeEnum.DATAPOINT_SET && r.Id == 999 && (bool)r.Data == false) >= 2);
-            Assert.True(all.Count(r => r.Type == CommandTypeEnum.DOMAIN_STR && r.Id == 300 && (string)r.Data == "Boiler room") >= 2);
+            Assert.True(all.Count(r => r.Type == CommandTypeEnum.DOMAIN_STR && r.Id == 300 && (string)r.Data == controller.Text(0, 300)) >= 2);
         }
 
         [Fact]

@@ -60,7 +60,7 @@ namespace SOLDERIA.Tests
             var nodes = Flatten(model.DeviceParameters).ToDictionary(n => n.Name);
             Assert.Equal(controller.Value(0, 100), nodes["Outside temperature"].ParamValue);
             Assert.Equal(controller.Value(1, 512), nodes["Flow temperature"].ParamValue);
-            Assert.Equal("Boiler room", nodes["Plant name"].ParamValue);
+            Assert.Equal(controller.Text(0, 300), nodes["Plant name"].ParamValue);
             Assert.Equal("Automatic", nodes["Operating mode"].NodeCollection.NodeDictionary["1"]);
         }
 
@@ -97,7 +97,7 @@ namespace SOLDERIA.Tests
                 var loaded = Flatten(opened.DeviceParameters);
                 Assert.Equal(saved.Select(n => n.Name + "|" + n.OId + "|" + n.ParentId), loaded.Select(n => n.Name + "|" + n.OId + "|" + n.ParentId));
                 Assert.Equal(controller.Value(0, 100), double.Parse(loaded.Single(n => n.OId == "100").ParamValue.ToString().Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture));
-                Assert.Equal("Boiler room", loaded.Single(n => n.OId == "300").ParamValue);
+                Assert.Equal(controller.Text(0, 300), loaded.Single(n => n.OId == "300").ParamValue);
                 Assert.Contains("Sonderpunkt", LocalizationHelper.NotTranslated);
             }
             finally
