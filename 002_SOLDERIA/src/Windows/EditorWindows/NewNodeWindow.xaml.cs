@@ -288,6 +288,33 @@ namespace SOLDERIA.Windows.EditorWindows
             NodeCollectionWindow.Closed += Window_Closed;
         }
 
+        /// <summary>
+        /// Takes a selector saved in the database as the point's list; its items are "key: text".
+        /// </summary>
+        private void dpSelectorFromDbButton_Click(object sender, RoutedEventArgs e)
+        {
+            var selectorsWindow = new SelectorsWindow { Owner = this };
+            selectorsWindow.ViewModel.Node = DataPoint;
+            if (selectorsWindow.ShowDialog() != true || selectorsWindow.ViewModel.SelectedRow == null)
+            {
+                return;
+            }
+
+            DeviceNode selector = selectorsWindow.ViewModel.SelectedRow;
+            var collection = new DeviceNodeCollection { Name = selector.Name, NodeDictionary = new SortedDictionary<string, string>(new NumericStringComparer()) };
+            foreach (DeviceNode item in selector.ChildNodes ?? new ObservableCollection<DeviceNode>())
+            {
+                string[] split = System.Text.RegularExpressions.Regex.Split(item.Name, ": ");
+                if (split.Length > 1 && !collection.NodeDictionary.ContainsKey(split[0].Trim()))
+                {
+                    collection.NodeDictionary.Add(split[0].Trim(), split[1].Trim());
+                }
+            }
+
+            DataPoint.NodeCollection = collection;
+            tb_Selector.Text = collection.Name;
+        }
+
         private void Window_Closed(object sender, EventArgs e)
         {
             if (DataPoint.NodeCollection != null)
