@@ -83,6 +83,8 @@ namespace SOLDERIA.Tests
             DeviceNode circuit = root.ChildNodes.Single();
             Assert.Equal("Heating circuit", circuit.Name);
             Assert.Same(root, circuit.Parent);
+            editor.SelectedNode = circuit;
+            Assert.True(editor.CanAddNode && editor.CanAddDp);
             DeviceNode temperature = circuit.ChildNodes[0];
             Assert.Equal("Flow temperature", temperature.Name);
             // The translation gave the OId, its leading zero dropped for heating circuit 1.
@@ -149,7 +151,7 @@ namespace SOLDERIA.Tests
             circuit.ParentId = root.Id;
             editor.AddNode(circuit, root, -1);
 
-            // btn_AddDataPoint_Click with the point NewNodeWindow makes and names
+            // btn_AddDataPoint_Click with the point NewNodeWindow makes
             editor.SelectedNode = circuit;
             Assert.True(editor.CanAddDp);
             DeviceNode point = new DeviceNode(Guid.NewGuid().ToString())
@@ -157,7 +159,6 @@ namespace SOLDERIA.Tests
                 Name = "Flow", OId = "512", ParamMinValue = 10, ParamMaxValue = 90, Unit = "°C",
                 DisplayFormat = 1, ParamType = ParamTypeEnum.T_FLOAT, Command = CommandTypeEnum.DATAPOINT, NodeAttribute = DataPointAttributeEnum.H02
             };
-            new NewNodeWindowModel { DataPoint = point }.UpdateDataPointName();
             point.Parent = circuit;
             point.ParentId = circuit.Id;
             editor.AddDataPoint(point, circuit, -1);
@@ -172,18 +173,6 @@ namespace SOLDERIA.Tests
             DeviceNode copy = new DeviceNode(editor.DPToCopy);
             copy.Parent = editor.SelectedNode;
             copy.ParentId = editor.SelectedNode.Id;
-            if (editor.SelectedNode.ChildNodes.FirstOrDefault(n => n.ParentId == copy.ParentId && n.Name == copy.Name) != null)
-            {
-                string name = copy.Name;
-                for (int i = 1; i < 20; ++i)
-                {
-                    if (editor.SelectedNode.ChildNodes.FirstOrDefault(n => n.Name == name + "_" + i) == null)
-                    {
-                        copy.Name = name + "_" + i;
-                        break;
-                    }
-                }
-            }
             editor.AddDataPoint(copy, editor.SelectedNode, -1);
 
             // btn_Remove_Click on the original
@@ -219,12 +208,19 @@ namespace SOLDERIA.Tests
             Assert.Equal("Circuit", savedCircuit.Name);
             Assert.Equal(ParamTypeEnum.ROOT, savedCircuit.ParamType);
             DeviceNode savedPoint = savedCircuit.ChildNodes.Single();
-            Assert.Equal("512: Flow_1", savedPoint.Name);
+            Assert.Equal("Flow", savedPoint.Name);
             Assert.Equal("512", savedPoint.OId);
             Assert.Equal(ParamTypeEnum.T_FLOAT, savedPoint.ParamType);
             Assert.Equal("°C", savedPoint.Unit);
             Assert.Equal("90", savedPoint.ParamMaxValue);
             Assert.NotEqual(point.Id, savedPoint.Id);
+
+            // DeviceEditorWindow "Open" on a shipped device file: a group takes a node, a data
+            // point and the copied point
+            reopened.LoadProjectFile(AppDomain.CurrentDomain.BaseDirectory + "\\DevicesXml\\ECR4xxV5.edf");
+            reopened.DPToCopy = savedPoint;
+            reopened.SelectedNode = reopened.deviceParameters.Single().ChildNodes[0];
+            Assert.True(reopened.CanAddNode && reopened.CanAddDp && reopened.CanPasteDp);
         }
 
         [Fact]

@@ -1,14 +1,15 @@
 namespace SOLDERIA.Enums
 {
     /// <summary>
-    /// Type of a device tree node. UNKNOWN (the default) means the type is not set yet.
+    /// Type of a device tree node. ROOT, the default, is a group: the editor calls it ROOT, the
+    /// device files and the project view FOLDER.
     /// </summary>
     public enum ParamTypeEnum
     {
+        ROOT,
+        FOLDER = ROOT,
         UNKNOWN,
         NOT_SUPPORTED,
-        ROOT,
-        FOLDER,
         Config,
         T_INT,
         T_FLOAT,

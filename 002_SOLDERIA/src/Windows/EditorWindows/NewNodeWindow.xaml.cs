@@ -124,7 +124,7 @@ namespace SOLDERIA.Windows.EditorWindows
         {
             get
             {
-                new WindowsModels.EditorWindowsModels.NewNodeWindowModel { DataPoint = ViewModel.DataPoint }.UpdateDataPointName();
+                ViewModel.UpdateDataPointName();
                 return this.ViewModel.DataPoint;
             }
 
