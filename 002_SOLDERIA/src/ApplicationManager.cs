@@ -692,7 +692,7 @@ namespace SOLDERIA
                 this.IsDeviceConnected = true;
                 return true;
             }
-            else if (this.device.OpenDevice())
+            else if (this.IsOfflineMode || this.device.OpenDevice())
             {
                 this.comPort = portName;
                 this.isDeviceConnected = true;

@@ -280,6 +280,15 @@ namespace SOLDERIA
 					outputmsg = string.Empty;
 					ApplicationManager.Instance.Device.ModemEvent += Device_ModemEvent;
 					ApplicationManager.Instance.TimeoutInterval = 10000;
+					// The silence timer, restarted by every answer, drops a modem line that goes quiet.
+					if (ApplicationManager.Instance.IsIpModem)
+					{
+						ApplicationManager.Instance.Device.RunIpTimeoutDispatcher();
+					}
+					else
+					{
+						ApplicationManager.Instance.Device.RunNoIpTimeoutDispatcher();
+					}
 				}
 				else
 				{

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using SOLDERIA.Data;
 using SOLDERIA.Devices;
+using SOLDERIA.Enums;
 using SOLDERIA.Helpers;
 using SOLDERIA.Models;
 using SOLDERIA.ViewModels;
@@ -89,6 +90,8 @@ namespace SOLDERIA.Tests
             ApplicationManager.Instance.IsOfflineMode = true;
             try
             {
+                // ProjectWindow's OK offline, with a port that this PC does not have: none is opened
+                Assert.True(ApplicationManager.Instance.Connect("/dev/ttyUSB-none", DevicesEnum.ECR4x2, 5.7));
                 SolderiaProject opened = XMLHelper.BuildProjectbyXML(path, false);
 
                 Assert.Equal("", error);

@@ -139,7 +139,8 @@ namespace SOLDERIA.Windows
                 return;
             }
 
-            if (string.IsNullOrEmpty(ViewModel.SelectedComPort))
+            // Offline nothing is sent, so no port is needed.
+            if (cb_Connection.SelectedIndex != 3 && string.IsNullOrEmpty(ViewModel.SelectedComPort))
             {
                 MessageBox.Show(this, SOLDERIA.Resources.Resources.Pleaseselectavailableport);
                 return;
@@ -157,8 +158,10 @@ namespace SOLDERIA.Windows
                     connected = ConnectIpModem();
                     break;
                 case 3:
-                    // Offline the device object only carries the device type; nothing is sent.
-                    ApplicationManager.Instance.Connect(ViewModel.SelectedComPort, ViewModel.SelectedDevice, ViewModel.SvVer);
+                    // Offline the device object only carries the device type; nothing is sent and no
+                    // port is opened. Without a chosen port it takes the serial port's default name,
+                    // since an empty one is refused.
+                    ApplicationManager.Instance.Connect(string.IsNullOrEmpty(ViewModel.SelectedComPort) ? new System.IO.Ports.SerialPort().PortName : ViewModel.SelectedComPort, ViewModel.SelectedDevice, ViewModel.SvVer);
                     connected = true;
                     break;
                 default:
