@@ -163,20 +163,22 @@ namespace SOLDERIA
         /// <summary>
         /// Replaces the singleton but carries over the language and user from this object.
         /// SetDefaultAppStatement then runs on this old object, not on the new one. The swap
-        /// happens outside m_oPadLock, and the new instance keeps the default TimeoutInterval of
-        /// 1000 instead of the saved setting.
+        /// happens inside m_oPadLock, and the new instance is made by Instance, so it reads the
+        /// saved TimeoutInterval.
         /// </summary>
         public void ResetAppInstance()
         {
-            if (m_oInstance != null)
+            lock (m_oPadLock)
             {
-                EnumLanguages currentLanguage = this.ActualLanguage;
-                User currentUser = this.CurrentUser;
+                if (m_oInstance != null)
+                {
+                    EnumLanguages currentLanguage = this.ActualLanguage;
+                    User currentUser = this.CurrentUser;
 
-                m_oInstance = null;
-                m_oInstance = new ApplicationManager();
-                m_oInstance.ActualLanguage = currentLanguage;
-                m_oInstance.CurrentUser = currentUser;
+                    m_oInstance = null;
+                    Instance.ActualLanguage = currentLanguage;
+                    Instance.CurrentUser = currentUser;
+                }
             }
 
             SetDefaultAppStatement();

@@ -203,12 +203,12 @@ namespace SOLDERIA
             // Windows
             if (System.Environment.OSVersion.Version.Major >= 6)
             {
-                // On major version 6 or higher this returns the grandparent of ApplicationData and
-                // creates no Projects folder; the folder is only built on the path below.
-                return Directory.GetParent(Directory.GetParent(pathstr).FullName).FullName;
+                // On major version 6 or higher the Projects folder sits in the grandparent of
+                // ApplicationData.
+                pathstr = Directory.GetParent(pathstr).FullName;
             }
 
-            //pre-vista
+            //pre-vista, and Windows from the parent above
             result = Directory.GetParent(pathstr).FullName;
             result += "\\SOLDERIA Service Tool\\Projects";
             if (!Directory.Exists(result))

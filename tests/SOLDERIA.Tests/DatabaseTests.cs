@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using DBImporter.Importer;
 using SOLDERIA.Converters;
@@ -23,6 +24,26 @@ namespace SOLDERIA.Tests
         public DatabaseTests()
         {
             ProgramStart.Run();
+        }
+
+        [Fact]
+        public void DatabaseAtTheTopOfTheProgramFolderIsBroughtToTheUserFolder()
+        {
+            string top = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, DataBaseHelper.DataBaseName);
+            string saved = ProgramStart.DatabasePath + ".saved";
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataBase", DataBaseHelper.DataBaseName), top);
+            File.Move(ProgramStart.DatabasePath, saved);
+            try
+            {
+                ProgramStart.CopyDatabaseAsTheProgram();
+                Assert.True(File.Exists(ProgramStart.DatabasePath));
+            }
+            finally
+            {
+                File.Delete(top);
+                File.Delete(ProgramStart.DatabasePath);
+                File.Move(saved, ProgramStart.DatabasePath);
+            }
         }
 
         [Fact]

@@ -40,11 +40,12 @@ namespace SOLDERIA.Tests
         public void DataPointsImportedAndBuiltAsNodes()
         {
             string points = WriteFile("datenpkt.txt",
-                DataPointRecord("1", "1K_VORLAUF", "Vorlauftemperatur", "10", "90", "1", "1", "2", "") +
+                // The export may put a line break after a record's ";".
+                DataPointRecord("1", "1K_VORLAUF", "Vorlauftemperatur", "10", "90", "1", "1", "2", "") + "\r\n" +
                 DataPointRecord("2", "BETRIEBSART", "Betriebsart", "0", "3", "0", "0", "2", "BA_LISTE") +
                 "3\r\nKAPUTT\r\nDefekt\r\n;" +
                 DataPointRecord("4", "OHNE_NUMMER", "Ohne Nummer", "0", "1", "2", "0", "0", ""));
-            string translation = WriteFile("datenpkt-translation.txt", "Nummer Referenz\r\n512 1K_VORLAUF\r\n100 BETRIEBSART\r\n");
+            string translation = WriteFile("datenpkt-translation.txt", "Nummer Referenz\r\n512 1K_VORLAUF\r\n100 BETRIEBSART\r\n513 1K_VORLAUF\r\n");
 
             string err;
             var models = DataPointImporter.ImportDataPoints(out err, points);
@@ -102,6 +103,14 @@ namespace SOLDERIA.Tests
             var mode = circuit.ChildNodes[1];
             Assert.Equal(ParamTypeEnum.T_LIST, mode.ParamType);
             Assert.Equal("Automatik", mode.NodeCollection.NodeDictionary["1"]);
+
+            // Written as a device file: with no root of the device that file is for, it holds no
+            // parameters.
+            var project = ApplicationManager.Instance.Project;
+            string port = ApplicationManager.Instance.ComPort;
+            Assert.Contains("<DeviceParams />", XMLHelper.BuildDeviceXMLFromImportedData(rows, new Dictionary<string, string>()));
+            ApplicationManager.Instance.Project = project;
+            ApplicationManager.Instance.ComPort = port;
         }
     }
 }

@@ -48,6 +48,9 @@ namespace SOLDERIA.Tests
             {
                 domain.DoCallBack(ReadTimeoutInterval);
                 Assert.Equal(2500, (int)domain.GetData("TimeoutInterval"));
+                // Closing a project starts a new ApplicationManager, which keeps the saved value.
+                domain.DoCallBack(CloseProject);
+                Assert.Equal(2500, (int)domain.GetData("TimeoutInterval"));
             }
             finally
             {
@@ -61,6 +64,12 @@ namespace SOLDERIA.Tests
         private static void ReadTimeoutInterval()
         {
             AppDomain.CurrentDomain.SetData("TimeoutInterval", ApplicationManager.Instance.TimeoutInterval);
+        }
+
+        private static void CloseProject()
+        {
+            ApplicationManager.Instance.ResetAppInstance();
+            ReadTimeoutInterval();
         }
 
         [Fact]

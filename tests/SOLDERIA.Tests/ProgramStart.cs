@@ -28,26 +28,29 @@ namespace SOLDERIA.Tests
                 }
 
                 File.Delete(DatabasePath);
-
-                // The program's base directory ends with a separator, as the test host's does
-                // not, so the copy runs in a domain set up like the program's.
-                var setup = new AppDomainSetup
-                {
-                    ApplicationBase = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar,
-                    ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile
-                };
-                AppDomain domain = AppDomain.CreateDomain("SOLDERIA start", null, setup);
-                try
-                {
-                    domain.DoCallBack(CopyDatabase);
-                }
-                finally
-                {
-                    AppDomain.Unload(domain);
-                }
-
+                CopyDatabaseAsTheProgram();
                 ApplicationManager.Instance.ApplicationUsers = DatabaseManager.SelectUsers();
                 started = true;
+            }
+        }
+
+        internal static void CopyDatabaseAsTheProgram()
+        {
+            // The program's base directory ends with a separator, as the test host's does
+            // not, so the copy runs in a domain set up like the program's.
+            var setup = new AppDomainSetup
+            {
+                ApplicationBase = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar,
+                ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile
+            };
+            AppDomain domain = AppDomain.CreateDomain("SOLDERIA start", null, setup);
+            try
+            {
+                domain.DoCallBack(CopyDatabase);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
             }
         }
 

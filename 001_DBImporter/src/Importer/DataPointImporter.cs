@@ -39,15 +39,15 @@ namespace DBImporter.Importer
 
                 foreach (var model in models)
                 {
-                    var m = Regex.Split(model,"\r\n");
+                    var m = Regex.Split(model.TrimStart(),"\r\n");
                     // Any record that is short, has a non-numeric field or is the empty tail after
                     // the last ";" throws here and is skipped silently; err stays empty.
                     try
                     {
                         DataPointModel data = new DataPointModel();
 
-                        // Index 0 is the leading IID field, or the line break left after the
-                        // previous ";", and is not read.
+                        // Index 0 is the IID field, once the line break left after the
+                        // previous ";" is trimmed, and is not read.
                         data.NameRef = m[1];
                         data.Name = m[2];
                         data.Value = m[3];
@@ -100,9 +100,8 @@ namespace DBImporter.Importer
                     var namerRef = m.Substring(0, m.IndexOf(" "));
                     m = m.Remove(0, m.IndexOf(" "));
                     m = m.TrimStart();
-                    // A display name repeated with a different reference name still reaches Add
-                    // and throws on the duplicate key.
-                    if(!translations.ContainsKey(m) || translations[m] != namerRef)    
+                    // A display name repeated with a different reference name keeps the first.
+                    if(!translations.ContainsKey(m))    
                         translations.Add(m, namerRef);
                 }
             }

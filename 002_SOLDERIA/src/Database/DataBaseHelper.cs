@@ -93,6 +93,7 @@ namespace SOLDERIA.Database
                 return true;
             }
 
+            System.IO.File.Copy(startupPath + DataBaseName, path + "\\" + DataBaseName, false);
             return true;
         }
         #endregion //Methods

@@ -534,14 +534,14 @@ namespace SOLDERIA.Helpers
             }
 
             // Only the first root whose name contains this text is exported. If there is none,
-            // DeviceParameters holds a single null.
+            // DeviceParameters is empty.
             var rdo = rootNodes.Where(l => l.Name.Contains("RDO ECR400 V4.xx")).FirstOrDefault();
 
             ApplicationManager.Instance.Project = new SolderiaProject();
             ApplicationManager.Instance.Project.ProjectName = "TEST";
             ApplicationManager.Instance.Project.ProjectDescription = "TEST";
             ApplicationManager.Instance.ComPort = "com4";
-            ApplicationManager.Instance.Project.DeviceParameters = new List<DeviceNode>() { rdo };
+            ApplicationManager.Instance.Project.DeviceParameters = rdo == null ? new List<DeviceNode>() : new List<DeviceNode>() { rdo };
 
             var xml = BuildXML(out string error);
 

@@ -52,9 +52,18 @@ namespace SOLDERIA.Windows
         {
             // The import button is disabled while the worker runs and is re-enabled here.
             Dispatcher.BeginInvoke((Action)(() => btnImport.IsEnabled = true));
-            ViewModel.ImportedPoints = tmp;
+            // A failed import keeps the points shown before, tells the user why and leaves the
+            // buttons that use the points off.
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.Message);
+            }
+            else
+            {
+                ViewModel.ImportedPoints = tmp;
+            }
             ApplicationManager.Instance.StopLoading();
-            ViewModel.IsReady = true;
+            ViewModel.IsReady = e.Error == null;
         }
 
         private void DataGrid_LoadingRow(object sender, System.Windows.Controls.DataGridRowEventArgs e)
@@ -184,11 +193,11 @@ namespace SOLDERIA.Windows
 
         private double GetSoftwareVersionFromName(string name)
         {
-            // The version is the text between the first 'V' and the first '.', so "RDO ECM350
-            // V6.2" gives 6. If there is no 'V', no '.', or the text does not parse, 6 is
-            // returned.
+            // The version is the text between the first 'V' and the first '.' after it, so "RDO
+            // ECM350 V6.2" gives 6. If there is no 'V', no '.' after it, or the text does not
+            // parse, 6 is returned.
             int start = name.IndexOf('V') + 1;
-            int end = name.IndexOf('.');
+            int end = name.IndexOf('.', start);
             String version = String.Empty;
             double res;
             if (start != 0 && end != -1)
