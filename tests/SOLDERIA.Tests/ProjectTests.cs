@@ -82,7 +82,11 @@ namespace SOLDERIA.Tests
         {
             ProjectControlModel model = NewProject(controller);
             await ReadValues(model);
-            Flatten(model.DeviceParameters).Single(n => n.OId == "110").Name = "Sonderpunkt";
+            DeviceNode setpoint = Flatten(model.DeviceParameters).Single(n => n.OId == "110");
+            setpoint.Name = "Sonderpunkt";
+            // A reading with the digits 327 in it, and a list value below -999, which hides its row
+            setpoint.ParamValue = 1327.5;
+            Flatten(model.DeviceParameters).Single(n => n.OId == "103").ParamValue = -9999;
             string path = Path.Combine(ImportTests.DataDirectory, "plant.edf");
 
             string error;
@@ -101,6 +105,7 @@ namespace SOLDERIA.Tests
                 Assert.Equal(saved.Select(n => n.Name + "|" + n.OId + "|" + n.ParentId), loaded.Select(n => n.Name + "|" + n.OId + "|" + n.ParentId));
                 Assert.Equal(controller.Value(0, 100), double.Parse(loaded.Single(n => n.OId == "100").ParamValue.ToString().Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture));
                 Assert.Equal(controller.Text(0, 300), loaded.Single(n => n.OId == "300").ParamValue);
+                Assert.Equal("1327.50 °C", loaded.Single(n => n.OId == "110").ParamValue);
                 Assert.Contains("Sonderpunkt", LocalizationHelper.NotTranslated);
             }
             finally

@@ -122,7 +122,7 @@ namespace SOLDERIA.Converters
                     resultString = node.ParamValue.ToString().Split(' ')[0];
                     if (resultString == "32767" || resultString == "32767.0" || resultString == "-32767" || resultString == "-32767.0")
                         resultString = "NA";
-                    else if (resultString.Contains("327.7") || resultString.Contains("327,7") || resultString.Contains("327"))
+                    else if (resultString == "327.7" || resultString == "327,7" || resultString == "327")
                         return "NA";
 
                     //SHIFT_STOP& CYCLE_TIME
@@ -268,7 +268,7 @@ namespace SOLDERIA.Converters
                             {
                                 return node.ParamValue.ToString();
                             }
-                            if (x < node.NodeCollection.NodeDictionary.Count)
+                            if (x >= 0 && x < node.NodeCollection.NodeDictionary.Count)
                                 resultString = node.NodeCollection.NodeDictionary.ElementAt(x).Key + ": " + node.NodeCollection.NodeDictionary.ElementAt(x).Value;
                             if (resultString == "32767" || resultString == "32767.0" || resultString == "-32767" || resultString == "-32767.0")
                                 resultString = "NA";
@@ -323,7 +323,7 @@ namespace SOLDERIA.Converters
                     {
                         if (node.ParamValue != null)
                         {
-                            var valueToEdit = node.ParamValue.ToString().Replace('.', ':');
+                            var valueToEdit = node.ParamValue.ToString().Replace(':', '.');
                             //Nothing should react here.
                             try
                             {
@@ -335,7 +335,7 @@ namespace SOLDERIA.Converters
                     }
                 }
 
-                if(node.DisplayFormat == 19)
+                if(node.DisplayFormat == 19 && System.Diagnostics.Debugger.IsAttached)
                 {
                     System.Diagnostics.Debugger.Break();
                 }

@@ -10,7 +10,7 @@ namespace SOLDERIA.Converters
     {
         private string GetEnumDescription(Enum enumObj)
         {
-            object[] attrib = enumObj.GetType().GetField(enumObj.ToString()).GetCustomAttributes(false);
+            object[] attrib = enumObj.GetType().GetField(enumObj.ToString())?.GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), false) ?? new object[0];
 
             if (attrib.Length == 0)
             {

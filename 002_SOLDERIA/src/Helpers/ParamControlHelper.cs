@@ -57,12 +57,12 @@ namespace SOLDERIA.Helpers
             {
                 if (node.NodeAttribute == DataPointAttributeEnum.H02 || node.NodeAttribute == DataPointAttributeEnum.H100 || node.NodeAttribute == DataPointAttributeEnum.H180)
                 {
-                    (obj as TextBox).IsReadOnly = false;
+                    (obj as TextBox).IsReadOnly = true;
                 }
             }
             if (!ApplicationManager.Instance.IsUser)
             {
-                (obj as TextBox).IsReadOnly = false;
+                (obj as TextBox).IsReadOnly = true;
             }
             if (node.NodeAttribute == DataPointAttributeEnum.H02 || node.NodeAttribute == DataPointAttributeEnum.H0A)
             {

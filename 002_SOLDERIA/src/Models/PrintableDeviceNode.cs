@@ -51,7 +51,7 @@ namespace SOLDERIA.Models
             deep = 1;
 
             if (devNode.Parent == null) { return deep; }
-            for (DeviceNode n = devNode.Parent; n.Parent != null; n = n.Parent)
+            for (DeviceNode n = devNode.Parent; n != null; n = n.Parent)
             {
                 deep++;
             }

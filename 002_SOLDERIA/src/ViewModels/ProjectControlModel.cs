@@ -58,6 +58,11 @@ namespace SOLDERIA.ViewModels
         /// </summary>
         public Dictionary<int, int> RDODFfloatprec = new Dictionary<int, int> { { 10, 2 }, { 1, 1 }, { 4, 2 }, { 18, 2 }, { 19, 2 } };
 
+        /// <summary>
+        /// Values that mean "not available", as the value converter shows them.
+        /// </summary>
+        private static readonly string[] notAvailableValues = { "32767", "32767.0", "-32767", "-32767.0", "327", "327.7", "327,7" };
+
 
         /// <summary>
         /// Attaching "-=" before "+=" keeps the handlers from being attached twice when the view
@@ -428,9 +433,9 @@ namespace SOLDERIA.ViewModels
             t1.VerticalAlignment = VerticalAlignment.Center;
             if (node.ParamType == ParamTypeEnum.T_INT || node.ParamType == ParamTypeEnum.T_FLOAT)
             {
-                // A value containing "327" is treated as not available. The unit is hidden and the
-                // control is replaced with a red "NA".
-                if (node.ParamValue != null && !node.ParamValue.ToString().Contains("327"))
+                // A not-available value such as 32767 hides the unit, and the control is replaced
+                // with a red "NA".
+                if (node.ParamValue != null && !notAvailableValues.Contains(node.ParamValue.ToString()))
                 {
                     t1.Text = node.Unit;
                 }
@@ -458,7 +463,7 @@ namespace SOLDERIA.ViewModels
 
 
             }
-            if (node != null && node.ParamValue != null && node.ParamValue.ToString().Contains("327"))
+            if (node != null && node.ParamValue != null && notAvailableValues.Contains(node.ParamValue.ToString()))
             {
                 TextBlock t2 = new TextBlock
                 {
@@ -526,7 +531,7 @@ namespace SOLDERIA.ViewModels
                 {
                     (control as DoubleUpDown).IsEnabled = false;
                 }
-                Grid.SetColumnSpan(control as Control, 1);
+                Grid.SetColumnSpan(control as UIElement, 1);
             }
             if (!(control is IntegerUpDown) && !(control is DoubleUpDown) && !(control is System.Windows.Controls.TextBox))
             {
@@ -746,13 +751,20 @@ namespace SOLDERIA.ViewModels
         {
             ApplicationManager.Instance.Device.PrepairedDataEvent -= Device_PrepairedDataEvent_Response;
             ApplicationManager.Instance.Device.PrepairedDataEvent -= Device_PrepairedDataEvent;
-
-             // A null KeyEventArgs makes the handler treat this as an Enter press.
-             await ProjectControlModel_PreviewKeyDown(dt, null);
-            
-
-            ApplicationManager.Instance.Device.PrepairedDataEvent += Device_PrepairedDataEvent_Response;
-            ApplicationManager.Instance.Device.PrepairedDataEvent += Device_PrepairedDataEvent;
+            try
+            {
+                // A null KeyEventArgs makes the handler treat this as an Enter press.
+                await ProjectControlModel_PreviewKeyDown(dt, null);
+            }
+            finally
+            {
+                // "-=" first, so a write that ends while another one runs does not attach them
+                // twice.
+                ApplicationManager.Instance.Device.PrepairedDataEvent -= Device_PrepairedDataEvent_Response;
+                ApplicationManager.Instance.Device.PrepairedDataEvent -= Device_PrepairedDataEvent;
+                ApplicationManager.Instance.Device.PrepairedDataEvent += Device_PrepairedDataEvent_Response;
+                ApplicationManager.Instance.Device.PrepairedDataEvent += Device_PrepairedDataEvent;
+            }
             if (DataChanged != null)
             {
                 DataChanged.Invoke(this, null);
@@ -761,10 +773,17 @@ namespace SOLDERIA.ViewModels
         public event EventHandler DataChanged;
 
 
-        private void btnSave_Click(object sender, RoutedEventArgs e)
+        private async void btnSave_Click(object sender, RoutedEventArgs e)
         {
             var button = sender as Button;
-            ChangeData(button.Tag);
+            try
+            {
+                await ChangeData(button.Tag);
+            }
+            catch (Exception ex)
+            {
+                System.Windows.MessageBox.Show(ex.Message);
+            }
         }
         public delegate void AddToChartDelegate(DeviceNode node, Color color);
         public event AddToChartDelegate AddToChartEvent;
@@ -1070,9 +1089,17 @@ namespace SOLDERIA.ViewModels
                             }
                             else
                             {
-                                // Casting ParamValue to float throws if it is boxed as any other
-                                // type.
-                                ApplicationManager.Instance.Device.SetDataPoint(Convert.ToInt32(node.OId), (float)node.ParamValue);
+                                // Any other point takes the typed number. Text that is not a
+                                // number is reset to the current value.
+                                double typed;
+                                if (DeviceNodeValueConverter.DoubleTryParse(temp2.Text, out typed))
+                                {
+                                    ApplicationManager.Instance.Device.SetDataPoint(Convert.ToInt32(node.OId), (float)typed);
+                                }
+                                else
+                                {
+                                    temp2.Text = Convert.ToString(node.ParamValue);
+                                }
                             }
                             await Task.Delay((1 * 1000));
                             CmdMGR.ExecuteNodeCommand(node, true);
@@ -1356,7 +1383,7 @@ namespace SOLDERIA.ViewModels
 
         /// <summary>
         /// Writes a combo selection. The first selection, which has no removed items, is not sent.
-        /// Any error is swallowed, which leaves the combo disabled and loading still running.
+        /// An error is shown, and the combo and the loading state are restored.
         /// </summary>
         private async void ProjectControlModel_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -1429,7 +1456,9 @@ namespace SOLDERIA.ViewModels
             }
             catch (Exception ex)
             {
-
+                ApplicationManager.Instance.StopLoading();
+                (sender as System.Windows.Controls.ComboBox).IsEnabled = true;
+                System.Windows.MessageBox.Show(ex.Message);
             }
         }
 

@@ -388,11 +388,12 @@ namespace SOLDERIA.ViewModels
                         {
                             if (item.Label == "+ " + node.Name)
                             {
-                                // For RDO244 nodes outside OIds 300 to 305, no label is matched
-                                // here, so primitive stays null and nothing is removed or
-                                // unregistered.
                                 primitive = item;
                             }
+                        }
+                        else if (item.Label == node.Name + (node.ApplicationId > 0 ? string.Format("[Circuit: {0}]", AppIdConverter.Convert(node.ApplicationId)) : ""))
+                        {
+                            primitive = item;
                         }
                     }
                     else
