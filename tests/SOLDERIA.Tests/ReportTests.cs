@@ -97,6 +97,22 @@ namespace SOLDERIA.Tests
         }
 
         [Fact]
+        public void GrabsEndTheirRunWhenCancelledOrWithoutDownload()
+        {
+            StartExport();
+
+            // The progress window's Cancel during the Save As collection.
+            new DPDataGrabber { CancelPending = true }.GrabForSaveAsEdf();
+            Assert.False(ApplicationManager.Instance.IsGrabRunned);
+            Assert.Equal(ApplicationManager.Instance.TimeoutInterval, Timers.QueueTimeoutTimer.Interval);
+
+            var grabber = new DataGrabber();
+            grabber.Grab();
+            Assert.False(ApplicationManager.Instance.IsGrabRunned);
+            Assert.Equal("Collection finished", grabber.Status);
+        }
+
+        [Fact]
         public async Task SaveToDeviceWritesEepromValuesAndReportsARefusedOne()
         {
             await ProjectTests.ReadValues(ProjectTests.NewProject(controller));

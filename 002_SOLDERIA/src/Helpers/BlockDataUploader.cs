@@ -133,7 +133,7 @@ namespace SOLDERIA.Helpers
                                         {
                                             if (brk)
                                             {
-                                                return;
+                                                break;
                                             }
 
                                             ApplicationManager.Instance.Device.SetDataPoint(dataPointId, item.ParamValue.ToString(), item.ApplicationId);
@@ -150,7 +150,7 @@ namespace SOLDERIA.Helpers
                                                 var val = item.NodeCollection.NodeCollection[index];
                                                 if (brk)
                                                 {
-                                                    return;
+                                                    break;
                                                 }
 
                                                 ApplicationManager.Instance.Device.SetDataPoint(dataPointId, val, item.ApplicationId);
@@ -166,7 +166,7 @@ namespace SOLDERIA.Helpers
                                         {
                                             if (brk)
                                             {
-                                                return;
+                                                break;
                                             }
 
                                             ApplicationManager.Instance.Device.SetDataPoint(dataPointId, pt, item.ApplicationId);

@@ -101,8 +101,8 @@ namespace SOLDERIA.Helpers
         }
         /// <summary>
         /// Reads every node whose value is unset or live, repeating up to 10 passes. It stops early
-        /// once a pass no longer shrinks the set of nodes still missing a value. A cancel returns
-        /// without restoring IsGrabRunned or the timer interval.
+        /// once a pass no longer shrinks the set of nodes still missing a value. A cancel also
+        /// restores IsGrabRunned and the timer interval.
         /// </summary>
         public void GrabForSaveAsEdf()
         {
@@ -140,6 +140,8 @@ namespace SOLDERIA.Helpers
                    
                     if (this.CancelPending)
                     {
+                        ApplicationManager.Instance.IsGrabRunned = false;
+                        Timers.QueueTimeoutTimer.Interval = ApplicationManager.Instance.TimeoutInterval;
                         return;
                     }
                     k1++;

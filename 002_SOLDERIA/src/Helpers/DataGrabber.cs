@@ -257,6 +257,8 @@ namespace SOLDERIA.Helpers
 
             if (!downloadAll)
             {
+                this.Status = "Collection finished";
+                ApplicationManager.Instance.IsGrabRunned = false;
                 return;
             }
 

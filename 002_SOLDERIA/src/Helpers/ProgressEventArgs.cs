@@ -20,9 +20,8 @@ namespace SOLDERIA.Helpers
         {
             get
             {
-                // Integer division: this gives 0 until CurrentValue reaches MaxValue, e.g. 50/100
-                // gives 0. A MaxValue of 0 throws.
-                return this.CurrentValue / this.MaxValue;
+                // Scaled to 0..100, e.g. 50 of 200 gives 25. A MaxValue of 0 throws.
+                return this.CurrentValue * 100 / this.MaxValue;
             }
         }
     }

@@ -50,17 +50,24 @@ namespace SOLDERIA.Windows
         public void RunPDFWorker()
         {
             var token = _cts.Token;
-            switch (fileType)
+            try
             {
-                case FileType.Pdf:
-                    GetPDFworker_DoWork(token);
-                    break;
-                case FileType.CSV:
-                    GetCsvWorker_DoWork(token);
-                    break;
+                switch (fileType)
+                {
+                    case FileType.Pdf:
+                        GetPDFworker_DoWork(token);
+                        break;
+                    case FileType.CSV:
+                        GetCsvWorker_DoWork(token);
+                        break;
+                }
             }
-            // Runs after both normal completion and cancellation. GenerationCompleted is raised in
-            // either case, and CleanState is skipped only when a cancel has already been
+            catch (Exception e1)
+            {
+                System.Windows.MessageBox.Show(e1.Message);
+            }
+            // Runs after normal completion, a failure and cancellation. GenerationCompleted is
+            // raised in each case, and CleanState is skipped only when a cancel has already been
             // requested, because the cancel path has already run it.
             GetPDFworker_RunWorkerCompleted(null,null);
         }
@@ -153,9 +160,9 @@ namespace SOLDERIA.Windows
                 return;
             }
             // The window is hidden on the UI thread before the save dialog opens. The dialog
-            // itself is shown from this background task thread.
+            // and the writing of the file run on the UI thread too.
             this.Dispatcher.Invoke(() => Hide());
-            SavePdfData();
+            this.Dispatcher.Invoke(() => SavePdfData());
             ApplicationManager.Instance.StopLoading();
         }
 
@@ -222,7 +229,7 @@ namespace SOLDERIA.Windows
                 return;
             }
             this.Dispatcher.Invoke(() => Hide());
-            SaveCsvData(result);
+            this.Dispatcher.Invoke(() => SaveCsvData(result));
             ApplicationManager.Instance.StopLoading();
         }
 

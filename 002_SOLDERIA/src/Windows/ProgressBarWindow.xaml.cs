@@ -56,9 +56,6 @@ namespace SOLDERIA.Windows
             this.worker.WorkerReportsProgress = true;
             this.worker.ProgressChanged += this.worker_ProgressChanged;
             this.worker.WorkerSupportsCancellation = true;
-            // The worker starts from the constructor, so setting filePath or IsWrite after
-            // construction can race with DoWork reading them.
-            this.worker.RunWorkerAsync();
         }
 
         #endregion
@@ -204,7 +201,7 @@ namespace SOLDERIA.Windows
                 this.uploader = new BlockDataUploader(devices);
                 this.uploader.GetStatusEvent += this.Points_GetStatusEvent1;
                 // Wait() keeps the worker thread blocked until the upload finishes, so
-                // RunWorkerCompleted and Done only run after it.
+                // RunWorkerCompleted only runs after it and after Done.
                 Task.Run(() =>
                     {
                         ApplicationManager.Instance.IsWriteToDevice = true;
@@ -214,15 +211,13 @@ namespace SOLDERIA.Windows
                         }
                         finally
                         {
-                            // The finally clears the write flag even when Upload throws;
-                            // Device_PrepairedDataEvent reads this flag to decide whether ACK/NACK
-                            // -1 replies are kept.
+                            // The finally clears the write flag and ends the upload even when
+                            // Upload throws; Device_PrepairedDataEvent reads this flag to decide
+                            // whether ACK/NACK -1 replies are kept.
                             ApplicationManager.Instance.IsWriteToDevice = false;
+                            this.uploader.Done();
                         }
                     }).Wait();
-                // Only reached when Upload returned normally; an exception from Upload passes
-                // through Wait() and skips this call.
-                this.uploader.Done();
             }
 
             ApplicationManager.Instance.PrepareForLoad = false;
@@ -722,6 +717,13 @@ namespace SOLDERIA.Windows
             ApplicationManager.Instance.DatapointCollectionRunned = false;
             // The device queue is cleared after every run, whether it finished or was cancelled.
             ApplicationManager.Instance.Device.man.ClearQueue(false);
+            // A failed run counts as cancelled for the callers, and its error is shown.
+            if (e.Error != null)
+            {
+                this.isCanceled = true;
+                MessageBox.Show(this, e.Error.GetBaseException().Message);
+            }
+
             // The values the device refused during an upload.
             if (this.Message != null && this.Message.Length > 0)
             {
@@ -729,6 +731,16 @@ namespace SOLDERIA.Windows
             }
 
             this.Close();
+        }
+
+        /// <summary>
+        /// Starts the worker once the window is shown, so that it reads the filePath the caller
+        /// set after construction.
+        /// </summary>
+        protected override void OnContentRendered(EventArgs e)
+        {
+            base.OnContentRendered(e);
+            this.worker.RunWorkerAsync();
         }
 
         protected override void OnClosed(EventArgs e)
