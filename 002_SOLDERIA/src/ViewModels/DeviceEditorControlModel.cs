@@ -285,6 +285,8 @@ namespace SOLDERIA.ViewModels
         public bool SaveDataPoint()
         {
             bool success = DatabaseManager.InsertDataPoint(dataPoint, DeviceCategoryEnum.NONE);
+            if (!success)
+                return false;
             dataPoint = new DeviceNode(Guid.NewGuid().ToString());
             dataPoint.OId = "0";
             dataPoint.ParamMinValue = 0;

@@ -139,13 +139,13 @@ namespace SOLDERIA.Controls.Editor
                         break;
                     typeof(TreeViewItem).GetMethod("Select", 
                                                     System.Reflection.BindingFlags.Instance | 
-                                                    System.Reflection.BindingFlags.NonPublic);
+                                                    System.Reflection.BindingFlags.NonPublic).Invoke(treeViewItem, new object[] { true });
                     break;
                 }
                 Models.DeviceNode selNode = n;
                 var twi = (tvItem == null ?
-                        (TreeViewItem)devTree.tvMain.ItemContainerGenerator.ContainerFromIndex(devTree.tvMain.Items.CurrentPosition)
-                        : (TreeViewItem)tvItem.ItemContainerGenerator.ContainerFromIndex(tvItem.Items.CurrentPosition));
+                        (TreeViewItem)devTree.tvMain.ItemContainerGenerator.ContainerFromItem(n)
+                        : (TreeViewItem)tvItem.ItemContainerGenerator.ContainerFromItem(n));
                 if (n.ChildNodes != null)
                     SelectTreeViewNewItem(new List<Models.DeviceNode>(selNode.ChildNodes), twi);
             }
@@ -305,10 +305,11 @@ namespace SOLDERIA.Controls.Editor
                 nnWindow.DataPoint = new Models.DeviceNode(ViewModel.SelectedNode);
                 nnWindow.ParentList = (ViewModel?.SelectedNode?.Parent?.ChildNodes);
                 nnWindow.Init();
-                // Removing the handler before adding it keeps repeated opens from running the save
-                // handler twice.
-                nnWindow.ActionSave -= nnWindow_ActionSave;
-                nnWindow.ActionSave += nnWindow_ActionSave;
+                // Each window saves onto the node it was opened for, whatever is selected or
+                // opened later.
+                Models.DeviceNode node = ViewModel.SelectedNode;
+                NewNodeWindow window = nnWindow;
+                nnWindow.ActionSave += () => nnWindow_ActionSave(window, node);
                 // The window is modeless, so the selection can change or be cleared before Save is
                 // pressed.
                 nnWindow.Show();
@@ -317,12 +318,12 @@ namespace SOLDERIA.Controls.Editor
                 System.Windows.MessageBox.Show(SOLDERIA.Resources.Resources.SelectDatapointfromtree);
         }
 
-        void nnWindow_ActionSave()
+        void nnWindow_ActionSave(NewNodeWindow window, Models.DeviceNode node)
         {
-            // Values go onto whatever node is selected when Save is pressed.
-            if (ViewModel.SelectedNode != null)
+            // Values go onto the node the window was opened for.
+            if (node != null)
             {
-                ViewModel.SelectedNode.Copy(nnWindow.DataPoint);
+                node.Copy(window.DataPoint);
                 IsModified = true;
             }
         }
@@ -376,10 +377,6 @@ namespace SOLDERIA.Controls.Editor
                     System.IO.File.WriteAllText(fname, s);
                     this.Focus();
                     System.Windows.MessageBox.Show(fname + " " + SOLDERIA.Resources.Resources.Saved);
-                    // After a successful write, the exported file is recorded as the saved
-                    // project.
-                    ApplicationManager.Instance.IsProjectSaved = true;
-                    ApplicationManager.Instance.SavedProjectName = fname;
                 }
             }
         }

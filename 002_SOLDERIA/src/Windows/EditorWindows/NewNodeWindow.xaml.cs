@@ -64,7 +64,7 @@ namespace SOLDERIA.Windows.EditorWindows
             tb_Unit.Text = ViewModel.DataPoint.Unit;
             tb_displayFormat.Value = ViewModel.DataPoint.DisplayFormat;
             // Matches on the key of the application id pairs; with no match the combo box stays
-            // empty and the cast on OK fails.
+            // empty and OK keeps the point's own id.
             cb_AppId.SelectedItem = ViewModel.ApplicationIds.FirstOrDefault(x => x.Key == ViewModel.DataPoint.ApplicationId);
 
             try
@@ -164,14 +164,14 @@ namespace SOLDERIA.Windows.EditorWindows
             }
 
             this.ViewModel.DataPoint.NodeAttribute = Attribute;
-            // These casts expect every combo box and the display format box to hold a value; an
-            // empty one throws here.
+            // The type and location casts expect their combo boxes to hold a value; an empty
+            // display format box or application id box keeps the point's own value.
             this.ViewModel.DataPoint.ParamType = (ParamTypeEnum)this.cb_dataType.SelectedValue;
             this.ViewModel.DataPoint.Unit = this.tb_Unit.Text;
             this.ViewModel.DataPoint.Command = CommandTypeEnum.DATAPOINT;
             this.ViewModel.DataPoint.ValueLocation = (ValuesLocationEnum)this.cb_valuelocation.SelectedValue;
-            this.ViewModel.DataPoint.DisplayFormat = (int)this.tb_displayFormat.Value;
-            this.ViewModel.DataPoint.ApplicationId = ((KeyValuePair<int, string>)this.cb_AppId.SelectedValue).Key;
+            this.ViewModel.DataPoint.DisplayFormat = this.tb_displayFormat.Value ?? this.ViewModel.DataPoint.DisplayFormat;
+            this.ViewModel.DataPoint.ApplicationId = ((KeyValuePair<int, string>?)this.cb_AppId.SelectedValue)?.Key ?? this.ViewModel.DataPoint.ApplicationId;
 
             // The DataPoint setter writes back to the view model; the getter also refreshes the
             // name through UpdateDataPointName.
@@ -202,14 +202,15 @@ namespace SOLDERIA.Windows.EditorWindows
         {
             DataPointsWindow dpWindow = new DataPointsWindow();
             dpWindow.ShowDialog();
-            if (dpWindow.DialogResult == true)
+            if (dpWindow.DialogResult == true && dpWindow.SelectedPoint != null)
             {
                 Attribute = dpWindow.SelectedPoint.NodeAttribute;
-                // The selected point replaces the current one, but its type and display format are
-                // reset to T_INT and 2 while the controls keep their old values.
+                // The selected point replaces the current one with its type and display format
+                // reset to T_INT and 2, and the controls are filled from it.
                 ViewModel.DataPoint = dpWindow.SelectedPoint;
                 ViewModel.DataPoint.ParamType = ParamTypeEnum.T_INT;
                 ViewModel.DataPoint.DisplayFormat = 2;
+                AssignDPData();
             }
         }
 
@@ -240,6 +241,7 @@ namespace SOLDERIA.Windows.EditorWindows
             else
             {
                 MessageBox.Show(SOLDERIA.Resources.Resources.Datapointnotsaved);
+                return;
             }
 
             this.Close();
@@ -348,8 +350,8 @@ namespace SOLDERIA.Windows.EditorWindows
         private void tb_displayFormat_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             // While ParamType still holds the enum default, a display format change leaves the
-            // type alone, so the first load cannot overwrite a stored type.
-            if(ViewModel.DataPoint.ParamType != default(ParamTypeEnum))
+            // type alone, so the first load cannot overwrite a stored type; so does an emptied box.
+            if(ViewModel.DataPoint.ParamType != default(ParamTypeEnum) && e.NewValue != null)
             {
                 // The display format decides the data type here, and the combo box is then synced
                 // to it; this is why the validation message on OK asks for a display format

@@ -60,11 +60,13 @@ namespace SOLDERIA.WindowsModels.EditorWindowsModels
 
         /// <summary>
         /// Inserts the point, then replaces it with a blank one (new GUID, OId "0", range 0..0) so
-        /// the dialog is ready for the next entry. This happens even when the insert fails.
+        /// the dialog is ready for the next entry. A failed insert keeps the point as entered.
         /// </summary>
         public bool SaveDataPoint()
         {
             bool success = DatabaseManager.InsertDataPoint(dataPoint, DeviceCategoryEnum.NONE);
+            if (!success)
+                return false;
             dataPoint = new DeviceNode(Guid.NewGuid().ToString());
             dataPoint.OId = "0";
             dataPoint.ParamMinValue = 0;
