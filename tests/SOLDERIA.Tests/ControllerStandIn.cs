@@ -35,6 +35,8 @@ str 0 300 Boiler room
 clock 2026-01-02 03:04:05
 clockprog 2 23 1C A8 44 D0 FF FF
 holiday 2 12 1A 0C 18 1B 01 06
+holiday 4 11 FF 00 00 FF 00 00
+refuse 0 16
 ";
 
         private readonly Process socat;

@@ -1,7 +1,11 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
+using SOLDERIA.BlockComm;
+using SOLDERIA.Devices;
+using SOLDERIA.Enums;
 using SOLDERIA.WindowsModels;
 using Xunit;
 
@@ -46,6 +50,24 @@ namespace SOLDERIA.Tests
             finally
             {
                 model.OnClose();
+            }
+
+            // The RDO244 writes each part as a data point; the stand-in refuses the minutes (16).
+            ApplicationManager.Instance.Disconnect();
+            Assert.True(ApplicationManager.Instance.Connect(controller.PortName, DevicesEnum.RDO244, 5.7));
+            var rdo = new SetTimeWindowModel();
+            try
+            {
+                rdo.SelectedDate = new DateTime(2032, 6, 7, 8, 9, 10);
+                Task set = rdo.SetDeviceDate();
+                Assert.Same(set, await Task.WhenAny(set, Task.Delay(60000)));
+                await set;
+                Assert.Equal(8, controller.Value(0, 15));
+            }
+            finally
+            {
+                rdo.OnClose();
+                DeviceLinkTests.Connect(controller);
             }
         }
 
@@ -98,6 +120,9 @@ namespace SOLDERIA.Tests
             await model.UploadZones2(1);
             Assert.Contains("holiday 1 11 1A 07 01 1A 07 0F", controller.State());
             Assert.Contains("holiday 1 13 1A 0C 18 1B 01 02", controller.State());
+            // The empty periods' writes leave no handler of theirs on the device.
+            var handlers = (Delegate)typeof(DeviceBase).GetField("PrepairedDataEvent", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ApplicationManager.Instance.Device);
+            Assert.DoesNotContain(handlers.GetInvocationList(), h => h.Target is HdayBlock);
 
             var read = new HolidayWindowModel();
             ControllerStandIn.WaitFor(() => read.IsEnabled, 30000);
@@ -113,6 +138,10 @@ namespace SOLDERIA.Tests
             Assert.Null(model.Zone11);
             Assert.Null(model.Zone13a);
             Assert.Contains("holiday 1 11 FF FF FF FF FF FF", controller.State());
+
+            // Zone 4's first record is marked empty by its year bytes alone.
+            Task download = model.DownloadZones(4);
+            Assert.Same(download, await Task.WhenAny(download, Task.Delay(30000)));
         }
     }
 }

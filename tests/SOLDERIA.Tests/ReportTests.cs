@@ -84,6 +84,28 @@ namespace SOLDERIA.Tests
         }
 
         [Fact]
+        public void ClockAndHolidayGrabsEndWhenTheDeviceDoesNotAnswer()
+        {
+            StartExport();
+            var clock = new ClockGrabber();
+            var holiday = new HolidayGrabber();
+            // No device answers at another address.
+            int address = ApplicationManager.Instance.DeviceAdress;
+            ApplicationManager.Instance.DeviceAdress = address + 1;
+            ApplicationManager.TemporaryResponseTimeout = 20;
+            try
+            {
+                Assert.True(Task.Run(() => { clock.Grab(); holiday.Grab(); }).Wait(60000));
+            }
+            finally
+            {
+                ApplicationManager.TemporaryResponseTimeout = null;
+                ApplicationManager.Instance.DeviceAdress = address;
+                ApplicationManager.Instance.Device.man.ClearQueue(true);
+            }
+        }
+
+        [Fact]
         public void CsvExportGetsTheNodesWithTheDeviceValues()
         {
             StartExport();

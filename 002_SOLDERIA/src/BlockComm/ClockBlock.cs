@@ -72,7 +72,7 @@ namespace SOLDERIA.BlockComm
             if (values != null)
             {
                 // Values below -1 are pinned to -1, the "not yet read" marker used elsewhere.
-                for (int i = 0; i < values.Count - 1; i++)
+                for (int i = 0; i < values.Count; i++)
                 {
                     if (values[i] < -1)
                         values[i] = -1;

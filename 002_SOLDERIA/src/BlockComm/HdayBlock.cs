@@ -65,15 +65,13 @@ namespace SOLDERIA.BlockComm
                 if (values == null)
                     return;
                 drm.RecordID = values[0];
-                // A year byte of 255 marks an empty start date; otherwise the year is stored as an
+                // A year byte of 255 marks an empty start or resume date; otherwise the year is an
                 // offset from 2000, e.g. 24 gives 2024.
                 if (values[1] == 255)
                     drm.startDate = null;
                 else
                     drm.startDate = new DateTime(2000 + values[1], values[2], values[3]);
-                // Here the empty marker is tested on the month byte values[5], not on the year
-                // byte values[4].
-                if (values[5] == 255)
+                if (values[4] == 255)
                     drm.resumeDate = null;
                 else
                     drm.resumeDate = new DateTime(2000 + values[4], values[5], values[6]);
@@ -261,10 +259,9 @@ namespace SOLDERIA.BlockComm
         /// <param name="src">Семантична частина запису</param>
         public void SetElement(DateResponseModel src)
         {
-            // The list is cleared before the handler is attached, and the check for null comes
-            // after that, so a null argument still leaves the handler attached.
+            // The handler is attached only where replies are awaited, so no return below leaves
+            // it attached.
             responses.Clear();
-            ApplicationManager.Instance.Device.PrepairedDataEvent += Device_PrepairedDataEvent;
 
             if (src == null)
                 return;
@@ -272,7 +269,9 @@ namespace SOLDERIA.BlockComm
             // one side missing.
             if (src.startDate == null || src.resumeDate == null)
             {
+                ApplicationManager.Instance.Device.PrepairedDataEvent += Device_PrepairedDataEvent;
                 ClearElement(src.applicationId, src.RecordID);
+                ApplicationManager.Instance.Device.PrepairedDataEvent -= Device_PrepairedDataEvent;
                 return;
             }
             // A resume date earlier than the start date is ignored without a write, compared by
@@ -290,6 +289,7 @@ namespace SOLDERIA.BlockComm
                 }
             }
 
+            ApplicationManager.Instance.Device.PrepairedDataEvent += Device_PrepairedDataEvent;
             DateResponseModel current = null;
 
             while (current == null)

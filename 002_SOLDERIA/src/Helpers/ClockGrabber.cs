@@ -253,10 +253,10 @@ namespace SOLDERIA.Helpers
 
             int j = 0;
             // Waits until seven replies exist and Sunday is among them; missing days are requested
-            // again at most five times, but the loop itself has no limit and keeps spinning if
-            // replies never arrive.
-            while (outputs.Count < 7 || !outputs.Any(x => x.Day == 27))
+            // again at most five times, then the days that arrived are written.
+            while (outputs.Count < 7 || !outputs.Exists(x => x.Day == 27))
             {
+                if (CancelPending) return;
                 if (ApplicationManager.Instance.IsModemConnected)
                 {
                     Task.Delay(100).Wait();
@@ -265,6 +265,10 @@ namespace SOLDERIA.Helpers
                 if (j < 5)
                 {
                     fillEmptyFields(zone);
+                }
+                else
+                {
+                    break;
                 }
                 j++;
             }
@@ -301,14 +305,13 @@ namespace SOLDERIA.Helpers
         }
 
         /// <summary>
-        /// Monday is taken from any application while the other days must match zoneNumber, so a
-        /// stray Monday reply from another zone can be printed.
+        /// Each day must match zoneNumber, so a stray reply from another zone is not printed.
         /// </summary>
         private void WriteTimesToFile(StreamWriter w, int zoneNumber)
         {
             lock (_lockObject)
             {
-                var response = outputs.Find(x => x.Day == 21);
+                var response = outputs.Find(x => x.Day == 21 && x.applicationId == zoneNumber);
 
                 if (response != null)
                 {
@@ -431,11 +434,16 @@ namespace SOLDERIA.Helpers
             }
 
             int j = 0;
-            while (outputs.Count < 7 || !outputs.Any(x => x.Day == 27))
+            while (outputs.Count < 7 || !outputs.Exists(x => x.Day == 27))
             {
+                if (CancelPending) return;
                 if (j < 5)
                 {
                     fillEmptyFields();
+                }
+                else
+                {
+                    break;
                 }
                 j++;
             }
@@ -456,12 +464,15 @@ namespace SOLDERIA.Helpers
             List<int> dnds = new List<int>() { 21, 22, 23, 24, 25, 26, 27 };
             List<int> ndfns = new List<int>() { 33, 34, 35, 36, 37, 38, 39 };
 
-            foreach (var item in outputs)
+            lock (_lockObject)
             {
-                List<int> temp = item.data as List<int>;
+                foreach (var item in outputs)
+                {
+                    List<int> temp = item.data as List<int>;
 
-                // A reply whose data is not a list of ints throws here.
-                dnds.Remove(temp[0]);
+                    // A reply whose data is not a list of ints throws here.
+                    dnds.Remove(temp[0]);
+                }
             }
 
             if (dnds.Count == 0)
@@ -481,11 +492,14 @@ namespace SOLDERIA.Helpers
             List<int> dnds = new List<int>() { 21, 22, 23, 24, 25, 26, 27 };
             List<int> ndfns = new List<int>() { 33, 34, 35, 36, 37, 38, 39 };
 
-            foreach (var item in outputs)
+            lock (_lockObject)
             {
-                List<int> temp = item.data as List<int>;
+                foreach (var item in outputs)
+                {
+                    List<int> temp = item.data as List<int>;
 
-                dnds.Remove(temp[0]);
+                    dnds.Remove(temp[0]);
+                }
             }
 
             foreach (var item in dnds)
@@ -530,9 +544,8 @@ namespace SOLDERIA.Helpers
 
                 if (rawData != null)
                 {
-                    // Every value except the last is clamped to no less than -1; the last element
-                    // is left unchanged.
-                    for (int i = 0; i < rawData.Count - 1; i++)
+                    // Every value is clamped to no less than -1.
+                    for (int i = 0; i < rawData.Count; i++)
                     {
                         if (rawData[i] < -1)
                         {
@@ -549,9 +562,12 @@ namespace SOLDERIA.Helpers
                     res.b_off = rawData[4];
                     res.c_on = rawData[5];
                     res.c_off = rawData[6];
-                    if (outputs == null)
-                        outputs = new List<TimeResponseModel>();
-                    outputs.Add(res);
+                    lock (_lockObject)
+                    {
+                        if (outputs == null)
+                            outputs = new List<TimeResponseModel>();
+                        outputs.Add(res);
+                    }
                 }
             }
         }

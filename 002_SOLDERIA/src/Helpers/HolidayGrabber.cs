@@ -204,7 +204,7 @@ namespace SOLDERIA.Helpers
         /// </summary>
         private void AddLine(int zone, int rid, StreamWriter w)
         {
-            DateResponseModel datatoPrint = outputs.Find(x => x.RecordID == rid && x.applicationId == zone);
+            DateResponseModel datatoPrint = outputs?.Find(x => x.RecordID == rid && x.applicationId == zone);
             if (datatoPrint != null)
             {
                 if (datatoPrint.isCorrupted)

@@ -472,7 +472,7 @@ namespace SOLDERIA.WindowsModels
 
                     moved = true;
                 }
-                else if (!isUnset(val5) && !isUnset(val6))
+                else if (isUnset(val3) && isUnset(val4) && !isUnset(val5) && !isUnset(val6))
                 {
                     val1 = val5;
                     val2 = val6;

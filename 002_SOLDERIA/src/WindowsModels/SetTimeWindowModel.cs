@@ -141,7 +141,7 @@ namespace SOLDERIA.WindowsModels
 
         /// <summary>
         /// Writes each date part to its data point, then reads it back. The write repeats until the
-        /// read-back matches, so a part the device never accepts keeps this loop running. Order:
+        /// read-back matches, at most six times, and stops once the window has closed. Order:
         /// year, month, day, hour, minute, second.
         /// </summary>
         private async Task SetTimeForRDO244(DateTime selectedDate)
@@ -159,6 +159,7 @@ namespace SOLDERIA.WindowsModels
             // Setting leaveit here also stops timer polling until the write finishes.
             leaveit = true;
 
+            int rep = 5;
             do
             {
                 ApplicationManager.Instance.Device.SetDataPoint(7, selectedDate.Year, 0);
@@ -166,8 +167,9 @@ namespace SOLDERIA.WindowsModels
                 ApplicationManager.Instance.Device.GetDataPoint(7, false);
                 await Task.Delay(100);
             }
-            while (year != selectedDate.Year);
+            while (year != selectedDate.Year && _timer != null && rep-- > 0);
 
+            rep = 5;
             do
             {
                 ApplicationManager.Instance.Device.SetDataPoint(8, selectedDate.Month, 0);
@@ -175,8 +177,9 @@ namespace SOLDERIA.WindowsModels
                 ApplicationManager.Instance.Device.GetDataPoint(8, false);
                 await Task.Delay(100);
             }
-            while (month != selectedDate.Month);
+            while (month != selectedDate.Month && _timer != null && rep-- > 0);
 
+            rep = 5;
             do
             {
                 ApplicationManager.Instance.Device.SetDataPoint(9, selectedDate.Day, 0);
@@ -184,8 +187,9 @@ namespace SOLDERIA.WindowsModels
                 ApplicationManager.Instance.Device.GetDataPoint(9, false);
                 await Task.Delay(100);
             }
-            while (day != selectedDate.Day);
+            while (day != selectedDate.Day && _timer != null && rep-- > 0);
 
+            rep = 5;
             do
             {
                 ApplicationManager.Instance.Device.SetDataPoint(15, selectedDate.Hour, 0);
@@ -193,8 +197,9 @@ namespace SOLDERIA.WindowsModels
                 ApplicationManager.Instance.Device.GetDataPoint(15, false);
                 await Task.Delay(100);
             }
-            while (hours != selectedDate.Hour);
+            while (hours != selectedDate.Hour && _timer != null && rep-- > 0);
 
+            rep = 5;
             do
             {
                 ApplicationManager.Instance.Device.SetDataPoint(16, selectedDate.Minute, 0);
@@ -202,7 +207,7 @@ namespace SOLDERIA.WindowsModels
                 ApplicationManager.Instance.Device.GetDataPoint(16, false);
                 await Task.Delay(100);
             }
-            while (minutes != selectedDate.Minute);
+            while (minutes != selectedDate.Minute && _timer != null && rep-- > 0);
 
             // Seconds move on while the write runs, so the seconds retry is limited to six
             // attempts (5 down to 0) and does not wait for an exact match.
@@ -215,12 +220,14 @@ namespace SOLDERIA.WindowsModels
                 await Task.Delay(100);
                 secrep--;
             }
-            while ((secs != (selectedDate.Second) && (secrep >= 0)));
+            while ((secs != (selectedDate.Second) && (secrep >= 0) && _timer != null));
 
-            // This throws if a part is out of range, for example month 0, and in that case leaveit
-            // stays true.
-            deviceDate = new DateTime(year, month, day, hours, minutes, secs);
-            OnPropertyChanged("DeviceDate");
+            // A part that was never read back leaves DeviceDate unchanged.
+            if (year != -1 && month != -1 && day != -1 && hours != -1 && minutes != -1 && secs != -1)
+            {
+                deviceDate = new DateTime(year, month, day, hours, minutes, secs);
+                OnPropertyChanged("DeviceDate");
+            }
 
             Timers.QueueTimeoutTimer.Interval = ApplicationManager.Instance.TimeoutInterval;
             leaveit = false;
