@@ -1237,9 +1237,10 @@ namespace SOLDERIA.Helpers
             {
                 devNode.ParamValue = conv.Convert(devNode, null, null, null);
 
-                // Converted values beginning with "327" are shown as "NA". The check is a text
-                // prefix, so "3271" or "327.5" are replaced as well.
-                if (devNode.ParamValue.ToString().StartsWith("327", StringComparison.Ordinal))
+                // Converted values whose number is 327 or 327.7 are shown as "NA", as the converter
+                // shows them.
+                string number = devNode.ParamValue.ToString().Split(' ')[0];
+                if (number == "327" || number == "327.7" || number == "327,7")
                 {
                     devNode.ParamValue = "NA";
                 }

@@ -377,6 +377,10 @@ namespace SOLDERIA.Controls.Editor
                     System.IO.File.WriteAllText(fname, s);
                     this.Focus();
                     System.Windows.MessageBox.Show(fname + " " + SOLDERIA.Resources.Resources.Saved);
+                    // After a successful write, the exported file is recorded as the saved
+                    // project.
+                    ApplicationManager.Instance.IsProjectSaved = true;
+                    ApplicationManager.Instance.SavedProjectName = fname;
                 }
             }
         }
