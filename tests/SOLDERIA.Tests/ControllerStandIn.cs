@@ -40,6 +40,7 @@ holiday 2 12 1A 0C 18 1B 01 06
         private readonly Process socat;
         private readonly Process controller;
         private readonly string statePath;
+        private readonly string controllerEnd;
 
         public string PortName { get; }
 
@@ -62,7 +63,7 @@ holiday 2 12 1A 0C 18 1B 01 06
             PortName = portName;
             string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "controller-" + Path.GetFileName(portName));
             Directory.CreateDirectory(dir);
-            string controllerEnd = Path.Combine(dir, "ctl");
+            controllerEnd = Path.Combine(dir, "ctl");
             string configPath = Path.Combine(dir, "config.txt");
             statePath = Path.Combine(dir, "state.txt");
             File.WriteAllText(configPath, config);
@@ -130,6 +131,17 @@ holiday 2 12 1A 0C 18 1B 01 06
                 {
                     Thread.Sleep(50);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Writes bytes onto the line as if the controller had sent them.
+        /// </summary>
+        public void Send(params byte[] data)
+        {
+            using (var line = new FileStream(controllerEnd, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1))
+            {
+                line.Write(data, 0, data.Length);
             }
         }
 

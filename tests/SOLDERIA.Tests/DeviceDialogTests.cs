@@ -2,6 +2,9 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
+using SOLDERIA.DevCommands;
+using SOLDERIA.Enums;
+using SOLDERIA.ViewModels;
 using SOLDERIA.WindowsModels;
 using Xunit;
 
@@ -47,6 +50,11 @@ namespace SOLDERIA.Tests
             {
                 model.OnClose();
             }
+
+            // An unset clock answers month zero: no date comes of it, and the value updates that
+            // its decoding holds back go on.
+            Record.Exception(() => ApplicationManager.Instance.Device.man_SendExtractedDataEvent(CommandTypeEnum.GET_TIME, "30 00 00 00 00 1A 00 00 00 00 00".Split(' ').ToList(), 0x30));
+            Assert.False(ProjectControlModel.isRdoBlocked);
         }
 
         [Fact]
@@ -82,6 +90,15 @@ namespace SOLDERIA.Tests
             await model.UploadNullZone(1);
             Assert.Contains("clockprog 1 21 FF FF FF FF FF FF", controller.State());
             Assert.Contains("clockprog 1 23 FF FF FF FF FF FF", controller.State());
+
+            // Reads that the device does not answer, its line being closed, are told as timeouts.
+            var clock = new ClockProgramGetter(ApplicationManager.Instance.Device);
+            var free = new FreeTimeClockGetter(ApplicationManager.Instance.Device);
+            ApplicationManager.Instance.Disconnect();
+            clock.Run(1, 33, 0);
+            free.Run(33, 0);
+            Assert.True(clock.Timeout);
+            Assert.True(free.Timeout);
         }
 
         [Fact]

@@ -1,9 +1,12 @@
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using SOLDERIA.DevCommands;
 using SOLDERIA.Devices;
 using SOLDERIA.Enums;
 using SOLDERIA.Models;
+using SOLDERIA.WindowsModels;
 using Xunit;
 
 namespace SOLDERIA.Tests
@@ -80,6 +83,11 @@ namespace SOLDERIA.Tests
             Assert.Contains(all, r => r.Id == 102 && r.Displayed);
             Assert.True(all.Count(r => r.Type == CommandTypeEnum.DATAPOINT_SET && r.Id == 999 && (bool)r.Data == false) >= 2);
             Assert.True(all.Count(r => r.Type == CommandTypeEnum.DOMAIN_STR && r.Id == 300 && (string)r.Data == controller.Text(0, 300)) >= 2);
+
+            // Read by id, as the circuit counts are read: the reply's value is the result.
+            var byId = new DPByIDGetter(device);
+            byId.Run(350);
+            Assert.Equal((float)controller.Value(0, 350), byId.LastResult);
         }
 
         [Fact]
@@ -119,6 +127,45 @@ namespace SOLDERIA.Tests
             ControllerStandIn.WaitFor(() => controller.State().Contains("dp 0 201 65"));
             device.SetDataPointInt(201, 16672);
             ControllerStandIn.WaitFor(() => controller.State().Contains("dp 0 201 16672"));
+        }
+
+        [Fact]
+        public void ModemLinesCutOffBeforeTheirEndLeaveTheLineToTheController()
+        {
+            DeviceBase device = Connect(controller);
+            ApplicationManager.Instance.OldModemInit = false;
+            // A plain line, a reply to AT+CREG? and an echo, each cut off before its CR.
+            foreach (string[] cut in new[] { new[] { "", "\rNO CARR" }, new[] { "AT+CREG?\r\n", "\r\n+CREG: 0," }, new[] { "AT+IPR=9600\r\n", "AT+IP" } })
+            {
+                IpModemGateway.LastRequestedCommand = cut[0];
+                controller.Send(System.Text.Encoding.ASCII.GetBytes(cut[1]));
+                Thread.Sleep(2000);
+                IpModemGateway.LastRequestedCommand = string.Empty;
+                var replies = Listen(device);
+                device.GetDataPoint(100);
+                Assert.True(SpinWait.SpinUntil(() => replies.Any(r => r.Type == CommandTypeEnum.DATAPOINT && r.Id == 100), 3000));
+            }
+        }
+
+        [Fact]
+        public async Task ProjectWindowCheckFindsTheDeviceOnlyWhileItAnswers()
+        {
+            var model = new ProjectWindowModel { SelectedDevice = DevicesEnum.ECR4x2, SelectedComPort = controller.PortName };
+            await model.IsDeviceAvailable(model.SelectedDevice);
+            Assert.Equal("", model.Error);
+
+            // No controller answers at another address.
+            int address = model.DeviceAdress;
+            model.DeviceAdress = address + 1;
+            try
+            {
+                await model.IsDeviceAvailable(model.SelectedDevice);
+                Assert.Equal(SOLDERIA.Resources.Resources.averror2, model.Error);
+            }
+            finally
+            {
+                model.DeviceAdress = address;
+            }
         }
 
         [Fact]

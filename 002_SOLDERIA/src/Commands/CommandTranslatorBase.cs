@@ -27,18 +27,24 @@ namespace SOLDERIA.Commands
                 return new DateTime(1, 1, 1, 0, 0, 0);
             }
 
-            // The flag is set only around parsing and is not reset if parsing or the DateTime
+            // The flag is set only around parsing and is reset even if parsing or the DateTime
             // constructor throws on an out-of-range field.
             ViewModels.ProjectControlModel.isRdoBlocked = true;
-            int year = 2000 + int.Parse(data[5], NumberStyles.AllowHexSpecifier);
-            int month = int.Parse(data[6], NumberStyles.AllowHexSpecifier);
-            int day = int.Parse(data[7], NumberStyles.AllowHexSpecifier);
-            int hour = int.Parse(data[8], NumberStyles.AllowHexSpecifier);
-            int minute = int.Parse(data[9], NumberStyles.AllowHexSpecifier);
-            int second = int.Parse(data[10], NumberStyles.AllowHexSpecifier);
-            DateTime dateTime = new DateTime (year, month, day, hour, minute, second);
-            ViewModels.ProjectControlModel.isRdoBlocked = false;
-            return  dateTime; 
+            try
+            {
+                int year = 2000 + int.Parse(data[5], NumberStyles.AllowHexSpecifier);
+                int month = int.Parse(data[6], NumberStyles.AllowHexSpecifier);
+                int day = int.Parse(data[7], NumberStyles.AllowHexSpecifier);
+                int hour = int.Parse(data[8], NumberStyles.AllowHexSpecifier);
+                int minute = int.Parse(data[9], NumberStyles.AllowHexSpecifier);
+                int second = int.Parse(data[10], NumberStyles.AllowHexSpecifier);
+                DateTime dateTime = new DateTime (year, month, day, hour, minute, second);
+                return  dateTime; 
+            }
+            finally
+            {
+                ViewModels.ProjectControlModel.isRdoBlocked = false;
+            }
         }
 
         /// <summary>
@@ -53,15 +59,21 @@ namespace SOLDERIA.Commands
             }
 
             ViewModels.ProjectControlModel.isRdoBlocked = true;
-            int year = 2000 + data[5];
-            int month = data[6];
-            int day = data[7];
-            int hour = data[8];
-            int minute = data[9];
-            int second = data[10];
-            DateTime dateTime = new DateTime(year, month, day, hour, minute, second);
-            ViewModels.ProjectControlModel.isRdoBlocked = false;
-            return dateTime;
+            try
+            {
+                int year = 2000 + data[5];
+                int month = data[6];
+                int day = data[7];
+                int hour = data[8];
+                int minute = data[9];
+                int second = data[10];
+                DateTime dateTime = new DateTime(year, month, day, hour, minute, second);
+                return dateTime;
+            }
+            finally
+            {
+                ViewModels.ProjectControlModel.isRdoBlocked = false;
+            }
         }
 
         /// <summary>
@@ -117,8 +129,8 @@ namespace SOLDERIA.Commands
                 return null;
             }
 
-            // The byte's decimal text is converted back, which equals its numeric value.
-            int day = Convert.ToInt32(data[2].ToString());
+            // The byte's hex text is read as decimal, as in the string overload.
+            int day = Convert.ToInt32(data[2].ToString("X2"));
             dateList.Add(day);
             for (int i = 3; i < 9; i++)
             {
@@ -166,7 +178,7 @@ namespace SOLDERIA.Commands
                 return null;
             }
             
-            timeList.Add((int)data[2]);
+            timeList.Add(Convert.ToInt32(data[2].ToString("X2")));
             timeList.Add((int)data[3]);
             timeList.Add(data[4] - 128);
             timeList.Add((int)data[5]);
@@ -412,9 +424,9 @@ namespace SOLDERIA.Commands
 
         public virtual string ReadDomainStr(byte[] data)
         {
-            // Unlike the string overload, this decodes the whole array, header included, with the
+            // Like the string overload, this decodes from index 3, after the header, with the
             // system ANSI code page.
-            string result = System.Text.Encoding.Default.GetString(data);
+            string result = System.Text.Encoding.Default.GetString(data, 3, data.Length - 3);
             return CommunicationHelper.RemoveSpecialCharacters(result);
         }
 

@@ -466,7 +466,7 @@ namespace SOLDERIA.Communication
         }
 
         /// <summary>
-        /// Reads up to and including CR. It never times out, so it only ends when a CR arrives.
+        /// Reads up to and including CR, or up to a read error such as a timeout or a closed port.
         /// </summary>
         private static List<byte> GetOneEchoLine()
         {
@@ -480,14 +480,14 @@ namespace SOLDERIA.Communication
                 {
                     bytes.Add(Convert.ToByte(bytePreview));
                 }
-            } while (bytePreview != '\r');
+            } while (bytePreview != '\r' && bytePreview != ReadError);
 
             return bytes;
         }
 
         /// <summary>
-        /// Reads up to CR and then one more byte, normally the LF. Returns null if an EOT (4) shows
-        /// up, which ends the reply.
+        /// Reads up to CR and then one more byte, normally the LF, or up to a read error. Returns
+        /// null if an EOT (4) shows up, which ends the reply.
         /// </summary>
         private static List<byte> GetOneLine()
         {
@@ -506,7 +506,7 @@ namespace SOLDERIA.Communication
                 {
                     return null;
                 }
-            } while (bytePreview != '\r');
+            } while (bytePreview != '\r' && bytePreview != ReadError);
 
             if (bytePreview != ReadError)
             {
@@ -521,8 +521,8 @@ namespace SOLDERIA.Communication
         }
 
         /// <summary>
-        /// Joins lines until OK or ERROR appears. If EOT comes first, it returns what it has
-        /// gathered, or null when nothing has come after the first byte.
+        /// Joins lines until OK or ERROR appears. If EOT or a read error comes first, it returns
+        /// what it has gathered, or null when nothing has come after the first byte.
         /// </summary>
         private static byte[] GetSlowModemMultiLine(int bytePreview)
         {
@@ -532,7 +532,7 @@ namespace SOLDERIA.Communication
             do
             {
                 var next = GetOneLine();
-                if (next != null)
+                if (next != null && next.Count > 0)
                 {
                     bytes.AddRange(next);
                 }
@@ -553,6 +553,10 @@ namespace SOLDERIA.Communication
             do
             {
                 var next = GetOneEchoLine();
+                if (next.Count == 0)
+                {
+                    return bytes.Count > 1 ? bytes.ToArray() : null;
+                }
                 bytes.AddRange(next);
             } while (PacketIncomplete(bytes));
 

@@ -446,7 +446,7 @@ namespace SOLDERIA.Communication
                 int byte4 = int.Parse(frame[4], NumberStyles.AllowHexSpecifier);
                 var checkSum = (byte1 ^ byte2 ^ byte3 ^ byte4).ToString("X");
 
-                if (frame.Count < 6)
+                if (frame.Count < 8)
                 {
                     return null;
                 }

@@ -32,10 +32,11 @@ namespace SOLDERIA.DevCommands
 
             mres1.Reset();
             Controller.GetTimeData(zone, zoneElement);
-            // On timeout the call returns normally and only the repetition counter grows, so
-            // callers cannot tell success from timeout.
+            // On timeout the call returns normally, with Timeout set and the repetition counter
+            // grown.
             if (!mres1.Wait(ApplicationManager.ResponseTimeout))
             {
+                Timeout = true;
                 if (MainWindowViewModel.Instance != null)
                     MainWindowViewModel.Instance.Repetitions++;
             }

@@ -43,6 +43,7 @@ namespace SOLDERIA.DevCommands {
         {
             if (dataPointId == requestedOID)
             {
+                LastResult = data;
                 mres1.Set();
             }
         }

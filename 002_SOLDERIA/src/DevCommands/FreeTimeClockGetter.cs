@@ -27,6 +27,7 @@ namespace SOLDERIA.DevCommands
             Controller.GetFreeTimeData(zoneElement);
             if (!mres1.Wait(ApplicationManager.ResponseTimeout))
             {
+                Timeout = true;
                 if (MainWindowViewModel.Instance != null)
                     MainWindowViewModel.Instance.Repetitions++;
             }
@@ -40,8 +41,8 @@ namespace SOLDERIA.DevCommands
                 // The reply carries the element index minus 12.
                 if (d[0] == ZoneElement - 12)
                 {
-                    mres1.Set();
                     LastResult = data;
+                    mres1.Set();
                 }
             }
         }

@@ -22,7 +22,8 @@ namespace SOLDERIA.DevCommands
         void Controller_PrepairedDataEvent(CommandTypeEnum cType, int dataPointId, object data, bool isDisplayed, int applicationId, bool isACKorNACK = false)
         {
             // Any reply stops in an attached debugger.
-            System.Diagnostics.Debugger.Break();
+            if (System.Diagnostics.Debugger.IsAttached)
+                System.Diagnostics.Debugger.Break();
             mres1.Set();
         }
         ~TimeDataSetter()

@@ -1014,6 +1014,9 @@ namespace SOLDERIA.Devices
 			ApplicationManager.Instance.Disconnect();
 
 			man.ClearQueue(false);
+
+			ModemTimeoutdispatcherTimer?.Stop();
+			ModemTimeoutdispatcherTimer = null;
 		}
 
 		internal void RunNoIpTimeoutDispatcher()

@@ -60,8 +60,8 @@ namespace SOLDERIA.ViewModels
 
         /// <summary>
         /// Opens the port at 9600 8N1 and sends the RCM3 request first. The RCM4 request follows
-        /// only when nothing was found or the match was RCM311. A port that cannot be opened gives
-        /// null, and a port with no answer gives an empty list.
+        /// only when nothing was found or the match was RCM311. A port that cannot be opened or
+        /// fails while probing gives null, and a port with no answer gives an empty list.
         /// </summary>
         private List<ComDevice> FindDevices(string comName)
         {
@@ -126,6 +126,10 @@ namespace SOLDERIA.ViewModels
                 }
 
                 return tmpList;
+            }
+            catch
+            {
+                return null;
             }
             finally
             {

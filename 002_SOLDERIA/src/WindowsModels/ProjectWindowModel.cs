@@ -427,6 +427,7 @@ namespace SOLDERIA.WindowsModels
                     ApplicationManager.Instance.Device.PrepairedDataEvent += Device_PrepairedDataEvent;
 
 
+                    IsSelectedDeviceConnected = false;
                     DeviceTypeGetter cc = new DeviceTypeGetter(ApplicationManager.Instance.Device);
                     DevicesEnum res = cc.Run();
                     
@@ -636,9 +637,10 @@ namespace SOLDERIA.WindowsModels
             ApplicationManager.Instance.StopLoading();
             isReady = true;
             OnPropertyChanged("IsReady");
-            // This dereferences Device with no null check, unlike the guarded calls inside the
-            // loop.
-            ApplicationManager.Instance.Device.PrepairedDataEvent -= dev_PrepairedDataEvent;
+            if (ApplicationManager.Instance.Device != null)
+            {
+                ApplicationManager.Instance.Device.PrepairedDataEvent -= dev_PrepairedDataEvent;
+            }
             ApplicationManager.Instance.Disconnect();
             ApplicationManager.Instance.SetDefaultAppStatement();
 
