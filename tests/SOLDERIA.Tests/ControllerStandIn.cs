@@ -42,6 +42,7 @@ refuse 0 16
         private readonly Process socat;
         private readonly Process controller;
         private readonly string statePath;
+        private readonly string controllerEnd;
 
         public string PortName { get; }
 
@@ -64,7 +65,7 @@ refuse 0 16
             PortName = portName;
             string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "controller-" + Path.GetFileName(portName));
             Directory.CreateDirectory(dir);
-            string controllerEnd = Path.Combine(dir, "ctl");
+            controllerEnd = Path.Combine(dir, "ctl");
             string configPath = Path.Combine(dir, "config.txt");
             statePath = Path.Combine(dir, "state.txt");
             File.WriteAllText(configPath, config);
@@ -132,6 +133,17 @@ refuse 0 16
                 {
                     Thread.Sleep(50);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Writes bytes onto the line as if the controller had sent them.
+        /// </summary>
+        public void Send(params byte[] data)
+        {
+            using (var line = new FileStream(controllerEnd, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1))
+            {
+                line.Write(data, 0, data.Length);
             }
         }
 
