@@ -71,8 +71,8 @@ namespace SOLDERIA
             fullmsg += msg;
 
             // Strips the modem's echo of the command so the echo itself cannot match a reply
-            // token.
-            if (fullmsg.Contains(LastRequestedCommand))
+            // token. Before any command, or after a blank one, there is no echo to strip.
+            if (!String.IsNullOrEmpty(LastRequestedCommand) && fullmsg.Contains(LastRequestedCommand))
             {
                 fullmsg = fullmsg.Replace(LastRequestedCommand, String.Empty);
                 if (String.IsNullOrWhiteSpace(msg))
@@ -160,7 +160,9 @@ namespace SOLDERIA
             }
             else if (singleMessage.Contains("OK"))
             {
-                laststate = IpModemState.OK;
+                // The OK that ends a registration reply keeps the Correct of its +CREG line.
+                if (laststate != IpModemState.Correct)
+                    laststate = IpModemState.OK;
                 Commit();
                 return true;
             }

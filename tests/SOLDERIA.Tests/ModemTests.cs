@@ -153,6 +153,13 @@ namespace SOLDERIA.Tests
             // Back in command mode: the modem answers AT again.
             gateway = Open(modem.PortName, true);
             Assert.Equal(IpModemState.OK, (await gateway.SendCommand("AT\r\n")).state);
+
+            // Modem text that comes while the command text is still its empty start value is read too.
+            IpModemGateway.LastRequestedCommand = String.Empty;
+            var said = new ManualResetEventSlim(false);
+            gateway.GatewayMessage += m => said.Set();
+            ApplicationManager.Instance.Device.ConnectModem2("AT\r\n");
+            Assert.True(said.Wait(3000));
         }
 
         [Fact]
@@ -170,8 +177,8 @@ namespace SOLDERIA.Tests
                 Assert.Equal(IpModemState.OK, (await gateway.SendCommand(command + "\r\n", 2000)).state);
             }
 
-            // The window takes Correct or the OK that follows it.
-            Assert.Contains((await gateway.SendCommand("AT+CREG?\r\n", 2000)).state, new[] { IpModemState.Correct, IpModemState.OK });
+            // The registration line settles the query, though its OK follows in the same reply.
+            Assert.Equal(IpModemState.Correct, (await gateway.SendCommand("AT+CREG?\r\n", 2000)).state);
             foreach (string command in new[] { "AT^SICS=0,\"conType\",\"GPRS0\"", "AT^SICS=0,\"apn\",\"internet\"" })
             {
                 Assert.Equal(IpModemState.OK, (await gateway.SendCommand(command + "\r\n", 2000)).state);

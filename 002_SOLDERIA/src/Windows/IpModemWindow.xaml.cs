@@ -199,7 +199,10 @@ namespace SOLDERIA.Windows
 
 
                     if ((lastSISSValueState == SISSValue.Unchecked) || (lastSISSValueState == SISSValue.Error))
+                    {
                         FailNew("Modem initialization failed ", gateway.GetLastResponse());
+                        return;
+                    }
 
 
 
@@ -222,7 +225,10 @@ namespace SOLDERIA.Windows
                         }
 
                         if (resp.state != IpModemState.OK)
+                        {
                             FailNew(SOLDERIA.Resources.Resources.ModemIncorrectPort + " ", gateway.GetLastResponse(), true);
+                            return;
+                        }
 
 
                     }
@@ -238,13 +244,19 @@ namespace SOLDERIA.Windows
                         resp = gateway.GetLastResponse();
 
                     if (resp.state != IpModemState.OK)
+                    {
                         FailNew("Modem initialization failed ", gateway.GetLastResponse());
+                        return;
+                    }
 
 
 
                 }
                 else
+                {
                     FailNew("Modem initialization failed ", gateway.GetLastResponse());
+                    return;
+                }
 
 
                 if (CancelHitted)
@@ -282,7 +294,8 @@ namespace SOLDERIA.Windows
         void Man_DeviceDisconnected()
         {
             FailNew("Port closed immediately ", gateway.GetLastResponse());
-            this.Close();
+            // Raised on the thread that closed the port, so the window is closed on its own thread.
+            Dispatcher.Invoke(() => { if (!IsClosed) this.Close(); });
         }
 
 
@@ -563,6 +576,7 @@ namespace SOLDERIA.Windows
                 badResponse.state = IpModemState.InternalError;
                 badResponse.echo = string.Empty;
                 badResponse.raw = "Another disconnect in progress";
+                return badResponse;
             }
             whileDisconnected = true;
             IpModemGateway.DuringDisconnectionIPModem = true;
@@ -646,7 +660,10 @@ namespace SOLDERIA.Windows
 
                 }
                 if (response.state != IpModemState.OK)
+                {
                     FailNew("Unable to c onnect", response);
+                    return response;
+                }
 
             }
 
@@ -661,6 +678,7 @@ namespace SOLDERIA.Windows
         /// </summary>
         void FailNew(string message, ExtModemResponse response, bool UseStringForFunction = false)
         {
+            ApplicationManager.Instance.StopLoading();
             if (ApplicationManager.Instance.Device != null)
                 ApplicationManager.Instance.Device.CloseDevice();
 
@@ -709,7 +727,7 @@ namespace SOLDERIA.Windows
                     response.echo = "AT+IPR=9600";
                     response.state = IpModemState.InternalError;
                     FailNew("Unable to switch baudrate", response);
-                    // FailNew already calls DropConn, so this second call shows the message again.
+                    // FailNew already calls DropConn, so this second call shows no second message.
                     DropConn(false);
                     return response;
                 }
@@ -765,7 +783,8 @@ namespace SOLDERIA.Windows
                 message = SOLDERIA.Resources.Resources.ConnectionFailed;
             if (!string.IsNullOrWhiteSpace(FailRaw))
                 message += "\n"+FailRaw;
-            if (result == false)
+            // A failure is shown once: a dialog that has already closed shows no further message.
+            if (result == false && !IsClosed)
                 MessageBox.Show(message);
             // DropConn is called from both the UI thread and background threads; closing the
             // window must happen on the dispatcher thread.
@@ -865,8 +884,9 @@ namespace SOLDERIA.Windows
         {
             this.InvalidateVisual();
             // ConnectNew runs on a thread-pool thread so the serial handshake never blocks the UI;
-            // every control update inside it goes through Dispatcher.Invoke for that reason.
-            Task.Run(()=> { ConnectNew(); }) ;
+            // every control update inside it goes through Dispatcher.Invoke for that reason. A
+            // failure it throws fails the dialog.
+            Task.Run(()=> ConnectNew()).ContinueWith(t => FailNew("Modem initialization failed ", new ExtModemResponse() { raw = t.Exception.InnerException.Message }), TaskContinuationOptions.OnlyOnFaulted);
         }
     }
 }

@@ -150,6 +150,7 @@ namespace SOLDERIA.Windows
 
         void CloseWithFail()
         {
+            ApplicationManager.Instance.StopLoading();
             Dispatcher.Invoke(new Action(() =>
             {
                 this.Focus();
