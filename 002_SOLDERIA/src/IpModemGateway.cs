@@ -350,6 +350,9 @@ namespace SOLDERIA
 
             if (signal == null)
                 signal = new ManualResetEventSlim(false);
+            // A reply that matched twice, such as +CREG and the OK that ends it, may have set the
+            // signal again after the previous command reset it.
+            signal.Reset();
             ApplicationManager.Instance.Device.ConnectModem2(command);
             // Timeout is in milliseconds. Reset follows so the next command starts with an unset
             // signal.
