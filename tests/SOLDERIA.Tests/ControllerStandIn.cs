@@ -74,7 +74,8 @@ refuse 0 16
             File.Delete(portName);
 
             socat = Start("socat", "pty,raw,echo=0,link=" + portName + " pty,raw,echo=0,link=" + controllerEnd);
-            WaitFor(() => File.Exists(portName) && File.Exists(controllerEnd));
+            // A loaded machine may take a while to start socat and mono.
+            WaitFor(() => File.Exists(portName) && File.Exists(controllerEnd), 30000);
 
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Controller.exe");
             string args = "--port " + controllerEnd + " --config " + configPath + " --state " + statePath + " --front " + front
@@ -83,7 +84,7 @@ refuse 0 16
             bool open = false;
             Action<string> onLine = line => open |= line != null && line.StartsWith("serial " + controllerEnd + " open");
             controller = Type.GetType("Mono.Runtime") != null ? Start("mono", exe + " " + args, onLine) : Start(exe, args, onLine);
-            WaitFor(() => open && File.Exists(statePath));
+            WaitFor(() => open && File.Exists(statePath), 30000);
         }
 
         private static Process Start(string file, string args, Action<string> onLine = null)
