@@ -153,6 +153,9 @@ namespace SOLDERIA.Tests
             var model = new ProjectWindowModel { SelectedDevice = DevicesEnum.ECR4x2, SelectedComPort = controller.PortName };
             await model.IsDeviceAvailable(model.SelectedDevice);
             Assert.Equal("", model.Error);
+            // A repeated type query of that check may still be answered; the answer is read here
+            // and not by the next check.
+            await Task.Delay(ApplicationManager.ResponseTimeout);
 
             // No controller answers at another address.
             int address = model.DeviceAdress;
