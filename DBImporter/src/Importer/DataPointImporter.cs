@@ -34,12 +34,12 @@ namespace DBImporter.Importer
                 var text = getStringFromFile(path);
                 // Each record ends with ";" and its fields sit on separate lines, so a record is
                 // split again on CRLF.
-                var models = Regex.Split(text, ";");
+                var records = Regex.Split(text, ";");
                 
 
-                foreach (var model in models)
+                foreach (var record in records)
                 {
-                    var m = Regex.Split(model.TrimStart(),"\r\n");
+                    var fields = Regex.Split(record.TrimStart(),"\r\n");
                     // Any record that is short, has a non-numeric field or is the empty tail after
                     // the last ";" throws here and is skipped silently; err stays empty.
                     try
@@ -48,21 +48,21 @@ namespace DBImporter.Importer
 
                         // Index 0 is the IID field, once the line break left after the
                         // previous ";" is trimmed, and is not read.
-                        data.NameRef = m[1];
-                        data.Name = m[2];
-                        data.Value = m[3];
-                        data.DefaultValue = m[4];
-                        data.MinValue = m[5];
-                        data.MaxValue = m[6];
-                        data.DisplayFormat = Convert.ToInt32(m[11]);
-                        data.ValueLocation = Convert.ToInt32(m[16]);
-                        data.DataType = Convert.ToInt32(m[11]);
-                        data.Unit = Convert.ToInt32(m[12]);
+                        data.NameRef = fields[1];
+                        data.Name = fields[2];
+                        data.Value = fields[3];
+                        data.DefaultValue = fields[4];
+                        data.MinValue = fields[5];
+                        data.MaxValue = fields[6];
+                        data.DisplayFormat = Convert.ToInt32(fields[11]);
+                        data.ValueLocation = Convert.ToInt32(fields[16]);
+                        data.DataType = Convert.ToInt32(fields[11]);
+                        data.Unit = Convert.ToInt32(fields[12]);
                         // Index 22 must exist even when empty, otherwise the whole record is
                         // dropped.
-                        if (!string.IsNullOrEmpty(m[22]))
+                        if (!string.IsNullOrEmpty(fields[22]))
                         {
-                           data.CollectionRefName = m[22];
+                           data.CollectionRefName = fields[22];
                         }
                         dataPoints.Add(data);
 
@@ -88,21 +88,21 @@ namespace DBImporter.Importer
             Dictionary<string, string> translations = new Dictionary<string, string>();
 
             var text = getStringFromFile(filename);
-            var models = Regex.Split(text, "\r\n");
+            var lines = Regex.Split(text, "\r\n");
 
-            for(int i = 1; i < models.Length; i++)
+            for(int i = 1; i < lines.Length; i++)
             {
-                if(!string.IsNullOrEmpty(models[i]))
+                if(!string.IsNullOrEmpty(lines[i]))
                 {
-                    var m = models[i].TrimStart().TrimEnd();
+                    var line = lines[i].TrimStart().TrimEnd();
                     // A line with no space makes IndexOf return -1 and Substring throws, which is
                     // not caught.
-                    var namerRef = m.Substring(0, m.IndexOf(" "));
-                    m = m.Remove(0, m.IndexOf(" "));
-                    m = m.TrimStart();
+                    var nameRef = line.Substring(0, line.IndexOf(" "));
+                    line = line.Remove(0, line.IndexOf(" "));
+                    line = line.TrimStart();
                     // A display name repeated with a different reference name keeps the first.
-                    if(!translations.ContainsKey(m))    
-                        translations.Add(m, namerRef);
+                    if(!translations.ContainsKey(line))    
+                        translations.Add(line, nameRef);
                 }
             }
 

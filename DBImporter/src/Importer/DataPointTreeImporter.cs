@@ -90,24 +90,24 @@ Inhalt
                                     {
                                         if (parent.ParentAdress != null)
                                         {
-                                            // Looks up the same address as parent, so dPoint is
+                                            // Looks up the same address as parent, so helper is
                                             // the direct parent again.
-                                            var dPoint = nodes.Where(l => l.Adress == n.ParentAdress).FirstOrDefault();
-                                            if (dPoint.Name.Contains("Ab Wert") ||
-                                                dPoint.Name.Contains("Anzahl Heizungszonen") ||
-                                                dPoint.Name.Contains("Anzahl WW-Kreise") ||
-                                                dPoint.Name.Contains("Anzahl Kessel"))
+                                            var helper = nodes.Where(l => l.Adress == n.ParentAdress).FirstOrDefault();
+                                            if (helper.Name.Contains("Ab Wert") ||
+                                                helper.Name.Contains("Anzahl Heizungszonen") ||
+                                                helper.Name.Contains("Anzahl WW-Kreise") ||
+                                                helper.Name.Contains("Anzahl Kessel"))
                                             {
-                                                var grandParent = nodes.Where(l => l.Adress == dPoint.ParentAdress).FirstOrDefault();
+                                                var grandParent = nodes.Where(l => l.Adress == helper.ParentAdress).FirstOrDefault();
                                                 if (grandParent != null)
                                                 {
                                                     n.ParentAdress = grandParent.Adress;
                                                 }
 
                                             }
-                                            else if (dPoint != null)
+                                            else if (helper != null)
                                             {
-                                                n.ParentAdress = dPoint.Adress;
+                                                n.ParentAdress = helper.Adress;
                                             }
                                             
                                         }
@@ -156,22 +156,22 @@ Datenpunkt
                                         {
                                             if (parent.ParentAdress != null)
                                             {
-                                                var dPoint1 = nodes.Where(l => l.Adress == n.ParentAdress).FirstOrDefault();
-                                                if (dPoint1.Name.Contains("Ab Wert") ||
-                                                            dPoint1.Name.Contains("Anzahl Heizungszonen") ||
-                                                            dPoint1.Name.Contains("Anzahl WW-Kreise") ||
-                                                            dPoint1.Name.Contains("Anzahl Kessel"))
+                                                var helper = nodes.Where(l => l.Adress == n.ParentAdress).FirstOrDefault();
+                                                if (helper.Name.Contains("Ab Wert") ||
+                                                            helper.Name.Contains("Anzahl Heizungszonen") ||
+                                                            helper.Name.Contains("Anzahl WW-Kreise") ||
+                                                            helper.Name.Contains("Anzahl Kessel"))
                                                 {
-                                                    var grandParent = nodes.Where(l => l.Adress == dPoint1.ParentAdress).FirstOrDefault();
+                                                    var grandParent = nodes.Where(l => l.Adress == helper.ParentAdress).FirstOrDefault();
                                                     if (grandParent != null)
                                                     {
                                                         n.ParentAdress = grandParent.Adress;
                                                     }
 
                                                 }
-                                                else if (dPoint1 != null)
+                                                else if (helper != null)
                                                 {
-                                                    n.ParentAdress = dPoint1.Adress;
+                                                    n.ParentAdress = helper.Adress;
                                                 }
                                             }
                                               
@@ -192,16 +192,16 @@ Datenpunkt
 
             // Keeps only rows whose own name marks no count helper; helper rows are left out of
             // the result.
-            var removeList = new List<TreeNodeModel>();
+            var keptNodes = new List<TreeNodeModel>();
             for(int i = 0; i < nodes.Count; i++)
             {
                 // A row with a null Name throws here and, being outside the try, ends the whole
                 // import.
                 if(!(nodes[i].Name.Contains("Ab Wert") || nodes[i].Name.Contains("Anzahl Heizungszonen") || nodes[i].Name.Contains("Anzahl WW-Kreise") || nodes[i].Name.Contains("Anzahl Kessel")))
-                    removeList.Add(nodes[i]);
+                    keptNodes.Add(nodes[i]);
             }
 
-            return removeList;
+            return keptNodes;
         }
     }
 }
