@@ -41,21 +41,21 @@ namespace SOLDERIA.DevCommands
             // Three attempts normally, but a modem link gets only one, because each attempt waits
             // a full response timeout.
             int repeat = 3;
-            bool aswer = false;
+            bool answer = false;
 
             if (ApplicationManager.Instance.IsModemConnected)
                 repeat = 1;
 
-            if (!aswer)
+            if (!answer)
             {
                 do
                 {
                     mres1.Reset();
                     sw.Restart();
                     CmdMGR.ExecuteNodeCommand(node, false);
-                    aswer = mres1.Wait(ApplicationManager.ResponseTimeout);
+                    answer = mres1.Wait(ApplicationManager.ResponseTimeout);
                     long t = sw.ElapsedMilliseconds;
-                    if (aswer)
+                    if (answer)
                     {
                         if (MainWindowViewModel.Instance != null)
                             MainWindowViewModel.Instance.MaxResponseTime = t;
@@ -69,11 +69,11 @@ namespace SOLDERIA.DevCommands
                         }
                     }
                     repeat--;
-                } while (!aswer && repeat > 0);
+                } while (!answer && repeat > 0);
             }
 
             // Reached only when every attempt timed out, so this is always false.
-            return aswer;
+            return answer;
         }
         protected override void ResetState()
         {

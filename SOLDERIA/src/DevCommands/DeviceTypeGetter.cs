@@ -43,7 +43,7 @@ namespace SOLDERIA.DevCommands
             Controller.PrepairedDataEvent += Controller_PrepairedDataEvent;
 
             int repeat = 3;
-            bool aswer = false;
+            bool answer = false;
 
             do
             {
@@ -51,13 +51,13 @@ namespace SOLDERIA.DevCommands
 
                 // Sends immediately instead of waiting for the queue timer.
                 CommunicationManager.SendNext(false);
-                aswer = mres1.Wait(ApplicationManager.ResponseTimeout);
+                answer = mres1.Wait(ApplicationManager.ResponseTimeout);
                 repeat--;
 
-                if (!aswer && MainWindowViewModel.Instance != null)
+                if (!answer && MainWindowViewModel.Instance != null)
                     MainWindowViewModel.Instance.Repetitions++;
 
-            } while (!aswer && repeat > 0);
+            } while (!answer && repeat > 0);
 
             ResetState();
             return LastResult;
