@@ -608,7 +608,7 @@ namespace SOLDERIA.Communication
 
         #region Terminal Methods
 
-        public void SendMessage(CommandTypeEnum command, DevicesEnum device, List<byte> bytes, bool hightPriority = false)
+        public void SendMessage(CommandTypeEnum command, DevicesEnum device, List<byte> bytes, bool highPriority = false)
         {
             if (ApplicationManager.Instance.IsOfflineMode)
             {
@@ -624,7 +624,7 @@ namespace SOLDERIA.Communication
             }
 
             // Commands whose enum name contains SET always go to the priority queue.
-            if (hightPriority || command.ToString().Contains("SET"))
+            if (highPriority || command.ToString().Contains("SET"))
             {
                 PrioritySendByteMessageQueue.Enqueue(() => DoSendMessage(command, device, bytes));
             }
