@@ -49,7 +49,7 @@ namespace SOLDERIA.Devices
 		public bool binarymode = true;
 		string outputmsg;
 
-		public delegate void PrepairedDataDelegate(CommandTypeEnum cType, int dataPointId, object data, bool isDisplayed = true, int applicationId = 0, bool isACKonNACK = false);
+		public delegate void PrepairedDataDelegate(CommandTypeEnum cType, int dataPointId, object data, bool isDisplayed = true, int applicationId = 0, bool isACKorNACK = false);
 		public virtual event PrepairedDataDelegate PrepairedDataEvent;
 		public delegate void SendMore();
 
@@ -481,7 +481,7 @@ namespace SOLDERIA.Devices
 					var dataPointId = translator.GetDataPointId(data);
 
 					// hexOk is true only when the first field is "F0"; it is passed on as
-					// isACKonNACK so listeners can tell this form of answer apart.
+					// isACKorNACK so listeners can tell this form of answer apart.
 					var hexOk = data != null && data.Count > 0 && data[0] == "F0";
 
 					var displayed = translator.IsDataPointDisplayed(data);
@@ -525,9 +525,9 @@ namespace SOLDERIA.Devices
 				case CommandTypeEnum.DATAPOINT_SET:
 					dt = translator.GetACKorNACK(data);
 					var setId = translator.GetDataPointId(data);
-					// Set answers always go out with isACKonNACK set, so listeners treat the
+					// Set answers always go out with isACKorNACK set, so listeners treat the
 					// decoded ACK or NACK as the result of a write.
-					PrepairedDataEvent?.Invoke(CommandTypeEnum.DATAPOINT_SET, setId, dt, applicationId: applicationId, isACKonNACK: true);
+					PrepairedDataEvent?.Invoke(CommandTypeEnum.DATAPOINT_SET, setId, dt, applicationId: applicationId, isACKorNACK: true);
 					break;
 			}
 		}
@@ -741,18 +741,18 @@ namespace SOLDERIA.Devices
 		}
 
 
-		public virtual void GetDataPoint(int DataPointId, bool hightPriority = false)
+		public virtual void GetDataPoint(int DataPointId, bool highPriority = false)
 		{
 			if (ApplicationManager.Instance.IsOfflineMode)
 				return;
 
 			if (ApplicationManager.Instance.IsExtSupport == true)
 			{
-				man.SendMessage(CommandTypeEnum.DATAPOINT, DevicesEnum.NONE, commands.GetDataPoint(DataPointId, 0), hightPriority);
+				man.SendMessage(CommandTypeEnum.DATAPOINT, DevicesEnum.NONE, commands.GetDataPoint(DataPointId, 0), highPriority);
 			}
 			else
 			{
-				man.SendMessage(CommandTypeEnum.DATAPOINT, DevicesEnum.NONE, commands.GetSimpleDataPoint(DataPointId, 0), hightPriority);
+				man.SendMessage(CommandTypeEnum.DATAPOINT, DevicesEnum.NONE, commands.GetSimpleDataPoint(DataPointId, 0), highPriority);
 			}
 		}
 
@@ -771,18 +771,18 @@ namespace SOLDERIA.Devices
 
 			man.SendMessage(CommandTypeEnum.DATAPOINT, DevicesEnum.NONE, commands.GetSimpleDataPoint(dataPointId, appId), false);
 		}
-		public virtual void GetDataPointWithAppId(int dataPointId, int appId, bool hightPriority = false)
+		public virtual void GetDataPointWithAppId(int dataPointId, int appId, bool highPriority = false)
 		{
 			if (ApplicationManager.Instance.IsOfflineMode)
 				return;
 
 			if (ApplicationManager.Instance.IsExtSupport == true)
 			{
-				man.SendMessage(CommandTypeEnum.DATAPOINT, DevicesEnum.NONE, commands.GetDataPoint(dataPointId, appId), hightPriority);
+				man.SendMessage(CommandTypeEnum.DATAPOINT, DevicesEnum.NONE, commands.GetDataPoint(dataPointId, appId), highPriority);
 			}
 			else
 			{
-				man.SendMessage(CommandTypeEnum.DATAPOINT, DevicesEnum.NONE, commands.GetSimpleDataPoint(dataPointId, appId), hightPriority);
+				man.SendMessage(CommandTypeEnum.DATAPOINT, DevicesEnum.NONE, commands.GetSimpleDataPoint(dataPointId, appId), highPriority);
 			}
 		}
 
