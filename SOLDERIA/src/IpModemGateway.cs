@@ -81,7 +81,7 @@ namespace SOLDERIA
 
             LastOutput = fullmsg;
 
-            string temp = String.Empty;
+            string unparsed = String.Empty;
             // A ^SISS reply settles the command at once without line parsing, so any other token
             // in the same buffer is ignored.
             if (fullmsg.Contains("^SISS"))
@@ -93,15 +93,15 @@ namespace SOLDERIA
             foreach (string s in fullmsg.Replace("\r", String.Empty).Split('\n').Where(x => !String.IsNullOrWhiteSpace(x)))
             {
                 //Spoof our bytes with previous
-                if (String.IsNullOrWhiteSpace(temp + s.Trim()))
+                if (String.IsNullOrWhiteSpace(unparsed + s.Trim()))
                     continue;
                 //Partially get response or return unparsed
-                if (ParseReply(temp + s.Trim()))
-                    temp = String.Empty;
-                else temp += s;
+                if (ParseReply(unparsed + s.Trim()))
+                    unparsed = String.Empty;
+                else unparsed += s;
             }
             //Return unparsed data to fullmsg for further processing
-            fullmsg = temp + "\r\n";
+            fullmsg = unparsed + "\r\n";
         }
 
         /// <summary>
@@ -113,14 +113,14 @@ namespace SOLDERIA
         {
             // Spaces are removed only for the ^SIS/^SISW/^SISR checks, so "^SIS: 0, 0," matches as
             // well; the +CREG and text checks use the string unchanged.
-            string curmsg = singleMessage.Replace(" ", String.Empty);
+            string compactMsg = singleMessage.Replace(" ", String.Empty);
             if (singleMessage.Contains("+CREG: 0,1") || singleMessage.Contains("+CREG: 0,5"))
             {
                 laststate = IpModemState.Correct;
                 Commit();
                 return true;
             }
-            else if (curmsg.Contains("^SIS:0,0,"))
+            else if (compactMsg.Contains("^SIS:0,0,"))
             {
                 laststate = IpModemState.Busy;
                 // The same busy reply asks for a disconnect if a modem session is open and for a
@@ -180,7 +180,7 @@ namespace SOLDERIA
                 laststate = IpModemState.Err;
                 Commit();
                 return true;
-            } else if (curmsg.Contains("^SISR:0,2"))
+            } else if (compactMsg.Contains("^SISR:0,2"))
             { 
                 if (MustBeReconnected != null)
                     MustBeReconnected(this, null);
@@ -385,7 +385,7 @@ namespace SOLDERIA
         /// Once this is called every SendCommandRaw returns CanceledByUser until ClearMsg resets
         /// the flag.
         /// </summary>
-        internal void Thanks()
+        internal void MarkUnstable()
         {
             unstable = true;
         }

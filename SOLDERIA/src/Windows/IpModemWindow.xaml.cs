@@ -606,7 +606,7 @@ namespace SOLDERIA.Windows
 
             // Both the close and the reset to "none" are always sent, whatever their results; the
             // return value reflects only the reset.
-            gateway.Thanks();
+            gateway.MarkUnstable();
             ClearModemState();
 
             started = false;
