@@ -23,22 +23,22 @@ namespace SOLDERIA
         }
 
 
-        private static void StopOneSTimer(System.Timers.Timer timerToStop, ref bool flag)
+        private static void StopOneSTimer(System.Timers.Timer timerToStop, ref bool toEnable)
         {
             if(timerToStop != null && timerToStop.Enabled)
             {
                 // The flag is set only if the timer was enabled, so RestoreTimers restarts only
                 // timers that this call stopped.
-                flag = true;
+                toEnable = true;
                 timerToStop.Enabled = false;
             }
         }
 
-        private static void StopOneDTimer(DispatcherTimer timerToStop, ref bool flag)
+        private static void StopOneDTimer(DispatcherTimer timerToStop, ref bool toEnable)
         {
             if(timerToStop != null && timerToStop.IsEnabled)
             {
-                flag = true;
+                toEnable = true;
                 timerToStop.IsEnabled = false;
             }
         }
@@ -50,23 +50,23 @@ namespace SOLDERIA
             RestoreOneDTimer(Timers.rdoTimer, ref Timers.rdoTimerToEnable);
         }
 
-        private static void RestoreOneDTimer(DispatcherTimer timeoutToRestore, ref bool flag)
+        private static void RestoreOneDTimer(DispatcherTimer timerToRestore, ref bool toEnable)
         {
-            if(flag && timeoutToRestore != null)
+            if(toEnable && timerToRestore != null)
             {
-                timeoutToRestore.IsEnabled = true;
+                timerToRestore.IsEnabled = true;
             }
             // Cleared every time so a second restore cannot restart a timer that was not stopped.
-            flag = false;
+            toEnable = false;
         }
 
-        private static void RestoreOneSTimer(System.Timers.Timer timeoutToRestore, ref bool flag)
+        private static void RestoreOneSTimer(System.Timers.Timer timerToRestore, ref bool toEnable)
         {
-            if(flag && timeoutToRestore != null)
+            if(toEnable && timerToRestore != null)
             {
-                timeoutToRestore.Enabled = true;
+                timerToRestore.Enabled = true;
             }
-            flag = false;
+            toEnable = false;
         }
     }
 }
