@@ -38,8 +38,7 @@ namespace SOLDERIA.Commands
                 int hour = int.Parse(data[8], NumberStyles.AllowHexSpecifier);
                 int minute = int.Parse(data[9], NumberStyles.AllowHexSpecifier);
                 int second = int.Parse(data[10], NumberStyles.AllowHexSpecifier);
-                DateTime dateTime = new DateTime (year, month, day, hour, minute, second);
-                return  dateTime; 
+                return new DateTime (year, month, day, hour, minute, second);
             }
             finally
             {
@@ -67,8 +66,7 @@ namespace SOLDERIA.Commands
                 int hour = data[8];
                 int minute = data[9];
                 int second = data[10];
-                DateTime dateTime = new DateTime(year, month, day, hour, minute, second);
-                return dateTime;
+                return new DateTime(year, month, day, hour, minute, second);
             }
             finally
             {
@@ -158,13 +156,13 @@ namespace SOLDERIA.Commands
             // Subtracting 128 maps 0x80 to 0, so values below 0x80 come out negative; e.g. 0x7E
             // gives -2.
             int val = int.Parse(data[4], NumberStyles.AllowHexSpecifier);
-            timeList.Add(Convert.ToInt32(val - 128));
+            timeList.Add(val - 128);
             timeList.Add(int.Parse(data[5], NumberStyles.AllowHexSpecifier));
             val = int.Parse(data[6], NumberStyles.AllowHexSpecifier);
-            timeList.Add(Convert.ToInt32(val - 128));
+            timeList.Add(val - 128);
             timeList.Add(int.Parse(data[7], NumberStyles.AllowHexSpecifier));
             val = int.Parse(data[8], NumberStyles.AllowHexSpecifier);
-            timeList.Add(Convert.ToInt32(val - 128));
+            timeList.Add(val - 128);
 
             return timeList;
         }
@@ -468,15 +466,13 @@ namespace SOLDERIA.Commands
             // The low byte is padded to two hex digits so 0x01,0x05 gives "105" = 261 and not
             // "15".
             string dataStr = Convert.ToString(data[1], 16) + Convert.ToString(data[2], 16).PadLeft(2, '0');
-            int id = int.Parse(dataStr, NumberStyles.HexNumber);
-            return id;
+            return int.Parse(dataStr, NumberStyles.HexNumber);
         }
 
         public virtual int GetDataPointId(List<string> data)
         {
             // Assumes two-digit hex items; an unpadded "5" would change the id.
-            int id = int.Parse(data[1] + data[2], NumberStyles.HexNumber);
-            return id;
+            return int.Parse(data[1] + data[2], NumberStyles.HexNumber);
         }
     }
 }
