@@ -203,7 +203,7 @@ namespace SOLDERIA.Communication
         {
             try
             {
-                CommandTypeEnum cmt = CommunicationManager.CurrentCommand;
+                CommandTypeEnum pendingCommand = CommunicationManager.CurrentCommand;
                 TransmissionTypesEnum cTransmissionType = comPort.CurrentTransmissionType;
                 switch (cTransmissionType)
                 {
@@ -211,9 +211,9 @@ namespace SOLDERIA.Communication
                         // last is set both before and after the read, so WaitForFreeLine treats
                         // the line as busy while the read runs.
                         last = sw.ElapsedMilliseconds;
-                        string tresponse = comPort.Port.ReadExisting();
+                        string textResponse = comPort.Port.ReadExisting();
                         last = sw.ElapsedMilliseconds;
-                        DataReceivedEvent?.Invoke(tresponse, cmt);
+                        DataReceivedEvent?.Invoke(textResponse, pendingCommand);
                         break;
                     case TransmissionTypesEnum.Hex:
                         // _readingInProgress must be cleared on every way out, including the catch
@@ -224,13 +224,13 @@ namespace SOLDERIA.Communication
                         last = sw.ElapsedMilliseconds;
                         comPort._readingInProgress = false;
                         CommunicationManager.lastTime = System.DateTime.Now;
-                        DataReceivedEvent?.Invoke(response, cmt);
+                        DataReceivedEvent?.Invoke(response, pendingCommand);
                         break;
                     default:
                         last = sw.ElapsedMilliseconds;
-                        string defRspone = comPort.Port.ReadExisting();
+                        string defaultResponse = comPort.Port.ReadExisting();
                         last = sw.ElapsedMilliseconds;
-                        DataReceivedEvent?.Invoke(defRspone, cmt);
+                        DataReceivedEvent?.Invoke(defaultResponse, pendingCommand);
                         break;
                 }
             }
@@ -292,13 +292,13 @@ namespace SOLDERIA.Communication
 
                         if (bytePreview == 65 || bytePreview == 43 || bytePreview == 13)
                         {
-                            byte[] b = GetModemFrame(bytePreview);
-                            if (b == null)
+                            byte[] modemFrame = GetModemFrame(bytePreview);
+                            if (modemFrame == null)
                             {
                                 comPort._readingInProgress = false;
                                 return null;
                             }
-                            string str = Encoding.UTF8.GetString(b);
+                            string str = Encoding.UTF8.GetString(modemFrame);
                             if (!string.IsNullOrWhiteSpace(str))
                             {
                                 if (ApplicationManager.Instance.Device != null)
@@ -315,7 +315,7 @@ namespace SOLDERIA.Communication
                             }
 
                             comPort._readingInProgress = false;
-                            return b;
+                            return modemFrame;
                         }
 
                         if (bytePreview == ReadError)
