@@ -362,10 +362,10 @@ namespace SOLDERIA.Communication
         {
             List<string> result = new List<string>();
             //little byte big byte
-            var d = CommunicationHelper.ByteToHex(receivedData).TrimEnd().Split(' ');
-            for (int i = 8; i < d.Length - 3; i++)
+            var hexBytes = CommunicationHelper.ByteToHex(receivedData).TrimEnd().Split(' ');
+            for (int i = 8; i < hexBytes.Length - 3; i++)
             {
-                result.Add(d[i]);
+                result.Add(hexBytes[i]);
             }
 
             if (result.Count == 0)
@@ -378,35 +378,35 @@ namespace SOLDERIA.Communication
 
         private byte[] GetDataBytes2(byte[] bytes)
         {
-            List<byte> b = new List<byte>();
+            List<byte> payload = new List<byte>();
             //little byte big byte
             for (int i = 8; i < bytes.Length - 3; i++)
             {
-                b.Add(bytes[i]);
+                payload.Add(bytes[i]);
             }
 
-            return b.ToArray();
+            return payload.ToArray();
         }
 
         private bool CalculateCRC(byte[] receivedData)
         {
-            var val = new List<char>();
+            var checkedPart = new List<char>();
             for (int i = 7; i < receivedData.Length - 3; i++)
             {
-                val.Add((char)receivedData[i]);
+                checkedPart.Add((char)receivedData[i]);
             }
 
-            CommunicationHelper.CRC(val.ToArray(), val.Count);
+            CommunicationHelper.CRC(checkedPart.ToArray(), checkedPart.Count);
 
             return true;
         }
 
         private void GetCurrentFrame(byte[] receivedData)
         {
-            var h = CommunicationHelper.ByteToHex(receivedData).TrimEnd().Split(' ');
-            if (h.Length != 1 || !string.IsNullOrEmpty(h[0]))
+            var hexBytes = CommunicationHelper.ByteToHex(receivedData).TrimEnd().Split(' ');
+            if (hexBytes.Length != 1 || !string.IsNullOrEmpty(hexBytes[0]))
             {
-                currentFrame.AddRange(h);
+                currentFrame.AddRange(hexBytes);
             }
         }
 
