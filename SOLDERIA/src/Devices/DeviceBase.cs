@@ -127,17 +127,17 @@ namespace SOLDERIA.Devices
 
 					if (list.Count > 0)
 					{
-						var dn = list[0];
-						dn.ApplicationId = applicationId;
+						var node = list[0];
+						node.ApplicationId = applicationId;
 
 						// The project node overrides the command type the request was queued with,
 						// so the node's Command decides how the answer is decoded.
-						if (dn.Command != cType)
+						if (node.Command != cType)
 						{
-							cType = dn.Command;
+							cType = node.Command;
 						}
 
-						if (dn.Command == CommandTypeEnum.DOMAIN_STR)
+						if (node.Command == CommandTypeEnum.DOMAIN_STR)
 							isDomainStr = true;
 						else
 							isDomainStr = false;
@@ -160,82 +160,82 @@ namespace SOLDERIA.Devices
 			switch (cType)
 			{
 				case CommandTypeEnum.GET_TIME:
-					object dt = translator.GetDateTime(data);
+					object value = translator.GetDateTime(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.GET_TIME, 0, dt);
+						PrepairedDataEvent(CommandTypeEnum.GET_TIME, 0, value);
 					break;
 
 				case CommandTypeEnum.GET_HDAY:
-					dt = translator.GetHDatetime(data);
+					value = translator.GetHDatetime(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.GET_HDAY, 0, dt, applicationId: applicationId);
+						PrepairedDataEvent(CommandTypeEnum.GET_HDAY, 0, value, applicationId: applicationId);
 					break;
 
 				case CommandTypeEnum.GET_HTIME:
-					dt = translator.GetHTime(data);
+					value = translator.GetHTime(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.GET_HTIME, 0, dt, applicationId: applicationId);
+						PrepairedDataEvent(CommandTypeEnum.GET_HTIME, 0, value, applicationId: applicationId);
 					break;
 
 				case CommandTypeEnum.GET_CONTROLLER_TYPE:
-					dt = translator.GetControllerType(data);
+					value = translator.GetControllerType(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.GET_CONTROLLER_TYPE, 0, dt);
+						PrepairedDataEvent(CommandTypeEnum.GET_CONTROLLER_TYPE, 0, value);
 					break;
 
 				case CommandTypeEnum.GET_SOFTWARE_VERSION:
-					dt = translator.GetSoftwareVersion(data);
-					if (dt != null)
-						ApplicationManager.Instance.SoftwareVersion = (float)dt;
+					value = translator.GetSoftwareVersion(data);
+					if (value != null)
+						ApplicationManager.Instance.SoftwareVersion = (float)value;
 					var id = translator.GetDataPointId(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.GET_SOFTWARE_VERSION, id, dt);
+						PrepairedDataEvent(CommandTypeEnum.GET_SOFTWARE_VERSION, id, value);
 					break;
 
 				case CommandTypeEnum.GET_BASIC_LANGUAGE:
-					dt = translator.ReadDataPoint(data);
+					value = translator.ReadDataPoint(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.GET_BASIC_LANGUAGE, 0, dt);
+						PrepairedDataEvent(CommandTypeEnum.GET_BASIC_LANGUAGE, 0, value);
 					break;
 
 				case CommandTypeEnum.GET_EXTREAD_SUPPORT:
-					dt = translator.ReadDataPoint(data);
+					value = translator.ReadDataPoint(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.GET_EXTREAD_SUPPORT, pointId, dt);
+						PrepairedDataEvent(CommandTypeEnum.GET_EXTREAD_SUPPORT, pointId, value);
 					break;
 
 				case CommandTypeEnum.SET_BASIC_LANGUAGE:
-					dt = translator.GetACKorNACK(data);
+					value = translator.GetACKorNACK(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.SET_BASIC_LANGUAGE, 0, dt);
+						PrepairedDataEvent(CommandTypeEnum.SET_BASIC_LANGUAGE, 0, value);
 					break;
 
 				case CommandTypeEnum.GET_BAUDRATE_BACNET:
-					dt = translator.ReadDataPoint(data);
+					value = translator.ReadDataPoint(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.GET_BAUDRATE_BACNET, 0, dt);
+						PrepairedDataEvent(CommandTypeEnum.GET_BAUDRATE_BACNET, 0, value);
 					break;
 
 				case CommandTypeEnum.SET_BAUDRATE_BACNET:
-					dt = translator.GetACKorNACK(data);
+					value = translator.GetACKorNACK(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.SET_BAUDRATE_BACNET, 0, dt);
+						PrepairedDataEvent(CommandTypeEnum.SET_BAUDRATE_BACNET, 0, value);
 					break;
 
 				case CommandTypeEnum.GET_ADDRESS_BACNET:
-					dt = translator.ReadDataPoint(data);
+					value = translator.ReadDataPoint(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.GET_ADDRESS_BACNET, 0, dt);
+						PrepairedDataEvent(CommandTypeEnum.GET_ADDRESS_BACNET, 0, value);
 					break;
 
 				case CommandTypeEnum.SET_ADDRESS_BACNET:
-					dt = translator.GetACKorNACK(data);
+					value = translator.GetACKorNACK(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.SET_ADDRESS_BACNET, 0, dt);
+						PrepairedDataEvent(CommandTypeEnum.SET_ADDRESS_BACNET, 0, value);
 					break;
 
 				case CommandTypeEnum.DATAPOINT:
-					dt = translator.ReadDataPoint(data);
+					value = translator.ReadDataPoint(data);
 					var dataPointId = translator.GetDataPointId(data);
 					var displayed = translator.IsDataPointDisplayed(data);
 
@@ -262,27 +262,27 @@ namespace SOLDERIA.Devices
 						else
 						{
 							if (PrepairedDataEvent != null)
-								PrepairedDataEvent(CommandTypeEnum.DATAPOINT, dataPointId, dt, displayed, applicationId);
+								PrepairedDataEvent(CommandTypeEnum.DATAPOINT, dataPointId, value, displayed, applicationId);
 						}
 					}
 					else
 					{
 						if (PrepairedDataEvent != null)
-							PrepairedDataEvent(CommandTypeEnum.DATAPOINT, dataPointId, dt, displayed, applicationId);
+							PrepairedDataEvent(CommandTypeEnum.DATAPOINT, dataPointId, value, displayed, applicationId);
 					}
 
 					break;
 				case CommandTypeEnum.DOMAIN_STR:
-					dt = translator.ReadDomainStr(data);
+					value = translator.ReadDomainStr(data);
 					var strId = translator.GetDataPointId(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.DOMAIN_STR, strId, dt);
+						PrepairedDataEvent(CommandTypeEnum.DOMAIN_STR, strId, value);
 					break;
 				case CommandTypeEnum.DATAPOINT_SET:
-					dt = translator.GetACKorNACK(data);
+					value = translator.GetACKorNACK(data);
 					var setId = translator.GetDataPointId(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.DATAPOINT_SET, setId, dt);
+						PrepairedDataEvent(CommandTypeEnum.DATAPOINT_SET, setId, value);
 					break;
 			}
 		}
@@ -296,7 +296,7 @@ namespace SOLDERIA.Devices
 		}
 		#endregion
 
-		#region Methodss
+		#region Methods
 
 		public void RunIpTimeoutDispatcher()
 		{
@@ -327,9 +327,9 @@ namespace SOLDERIA.Devices
 				ModemTimeoutdispatcherTimer.Stop();
 				ModemTimeoutdispatcherTimer = null;
 
-				ModemDisconnectWindow msg = new ModemDisconnectWindow("Timeout");
-				msg.Topmost = true;
-				msg.Show();
+				ModemDisconnectWindow window = new ModemDisconnectWindow("Timeout");
+				window.Topmost = true;
+				window.Show();
 			}
 		}
 
@@ -366,15 +366,15 @@ namespace SOLDERIA.Devices
 
 					if (list.Count > 0)
 					{
-						var dn = list[0];
-						dn.ApplicationId = applicationId;
+						var node = list[0];
+						node.ApplicationId = applicationId;
 
-						if (dn.Command != cType)
+						if (node.Command != cType)
 						{
-							cType = dn.Command;
+							cType = node.Command;
 						}
 
-						if (dn.Command == CommandTypeEnum.DOMAIN_STR)
+						if (node.Command == CommandTypeEnum.DOMAIN_STR)
 							isDomainStr = true;
 						else
 							isDomainStr = false;
@@ -395,89 +395,89 @@ namespace SOLDERIA.Devices
 				// Modem answers are decoded as modem data but published under GET_TIME, so
 				// listeners must tell them apart by the payload.
 				case CommandTypeEnum.CMODEM:
-					object dt = translator.GetModemData(data);
+					object value = translator.GetModemData(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.GET_TIME, 0, dt);
+						PrepairedDataEvent(CommandTypeEnum.GET_TIME, 0, value);
 					break;
 
 				case CommandTypeEnum.GET_TIME:
 
-					dt = translator.GetDateTime(data);
+					value = translator.GetDateTime(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.GET_TIME, 0, dt);
+						PrepairedDataEvent(CommandTypeEnum.GET_TIME, 0, value);
 					break;
 
 				case CommandTypeEnum.GET_HDAY:
-					dt = translator.GetHDatetime(data);
+					value = translator.GetHDatetime(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.GET_HDAY, 0, dt, applicationId: applicationId);
+						PrepairedDataEvent(CommandTypeEnum.GET_HDAY, 0, value, applicationId: applicationId);
 					break;
 
 				case CommandTypeEnum.GET_HTIME:
-					dt = translator.GetHTime(data);
+					value = translator.GetHTime(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.GET_HTIME, 0, dt, applicationId: applicationId);
+						PrepairedDataEvent(CommandTypeEnum.GET_HTIME, 0, value, applicationId: applicationId);
 					break;
 
 				case CommandTypeEnum.GET_CONTROLLER_TYPE:
-					dt = translator.GetControllerType(data);
+					value = translator.GetControllerType(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.GET_CONTROLLER_TYPE, 0, dt);
+						PrepairedDataEvent(CommandTypeEnum.GET_CONTROLLER_TYPE, 0, value);
 					break;
 
 				case CommandTypeEnum.GET_SOFTWARE_VERSION:
-					dt = translator.GetSoftwareVersion(data);
-					if (dt != null)
-						ApplicationManager.Instance.SoftwareVersion = (float)dt;
+					value = translator.GetSoftwareVersion(data);
+					if (value != null)
+						ApplicationManager.Instance.SoftwareVersion = (float)value;
 					var id = translator.GetDataPointId(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.GET_SOFTWARE_VERSION, id, dt);
+						PrepairedDataEvent(CommandTypeEnum.GET_SOFTWARE_VERSION, id, value);
 					break;
 
 				case CommandTypeEnum.GET_BASIC_LANGUAGE:
-					dt = translator.ReadDataPoint(data);
+					value = translator.ReadDataPoint(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.GET_BASIC_LANGUAGE, 0, dt);
+						PrepairedDataEvent(CommandTypeEnum.GET_BASIC_LANGUAGE, 0, value);
 					break;
 
 				case CommandTypeEnum.GET_EXTREAD_SUPPORT:
-					dt = translator.ReadDataPoint(data);
+					value = translator.ReadDataPoint(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.GET_EXTREAD_SUPPORT, pointId, dt);
+						PrepairedDataEvent(CommandTypeEnum.GET_EXTREAD_SUPPORT, pointId, value);
 					break;
 
 				case CommandTypeEnum.SET_BASIC_LANGUAGE:
-					dt = translator.GetACKorNACK(data);
+					value = translator.GetACKorNACK(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.SET_BASIC_LANGUAGE, 0, dt);
+						PrepairedDataEvent(CommandTypeEnum.SET_BASIC_LANGUAGE, 0, value);
 					break;
 
 				case CommandTypeEnum.GET_BAUDRATE_BACNET:
-					dt = translator.ReadDataPoint(data);
+					value = translator.ReadDataPoint(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.GET_BAUDRATE_BACNET, 0, dt);
+						PrepairedDataEvent(CommandTypeEnum.GET_BAUDRATE_BACNET, 0, value);
 					break;
 
 				case CommandTypeEnum.SET_BAUDRATE_BACNET:
-					dt = translator.GetACKorNACK(data);
+					value = translator.GetACKorNACK(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.SET_BAUDRATE_BACNET, 0, dt);
+						PrepairedDataEvent(CommandTypeEnum.SET_BAUDRATE_BACNET, 0, value);
 					break;
 
 				case CommandTypeEnum.GET_ADDRESS_BACNET:
-					dt = translator.ReadDataPoint(data);
+					value = translator.ReadDataPoint(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.GET_ADDRESS_BACNET, 0, dt);
+						PrepairedDataEvent(CommandTypeEnum.GET_ADDRESS_BACNET, 0, value);
 					break;
 
 				case CommandTypeEnum.SET_ADDRESS_BACNET:
-					dt = translator.GetACKorNACK(data);
+					value = translator.GetACKorNACK(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.SET_ADDRESS_BACNET, 0, dt);
+						PrepairedDataEvent(CommandTypeEnum.SET_ADDRESS_BACNET, 0, value);
 					break;
 
 				case CommandTypeEnum.DATAPOINT:
-					dt = translator.ReadDataPoint(data);
+					value = translator.ReadDataPoint(data);
 					var dataPointId = translator.GetDataPointId(data);
 
 					// hexOk is true only when the first field is "F0"; it is passed on as
@@ -507,27 +507,27 @@ namespace SOLDERIA.Devices
 						else
 						{
 							if (PrepairedDataEvent != null)
-								PrepairedDataEvent(CommandTypeEnum.DATAPOINT, dataPointId, dt, displayed, applicationId, hexOk);
+								PrepairedDataEvent(CommandTypeEnum.DATAPOINT, dataPointId, value, displayed, applicationId, hexOk);
 						}
 					}
 					else
 					{
 						if (PrepairedDataEvent != null)
-							PrepairedDataEvent(CommandTypeEnum.DATAPOINT, dataPointId, dt, displayed, applicationId, hexOk);
+							PrepairedDataEvent(CommandTypeEnum.DATAPOINT, dataPointId, value, displayed, applicationId, hexOk);
 					}
 					break;
 				case CommandTypeEnum.DOMAIN_STR:
-					dt = translator.ReadDomainStr(data);
+					value = translator.ReadDomainStr(data);
 					var strId = translator.GetDataPointId(data);
 					if (PrepairedDataEvent != null)
-						PrepairedDataEvent(CommandTypeEnum.DOMAIN_STR, strId, dt, applicationId: applicationId);
+						PrepairedDataEvent(CommandTypeEnum.DOMAIN_STR, strId, value, applicationId: applicationId);
 					break;
 				case CommandTypeEnum.DATAPOINT_SET:
-					dt = translator.GetACKorNACK(data);
+					value = translator.GetACKorNACK(data);
 					var setId = translator.GetDataPointId(data);
 					// Set answers always go out with isACKorNACK set, so listeners treat the
 					// decoded ACK or NACK as the result of a write.
-					PrepairedDataEvent?.Invoke(CommandTypeEnum.DATAPOINT_SET, setId, dt, applicationId: applicationId, isACKorNACK: true);
+					PrepairedDataEvent?.Invoke(CommandTypeEnum.DATAPOINT_SET, setId, value, applicationId: applicationId, isACKorNACK: true);
 					break;
 			}
 		}
