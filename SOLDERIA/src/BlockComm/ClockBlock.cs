@@ -205,7 +205,7 @@ namespace SOLDERIA.BlockComm
                 if (zone == ZoneType.FreeCircuit)
                 {
                     // The free zone is read point by point into placeholders tagged 91.
-                    PrepareOutputListForRDO244(outputs, 91);
+                    PrepareOutputListForRDO244(outputs, (int)ZoneType.FreeCircuit);
                     GetFreeTime();
                 }
                 points = CollectPointsToClear(zone);
@@ -279,19 +279,19 @@ namespace SOLDERIA.BlockComm
         /// Alternates reading and clearing one day until the device reports it clear. There is no
         /// retry limit, so this returns only on a clear answer.
         /// </summary>
-        private void ClearElement(int zone, int v1, int v2)
+        private void ClearElement(int zone, int day, int zoneElement)
         {
             collector = new ClockProgramGetter(ApplicationManager.Instance.Device);
             while (true)
             {
-                TimeResponseModel item = outputs.Find(x => x.applicationId == zone && x.Day == v1);
+                TimeResponseModel item = outputs.Find(x => x.applicationId == zone && x.Day == day);
                 if (ApplicationManager.Instance.DeviceType == DevicesEnum.RCM311)
-                    item = outputs.Find(x => x.Day == v1);
+                    item = outputs.Find(x => x.Day == day);
 
                 if (item == null)
                 {
                     lastAskedAppId = zone;
-                    collector.Run(zone, v2, interval);
+                    collector.Run(zone, zoneElement, interval);
                 }
                 else
                 {
@@ -299,7 +299,7 @@ namespace SOLDERIA.BlockComm
                         break;
                     // The stale entry is removed so the next round waits for a fresh answer.
                     outputs.Remove(item);
-                    DTSetter.Clear(zone, v2, interval);
+                    DTSetter.Clear(zone, zoneElement, interval);
                 }
                 if (ApplicationManager.Instance.IsModemConnected)
                     Task.Delay(100).Wait();
@@ -365,10 +365,10 @@ namespace SOLDERIA.BlockComm
         /// At most 100 rounds of read, compare and write for one day. Off times get 128 added on
         /// write.
         /// </summary>
-        private void SetCopiedElement(List<TimeResponseModel> old, int destZone, int v)
+        private void SetCopiedElement(List<TimeResponseModel> sourceDays, int destZone, int day)
         {
             collector = new ClockProgramGetter(ApplicationManager.Instance.Device);
-            TimeResponseModel source = old.Find(x => x.Day == v);
+            TimeResponseModel source = sourceDays.Find(x => x.Day == day);
             TimeResponseModel actual;
             int retries = 100;
             while (retries > 0)
@@ -376,11 +376,11 @@ namespace SOLDERIA.BlockComm
                 if (outputs == null)
                     outputs = new List<TimeResponseModel>();
                 // FindLast with data present takes the newest full answer for the day.
-                actual = outputs.FindLast(x => x.Day == v && x.data != null);
+                actual = outputs.FindLast(x => x.Day == day && x.data != null);
                 if (actual == null)
                 {
                     lastAskedAppId = destZone;
-                    collector.Run(destZone, v + 12, interval);
+                    collector.Run(destZone, day + 12, interval);
                 }
                 else
                 {
@@ -390,7 +390,7 @@ namespace SOLDERIA.BlockComm
                     if (source != null && source.data != null)
                     {
                         List<int> values = source.data as List<int>;
-                        ApplicationManager.Instance.Device.SetDomainTime(destZone, v + 12, values[1], values[2] + 128, values[3], values[4] + 128, values[5], values[6] + 128);
+                        ApplicationManager.Instance.Device.SetDomainTime(destZone, day + 12, values[1], values[2] + 128, values[3], values[4] + 128, values[5], values[6] + 128);
                     }
                 }
                 retries--;
@@ -439,14 +439,14 @@ namespace SOLDERIA.BlockComm
         /// Builds seven entries for days 21 to 27, in order, with every slot -1. IsIncomplete and
         /// the point readers depend on that marker. Other models leave the list untouched.
         /// </summary>
-        public static void PrepareOutputListForRDO244(List<TimeResponseModel> outputs, int z = 1)
+        public static void PrepareOutputListForRDO244(List<TimeResponseModel> outputs, int zone = 1)
         {
             if (ApplicationManager.Instance.DeviceType != DevicesEnum.RDO244)
                 return;
             for (int day = 21; day < 28; day++)
             {
                 TimeResponseModel item = new TimeResponseModel();
-                item.applicationId = z;
+                item.applicationId = zone;
                 item.Day = day;
                 item.a_on = -1;
                 item.a_off = -1;
@@ -469,7 +469,7 @@ namespace SOLDERIA.BlockComm
             else
                 outputs.Clear();
             if (ApplicationManager.Instance.DeviceType == DevicesEnum.RDO244)
-                PrepareOutputListForRDO244(outputs, 91);
+                PrepareOutputListForRDO244(outputs, (int)ZoneType.FreeCircuit);
             else if (FTCollector == null)
                 FTCollector = new FreeTimeClockGetter(ApplicationManager.Instance.Device);
             for (int day = 21; day < 28; day++)
@@ -504,23 +504,23 @@ namespace SOLDERIA.BlockComm
         /// <summary>
         /// Requests only the slots still at -1, so repeated calls fetch just what is missing.
         /// </summary>
-        private void GetRDO244FreeTimeElement(TimeResponseModel odp, int decnum)
+        private void GetRDO244FreeTimeElement(TimeResponseModel odp, int day)
         {
             List<int> points = new List<int>();
             if (odp == null)
-                odp = emptyItem(0, decnum);
+                odp = emptyItem(0, day);
             if (odp.a_on == -1)
-                points.Add(RDO244ClockHelper.DayZoneToDataPointID(decnum, 1, ZoneType.FreeCircuit));
+                points.Add(RDO244ClockHelper.DayZoneToDataPointID(day, 1, ZoneType.FreeCircuit));
             if (odp.a_off == -1)
-                points.Add(RDO244ClockHelper.DayZoneToDataPointID(decnum, 2, ZoneType.FreeCircuit));
+                points.Add(RDO244ClockHelper.DayZoneToDataPointID(day, 2, ZoneType.FreeCircuit));
             if (odp.b_on == -1)
-                points.Add(RDO244ClockHelper.DayZoneToDataPointID(decnum, 3, ZoneType.FreeCircuit));
+                points.Add(RDO244ClockHelper.DayZoneToDataPointID(day, 3, ZoneType.FreeCircuit));
             if (odp.b_off == -1)
-                points.Add(RDO244ClockHelper.DayZoneToDataPointID(decnum, 4, ZoneType.FreeCircuit));
+                points.Add(RDO244ClockHelper.DayZoneToDataPointID(day, 4, ZoneType.FreeCircuit));
             if (odp.c_on == -1)
-                points.Add(RDO244ClockHelper.DayZoneToDataPointID(decnum, 5, ZoneType.FreeCircuit));
+                points.Add(RDO244ClockHelper.DayZoneToDataPointID(day, 5, ZoneType.FreeCircuit));
             if (odp.c_off == -1)
-                points.Add(RDO244ClockHelper.DayZoneToDataPointID(decnum, 6, ZoneType.FreeCircuit));
+                points.Add(RDO244ClockHelper.DayZoneToDataPointID(day, 6, ZoneType.FreeCircuit));
             if (DPCollector == null)
                 DPCollector = new DPByIDGetter(ApplicationManager.Instance.Device);
             DPCollector.Requesttimeout = interval;
@@ -534,15 +534,15 @@ namespace SOLDERIA.BlockComm
         /// Reads one day, giving up after six rounds. For the point-addressed model a day counts as
         /// read only when no slot is still -1.
         /// </summary>
-        private void GetElement(int zone, int decnum)
+        private void GetElement(int zone, int day)
         {
             TimeResponseModel item = null;
             int attempts = 0;
             while ((item == null || IsIncomplete(item)) && attempts <= 5)
             {
-                item = outputs.Find(x => x.applicationId == zone && x.Day == decnum);
+                item = outputs.Find(x => x.applicationId == zone && x.Day == day);
                 if (ApplicationManager.Instance.DeviceType == DevicesEnum.RCM311)
-                    item = outputs.Find(x => x.Day == decnum);
+                    item = outputs.Find(x => x.Day == day);
 
                 if (item == null || IsIncomplete(item))
                 {
@@ -550,13 +550,13 @@ namespace SOLDERIA.BlockComm
                     if (ApplicationManager.Instance.DeviceType == DevicesEnum.RDO244)
                     {
                         if (zone == 1)
-                            GetRDO244HeatingCircuitElement(item, decnum);
+                            GetRDO244HeatingCircuitElement(item, day);
                         if (zone == 21)
-                            GetRDO244DHWElement(item, decnum);
+                            GetRDO244DHWElement(item, day);
                     }
                     else
                     {
-                        collector.Run(zone, decnum + 12, interval);
+                        collector.Run(zone, day + 12, interval);
                     }
                 }
                 attempts++;
@@ -564,26 +564,26 @@ namespace SOLDERIA.BlockComm
                     Task.Delay(100).Wait();
             }
             if (attempts >= 10 && ApplicationManager.Instance.DeviceType != DevicesEnum.RDO244)
-                outputs.Add(emptyItem(zone, decnum));
+                outputs.Add(emptyItem(zone, day));
         }
 
-        private void GetRDO244DHWElement(TimeResponseModel odp, int decnum)
+        private void GetRDO244DHWElement(TimeResponseModel odp, int day)
         {
             List<int> points = new List<int>();
             if (odp == null)
-                odp = emptyItem(21, decnum);
+                odp = emptyItem(21, day);
             if (odp.a_on == -1)
-                points.Add(RDO244ClockHelper.DayZoneToDataPointID(decnum, 1, ZoneType.DHWCircuit));
+                points.Add(RDO244ClockHelper.DayZoneToDataPointID(day, 1, ZoneType.DHWCircuit));
             if (odp.a_off == -1)
-                points.Add(RDO244ClockHelper.DayZoneToDataPointID(decnum, 2, ZoneType.DHWCircuit));
+                points.Add(RDO244ClockHelper.DayZoneToDataPointID(day, 2, ZoneType.DHWCircuit));
             if (odp.b_on == -1)
-                points.Add(RDO244ClockHelper.DayZoneToDataPointID(decnum, 3, ZoneType.DHWCircuit));
+                points.Add(RDO244ClockHelper.DayZoneToDataPointID(day, 3, ZoneType.DHWCircuit));
             if (odp.b_off == -1)
-                points.Add(RDO244ClockHelper.DayZoneToDataPointID(decnum, 4, ZoneType.DHWCircuit));
+                points.Add(RDO244ClockHelper.DayZoneToDataPointID(day, 4, ZoneType.DHWCircuit));
             if (odp.c_on == -1)
-                points.Add(RDO244ClockHelper.DayZoneToDataPointID(decnum, 5, ZoneType.DHWCircuit));
+                points.Add(RDO244ClockHelper.DayZoneToDataPointID(day, 5, ZoneType.DHWCircuit));
             if (odp.c_off == -1)
-                points.Add(RDO244ClockHelper.DayZoneToDataPointID(decnum, 6, ZoneType.DHWCircuit));
+                points.Add(RDO244ClockHelper.DayZoneToDataPointID(day, 6, ZoneType.DHWCircuit));
             if (DPCollector == null)
                 DPCollector = new DPByIDGetter(ApplicationManager.Instance.Device);
             DPCollector.Requesttimeout = interval;
@@ -593,23 +593,23 @@ namespace SOLDERIA.BlockComm
             }
         }
 
-        private void GetRDO244HeatingCircuitElement(TimeResponseModel odp, int decnum)
+        private void GetRDO244HeatingCircuitElement(TimeResponseModel odp, int day)
         {
             List<int> points = new List<int>();
             if (odp == null)
-                odp = emptyItem(21, decnum);
+                odp = emptyItem(21, day);
             if (odp.a_on == -1)
-                points.Add(RDO244ClockHelper.DayZoneToDataPointID(decnum, 1, ZoneType.HeatingCircuit));
+                points.Add(RDO244ClockHelper.DayZoneToDataPointID(day, 1, ZoneType.HeatingCircuit));
             if (odp.a_off == -1)
-                points.Add(RDO244ClockHelper.DayZoneToDataPointID(decnum, 2, ZoneType.HeatingCircuit));
+                points.Add(RDO244ClockHelper.DayZoneToDataPointID(day, 2, ZoneType.HeatingCircuit));
             if (odp.b_on == -1)
-                points.Add(RDO244ClockHelper.DayZoneToDataPointID(decnum, 3, ZoneType.HeatingCircuit));
+                points.Add(RDO244ClockHelper.DayZoneToDataPointID(day, 3, ZoneType.HeatingCircuit));
             if (odp.b_off == -1)
-                points.Add(RDO244ClockHelper.DayZoneToDataPointID(decnum, 4, ZoneType.HeatingCircuit));
+                points.Add(RDO244ClockHelper.DayZoneToDataPointID(day, 4, ZoneType.HeatingCircuit));
             if (odp.c_on == -1)
-                points.Add(RDO244ClockHelper.DayZoneToDataPointID(decnum, 5, ZoneType.HeatingCircuit));
+                points.Add(RDO244ClockHelper.DayZoneToDataPointID(day, 5, ZoneType.HeatingCircuit));
             if (odp.c_off == -1)
-                points.Add(RDO244ClockHelper.DayZoneToDataPointID(decnum, 6, ZoneType.HeatingCircuit));
+                points.Add(RDO244ClockHelper.DayZoneToDataPointID(day, 6, ZoneType.HeatingCircuit));
             DPCollector.Requesttimeout = interval;
             foreach (int point in points)
             {
@@ -645,9 +645,9 @@ namespace SOLDERIA.BlockComm
         /// <summary>
         /// An entry with every slot -1.
         /// </summary>
-        private TimeResponseModel emptyItem(int z, int dec)
+        private TimeResponseModel emptyItem(int zone, int day)
         {
-            TimeResponseModel item = new TimeResponseModel() { applicationId = z, Day = dec };
+            TimeResponseModel item = new TimeResponseModel() { applicationId = zone, Day = day };
             item.a_on = item.a_off = item.b_on = item.b_off = item.c_on = item.c_off = -1;
             return item;
         }
@@ -948,23 +948,23 @@ namespace SOLDERIA.BlockComm
         /// Rereads both zones until the day is present for each, then writes the source day to the
         /// destination. A source answer with fewer than seven values is read again.
         /// </summary>
-        private void SetCopiedElement(int sourceZone, int destZone, int decnum)
+        private void SetCopiedElement(int sourceZone, int destZone, int day)
         {
             TimeResponseModel source;
             TimeResponseModel dest;
             while (true)
             {
-                source = outputs.Find(x => x.applicationId == sourceZone && x.Day == decnum);
-                dest = outputs.Find(x => x.applicationId == destZone && x.Day == decnum);
+                source = outputs.Find(x => x.applicationId == sourceZone && x.Day == day);
+                dest = outputs.Find(x => x.applicationId == destZone && x.Day == day);
                 if (source == null)
                 {
                     lastAskedAppId = sourceZone;
-                    collector.Run(sourceZone, decnum + 12, interval);
+                    collector.Run(sourceZone, day + 12, interval);
                 }
                 else if (dest == null)
                 {
                     lastAskedAppId = destZone;
-                    collector.Run(destZone, decnum + 12, interval);
+                    collector.Run(destZone, day + 12, interval);
                 }
                 else
                 {
@@ -975,9 +975,9 @@ namespace SOLDERIA.BlockComm
                     outputs.Remove(dest);
                     List<int> data = source.data as List<int>;
                     if (data.Count < 7)
-                        collector.Run(sourceZone, decnum + 12, interval);
+                        collector.Run(sourceZone, day + 12, interval);
                     else
-                        ApplicationManager.Instance.Device.SetDomainTime(destZone, decnum + 12, data[1], data[2] + 128, data[3], data[4] + 128, data[5], data[6] + 128);
+                        ApplicationManager.Instance.Device.SetDomainTime(destZone, day + 12, data[1], data[2] + 128, data[3], data[4] + 128, data[5], data[6] + 128);
                 }
             }
         }
