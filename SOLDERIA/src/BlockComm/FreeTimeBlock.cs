@@ -38,9 +38,9 @@ namespace SOLDERIA.BlockComm
                 // The handler must be attached before any request is sent, or replies arriving
                 // during the clear are not recorded in outputs.
                 ApplicationManager.Instance.Device.PrepairedDataEvent += Device_PrepairedDataEvent;
-                // Here 91 is passed as it stands to ClockBlock.PrepareOutputListForRDO244, which
+                // The free circuit's id (91) goes to ClockBlock.PrepareOutputListForRDO244, which
                 // fills outputs before the zone is cleared.
-                ClockBlock.PrepareOutputListForRDO244(outputs, 91);
+                ClockBlock.PrepareOutputListForRDO244(outputs, (int)ZoneType.FreeCircuit);
                 new ClockBlock().ClearRDO244Zone(ZoneType.FreeCircuit);
                 ApplicationManager.Instance.Device.PrepairedDataEvent -= Device_PrepairedDataEvent;
             }
@@ -65,21 +65,21 @@ namespace SOLDERIA.BlockComm
         }
 
         /// <summary>
-        /// Loops with no retry limit until the record for day v1 reads back as cleared; v2 is the
-        /// request number used to read and clear that day.
+        /// Loops with no retry limit until the record for day reads back as cleared; zoneElement is
+        /// the request number used to read and clear that day.
         /// </summary>
-        private void ClearElement(int v1, int v2)
+        private void ClearElement(int day, int zoneElement)
         {
             do
             {
                 // Only the first record for the day is looked at, so each stale one is removed
                 // before the next read-back is judged.
-                TimeResponseModel odp = outputs.Find(x => x.Day == v1);
+                TimeResponseModel odp = outputs.Find(x => x.Day == day);
                 if (odp == null)
                 {
                     // With no record yet the day is requested again and the loop repeats; nothing
                     // else ends the wait.
-                    FTCollector.Run(v2, 250);
+                    FTCollector.Run(zoneElement, 250);
                     continue;
                 }
                 if (isclear(odp))
@@ -89,7 +89,7 @@ namespace SOLDERIA.BlockComm
                     // The stale record is dropped so that the next pass sees only the reply to the
                     // read that follows the clear.
                     outputs.Remove(odp);
-                    FTSetter.Clear(v2, 250);
+                    FTSetter.Clear(zoneElement, 250);
                 }
             } while (true);
         }

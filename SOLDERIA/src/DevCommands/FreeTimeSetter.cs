@@ -28,7 +28,7 @@ namespace SOLDERIA.DevCommands
             mres1.Reset();
             // The zone is always 1 and the last argument is always 91 for this command.
             Controller.SetFreeDomainTime(1, zoneElement, param1,
-                param2, param3, param4, param5, param6, 91);
+                param2, param3, param4, param5, param6, CommandManagerBase.FreeTimeAppId);
 
             if (!mres1.Wait(ApplicationManager.ResponseTimeout))
             {

@@ -44,9 +44,9 @@ namespace SOLDERIA.DevCommands
         /// Takes years already offset from 2000, as read back, and adds 2000 so Run can subtract it
         /// again; destZone lets the record go to another zone.
         /// </summary>
-        internal void RunAsCopy(int interval, int decnum, int v1, int v2, int v3, int v4, int v5, int v6, int destZone)
+        internal void RunAsCopy(int interval, int recordID, int startyear, int startmonth, int startday, int endyear, int endmonth, int endday, int destZone)
         {
-            Run(interval, decnum, v1 + 2000, v2, v3, v4 + 2000, v5, v6, destZone);
+            Run(interval, recordID, startyear + 2000, startmonth, startday, endyear + 2000, endmonth, endday, destZone);
         }
 
         /// <summary>
