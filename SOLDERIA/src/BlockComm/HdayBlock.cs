@@ -106,19 +106,19 @@ namespace SOLDERIA.BlockComm
         /// Метод вичитування елемента програми
         /// </summary>
         /// <param name="zone">Зона, з якої потрібно вичитати елемент</param>
-        /// <param name="decnum">Порядковий номер</param>
-        private void GetElement(int zone, int decnum)
+        /// <param name="recordID">Порядковий номер</param>
+        private void GetElement(int zone, int recordID)
         {
             // Blocks with no retry limit until a reply for this zone and record is in the list; an
             // unanswered record keeps the caller waiting.
             DateResponseModel response = null;
             while (response == null)
             {
-                response = responses.Find(x => x.applicationId == zone && x.RecordID == decnum);
+                response = responses.Find(x => x.applicationId == zone && x.RecordID == recordID);
                 if (response == null)
                 {
                     //Вичитуємо елемент програми
-                    ElementGetter.Run(decnum, zone, interval);
+                    ElementGetter.Run(recordID, zone, interval);
                     // On a modem link a short pause is added between repeated requests.
                     if (ApplicationManager.Instance.IsModemConnected)
                     {
@@ -131,15 +131,15 @@ namespace SOLDERIA.BlockComm
         /// Repeats read and clear until the record reads back with neither date set; each reply is
         /// consumed so the next check uses a fresh one.
         /// </summary>
-        private void ClearElement(int zone, int decnum)
+        private void ClearElement(int zone, int recordID)
         {
             do
             {
-                DateResponseModel response = responses.Find(x => x.applicationId == zone && x.RecordID == decnum);
+                DateResponseModel response = responses.Find(x => x.applicationId == zone && x.RecordID == recordID);
                 if (response == null)
                 {
                     //Вичитуємо елемент програми
-                    ElementGetter.Run(decnum, zone, interval);
+                    ElementGetter.Run(recordID, zone, interval);
                 }
                 else
                 {
@@ -149,7 +149,7 @@ namespace SOLDERIA.BlockComm
                     if (!response.startDate.HasValue && !response.resumeDate.HasValue)
                         break;
                     // After this clear the next pass finds no reply and requests the record again.
-                    HolidayElementSetter.Clear(interval, decnum, zone);
+                    HolidayElementSetter.Clear(interval, recordID, zone);
                 }
                 if (ApplicationManager.Instance.IsModemConnected)
                 {
@@ -215,22 +215,22 @@ namespace SOLDERIA.BlockComm
         /// </summary>
         /// <param name="sourceZone">Вихідна зона</param>
         /// <param name="destZone">Зона-призначення</param>
-        /// <param name="decnum">Порядковий номер</param>
-        private void SetCopiedElement(int sourceZone, int destZone, int decnum)
+        /// <param name="recordID">Порядковий номер</param>
+        private void SetCopiedElement(int sourceZone, int destZone, int recordID)
         {
             // Ends only when the destination record's dates equal the source's; each write is
             // checked by reading the destination again.
             while (true)
             {
-                DateResponseModel srcRecord = responses.Find(x => x.applicationId == sourceZone && x.RecordID == decnum);
-                DateResponseModel destRecord = responses.Find(x => x.applicationId == destZone && x.RecordID == decnum);
+                DateResponseModel srcRecord = responses.Find(x => x.applicationId == sourceZone && x.RecordID == recordID);
+                DateResponseModel destRecord = responses.Find(x => x.applicationId == destZone && x.RecordID == recordID);
                 if (srcRecord == null)
                 {
-                    GetElement(sourceZone, decnum);
+                    GetElement(sourceZone, recordID);
                 }
                 else if (destRecord == null)
                 {
-                    GetElement(destZone, decnum);
+                    GetElement(destZone, recordID);
                 }
                 else
                 {
@@ -244,12 +244,12 @@ namespace SOLDERIA.BlockComm
                     // source reply is read again.
                     if (values.Count < 7)
                     {
-                        GetElement(sourceZone, decnum);
+                        GetElement(sourceZone, recordID);
                         continue;
                     }
                     // The raw bytes are copied as they stand, so the 255 empty markers pass to the
                     // destination unchanged.
-                    HolidayElementSetter.RunAsCopy(interval, decnum, values[1], values[2], values[3], values[4], values[5], values[6], destZone); 
+                    HolidayElementSetter.RunAsCopy(interval, recordID, values[1], values[2], values[3], values[4], values[5], values[6], destZone); 
                 }
             }
         }
