@@ -481,24 +481,24 @@ namespace SOLDERIA.BlockComm
         /// <summary>
         /// Up to six tries per day.
         /// </summary>
-        private void GetFreeTimeElement(int i)
+        private void GetFreeTimeElement(int day)
         {
             int attempts = 0;
             TimeResponseModel item = null;
             CommunicationManager.SendNext(false);
             for (; (item == null || IsIncomplete(item)) && attempts <= 5; attempts++)
             {
-                item = outputs.Find(x => x.Day == i);
+                item = outputs.Find(x => x.Day == day);
                 if (item == null || IsIncomplete(item))
                 {
                     if (ApplicationManager.Instance.DeviceType == DevicesEnum.RDO244)
-                        GetRDO244FreeTimeElement(item, i);
+                        GetRDO244FreeTimeElement(item, day);
                     else
-                        FTCollector.Run(i + 12, interval);
+                        FTCollector.Run(day + 12, interval);
                 }
             }
             if (attempts >= 10 && ApplicationManager.Instance.DeviceType != DevicesEnum.RDO244)
-                outputs.Add(emptyItem(0, i));
+                outputs.Add(emptyItem(0, day));
         }
 
         /// <summary>
@@ -742,19 +742,19 @@ namespace SOLDERIA.BlockComm
         /// Up to 25 rounds per day of read, validate, compare and write. An invalid source day is
         /// never written.
         /// </summary>
-        private void SetZoneElement(int zone, int i, List<TimeResponseModel> values)
+        private void SetZoneElement(int zone, int day, List<TimeResponseModel> values)
         {
             TimeResponseModel actual;
-            TimeResponseModel source = values.Find(x => x.applicationId == zone && x.Day == i);
+            TimeResponseModel source = values.Find(x => x.applicationId == zone && x.Day == day);
             if (ApplicationManager.Instance.DeviceType == DevicesEnum.RCM311)
-                source = values.Find(x => x.Day == i);
+                source = values.Find(x => x.Day == day);
 
             int retries = 25;
             while (retries > 0)
             {
-                actual = outputs.Find(x => x.applicationId == zone && x.Day == i);
+                actual = outputs.Find(x => x.applicationId == zone && x.Day == day);
                 if (ApplicationManager.Instance.DeviceType == DevicesEnum.RCM311)
-                    actual = outputs.Find(x => x.Day == i);
+                    actual = outputs.Find(x => x.Day == day);
 
                 if (actual == null || IsIncomplete(actual))
                 {
@@ -762,13 +762,13 @@ namespace SOLDERIA.BlockComm
                     if (ApplicationManager.Instance.DeviceType == DevicesEnum.RDO244)
                     {
                         if (zone == 1)
-                            GetRDO244HeatingCircuitElement(actual, i);
+                            GetRDO244HeatingCircuitElement(actual, day);
                         if (zone == 21)
-                            GetRDO244DHWElement(actual, i);
+                            GetRDO244DHWElement(actual, day);
                     }
                     else
                     {
-                        collector.Run(zone, i + 12, interval);
+                        collector.Run(zone, day + 12, interval);
                     }
                     retries--;
                 }
@@ -802,19 +802,19 @@ namespace SOLDERIA.BlockComm
                         // so the next round can compare.
                         if (zone == 1)
                         {
-                            SetRDO244HeatingCircuitElement(actual, source, i);
-                            GetRDO244HeatingCircuitElement(actual, i);
+                            SetRDO244HeatingCircuitElement(actual, source, day);
+                            GetRDO244HeatingCircuitElement(actual, day);
                         }
                         if (zone == 21)
                         {
-                            SetRDO244DHWElement(actual, source, i);
-                            GetRDO244DHWElement(actual, i);
+                            SetRDO244DHWElement(actual, source, day);
+                            GetRDO244DHWElement(actual, day);
                         }
                     }
                     else
                     {
                         // Off times are sent with 128 added. Example: an off of 72 is sent as 200.
-                        DTSetter.Run(zone, i + 12, interval, source.a_on, source.a_off + 128, source.b_on, source.b_off + 128, source.c_on, source.c_off + 128);
+                        DTSetter.Run(zone, day + 12, interval, source.a_on, source.a_off + 128, source.b_on, source.b_off + 128, source.c_on, source.c_off + 128);
                     }
                     retries--;
                 }
@@ -826,36 +826,36 @@ namespace SOLDERIA.BlockComm
         /// <summary>
         /// Writes just the slots that differ from the device. Off slots get 128 added.
         /// </summary>
-        private void SetRDO244DHWElement(TimeResponseModel actual, TimeResponseModel source, int i)
+        private void SetRDO244DHWElement(TimeResponseModel actual, TimeResponseModel source, int day)
         {
             if (source.a_on != actual.a_on)
-                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(i, 1, ZoneType.DHWCircuit), source.a_on);
+                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(day, 1, ZoneType.DHWCircuit), source.a_on);
             if (source.a_off != actual.a_off)
-                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(i, 2, ZoneType.DHWCircuit), source.a_off + 128);
+                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(day, 2, ZoneType.DHWCircuit), source.a_off + 128);
             if (source.b_on != actual.b_on)
-                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(i, 3, ZoneType.DHWCircuit), source.b_on);
+                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(day, 3, ZoneType.DHWCircuit), source.b_on);
             if (source.b_off != actual.b_off)
-                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(i, 4, ZoneType.DHWCircuit), source.b_off + 128);
+                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(day, 4, ZoneType.DHWCircuit), source.b_off + 128);
             if (source.c_on != actual.c_on)
-                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(i, 5, ZoneType.DHWCircuit), source.c_on);
+                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(day, 5, ZoneType.DHWCircuit), source.c_on);
             if (source.c_off != actual.c_off)
-                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(i, 6, ZoneType.DHWCircuit), source.c_off + 128);
+                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(day, 6, ZoneType.DHWCircuit), source.c_off + 128);
         }
 
-        private void SetRDO244HeatingCircuitElement(TimeResponseModel actual, TimeResponseModel source, int i)
+        private void SetRDO244HeatingCircuitElement(TimeResponseModel actual, TimeResponseModel source, int day)
         {
             if (source.a_on != actual.a_on)
-                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(i, 1, ZoneType.HeatingCircuit), source.a_on);
+                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(day, 1, ZoneType.HeatingCircuit), source.a_on);
             if (source.a_off != actual.a_off)
-                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(i, 2, ZoneType.HeatingCircuit), source.a_off + 128);
+                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(day, 2, ZoneType.HeatingCircuit), source.a_off + 128);
             if (source.b_on != actual.b_on)
-                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(i, 3, ZoneType.HeatingCircuit), source.b_on);
+                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(day, 3, ZoneType.HeatingCircuit), source.b_on);
             if (source.b_off != actual.b_off)
-                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(i, 4, ZoneType.HeatingCircuit), source.b_off + 128);
+                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(day, 4, ZoneType.HeatingCircuit), source.b_off + 128);
             if (source.c_on != actual.c_on)
-                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(i, 5, ZoneType.HeatingCircuit), source.c_on);
+                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(day, 5, ZoneType.HeatingCircuit), source.c_on);
             if (source.c_off != actual.c_off)
-                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(i, 6, ZoneType.HeatingCircuit), source.c_off + 128);
+                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(day, 6, ZoneType.HeatingCircuit), source.c_off + 128);
         }
 
         /// <summary>
@@ -885,20 +885,20 @@ namespace SOLDERIA.BlockComm
         /// Loops without a retry limit until the device's day matches the source or the source is
         /// invalid.
         /// </summary>
-        private void SetFreeTimeElement(int i, List<TimeResponseModel> values)
+        private void SetFreeTimeElement(int day, List<TimeResponseModel> values)
         {
             TimeResponseModel actual;
             TimeResponseModel source;
             while (true)
             {
-                source = values.Find(x => x.Day == i);
-                actual = outputs.Find(x => x.Day == i);
+                source = values.Find(x => x.Day == day);
+                actual = outputs.Find(x => x.Day == day);
                 if (actual == null || IsIncomplete(actual))
                 {
                     if (ApplicationManager.Instance.DeviceType == DevicesEnum.RDO244)
-                        GetRDO244FreeTimeElement(actual, i);
+                        GetRDO244FreeTimeElement(actual, day);
                     else
-                        FTCollector.Run(i + 12, ApplicationManager.Instance.TimeoutInterval);
+                        FTCollector.Run(day + 12, ApplicationManager.Instance.TimeoutInterval);
                 }
                 else
                 {
@@ -910,7 +910,7 @@ namespace SOLDERIA.BlockComm
                     {
                         outputs.Remove(actual);
                         List<int> data = source.data as List<int>;
-                        ftsetter.Run(i + 12, ApplicationManager.Instance.TimeoutInterval, data[1], data[2] + 128, data[3], data[4] + 128, data[5], data[6] + 128);
+                        ftsetter.Run(day + 12, ApplicationManager.Instance.TimeoutInterval, data[1], data[2] + 128, data[3], data[4] + 128, data[5], data[6] + 128);
                     }
                     else
                     {
@@ -919,8 +919,8 @@ namespace SOLDERIA.BlockComm
                             pointsetter = new DPByIDSetter(ApplicationManager.Instance.Device);
                             pointsetter.Requesttimeout = interval;
                         }
-                        SetRDO244FreeTimeElement(actual, source, i);
-                        GetRDO244FreeTimeElement(actual, i);
+                        SetRDO244FreeTimeElement(actual, source, day);
+                        GetRDO244FreeTimeElement(actual, day);
                     }
                 }
                 if (ApplicationManager.Instance.IsModemConnected)
@@ -928,20 +928,20 @@ namespace SOLDERIA.BlockComm
             }
         }
 
-        private void SetRDO244FreeTimeElement(TimeResponseModel actual, TimeResponseModel source, int i)
+        private void SetRDO244FreeTimeElement(TimeResponseModel actual, TimeResponseModel source, int day)
         {
             if (source.a_on != actual.a_on)
-                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(i, 1, ZoneType.FreeCircuit), source.a_on);
+                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(day, 1, ZoneType.FreeCircuit), source.a_on);
             if (source.a_off != actual.a_off)
-                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(i, 2, ZoneType.FreeCircuit), source.a_off + 128);
+                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(day, 2, ZoneType.FreeCircuit), source.a_off + 128);
             if (source.b_on != actual.b_on)
-                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(i, 3, ZoneType.FreeCircuit), source.b_on);
+                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(day, 3, ZoneType.FreeCircuit), source.b_on);
             if (source.b_off != actual.b_off)
-                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(i, 4, ZoneType.FreeCircuit), source.b_off + 128);
+                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(day, 4, ZoneType.FreeCircuit), source.b_off + 128);
             if (source.c_on != actual.c_on)
-                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(i, 5, ZoneType.FreeCircuit), source.c_on);
+                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(day, 5, ZoneType.FreeCircuit), source.c_on);
             if (source.c_off != actual.c_off)
-                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(i, 6, ZoneType.FreeCircuit), source.c_off + 128);
+                pointsetter.Run(RDO244ClockHelper.DayZoneToDataPointID(day, 6, ZoneType.FreeCircuit), source.c_off + 128);
         }
 
         /// <summary>
