@@ -21,13 +21,13 @@ namespace SOLDERIA.Helpers
         // Textbox creator
         private static object CreateTextBoxControl(DeviceNode node)
         {
-            object obj = new TextBox();
-            (obj as TextBox).Height = (double)System.Windows.Application.Current.FindResource("DefaultTextBoxHeight");
-            (obj as TextBox).HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center;
-            (obj as TextBox).HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
-            (obj as TextBox).VerticalAlignment = System.Windows.VerticalAlignment.Center;
-            (obj as TextBox).FontSize = (double)System.Windows.Application.Current.FindResource("DefaultFontSize");
-            (obj as TextBox).FontWeight = (FontWeight)System.Windows.Application.Current.FindResource("DefaultFontWeight");
+            TextBox textBox = new TextBox();
+            textBox.Height = (double)System.Windows.Application.Current.FindResource("DefaultTextBoxHeight");
+            textBox.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center;
+            textBox.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
+            textBox.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+            textBox.FontSize = (double)System.Windows.Application.Current.FindResource("DefaultFontSize");
+            textBox.FontWeight = (FontWeight)System.Windows.Application.Current.FindResource("DefaultFontWeight");
             // Explicit trigger means typed text reaches EditValue only when the caller calls
             // UpdateSource on the binding expression.
             Binding myBinding = new Binding("EditValue");
@@ -50,52 +50,52 @@ namespace SOLDERIA.Helpers
                 }
             }
 
-            (obj as TextBox).SetBinding(TextBox.TextProperty, myBinding);
+            textBox.SetBinding(TextBox.TextProperty, myBinding);
             // The role checks run in order and the attribute check on H02 and H0A comes last, so
             // those two attributes always end read-only whatever the role.
             if (!ApplicationManager.Instance.IsSpecialist)
             {
                 if (node.NodeAttribute == DataPointAttributeEnum.H02 || node.NodeAttribute == DataPointAttributeEnum.H100 || node.NodeAttribute == DataPointAttributeEnum.H180)
                 {
-                    (obj as TextBox).IsReadOnly = true;
+                    textBox.IsReadOnly = true;
                 }
             }
             if (!ApplicationManager.Instance.IsUser)
             {
-                (obj as TextBox).IsReadOnly = true;
+                textBox.IsReadOnly = true;
             }
             if (node.NodeAttribute == DataPointAttributeEnum.H02 || node.NodeAttribute == DataPointAttributeEnum.H0A)
             {
-                (obj as TextBox).IsReadOnly = true;
+                textBox.IsReadOnly = true;
             }
 
             // adding number format for text boxes
             if (node.DisplayFormat == (int)AttributeDisplayFormat.TWOS_DIGIT_WITH_SIGN)
             {
-                (obj as TextBox).Text = string.Format("{0:0.00}", node.ParamValue);
+                textBox.Text = string.Format("{0:0.00}", node.ParamValue);
             }
             else if (node.DisplayFormat == (int)AttributeDisplayFormat.ONE_DIGIT_WITH_SIGN)
             {
-                (obj as TextBox).Text = string.Format("{0:0.0}", node.ParamValue);
+                textBox.Text = string.Format("{0:0.0}", node.ParamValue);
             }
             else if (node.DisplayFormat == (int)AttributeDisplayFormat.FOUR_DIGITS_WITH_TWO_SIGNS)
             {
-                (obj as TextBox).Text = string.Format("{0:0.00}", node.ParamValue);
+                textBox.Text = string.Format("{0:0.00}", node.ParamValue);
             }
             else if (node.DisplayFormat == (int)AttributeDisplayFormat.NO_SIGN)
             {
-                (obj as TextBox).Text = string.Format("{0:0.00}", node.ParamValue);
+                textBox.Text = string.Format("{0:0.00}", node.ParamValue);
             }
             else if (node.DisplayFormat == (int)AttributeDisplayFormat.HEX_KEYS)
             {
-                (obj as TextBox).MaxLength = 16;
+                textBox.MaxLength = 16;
             }
 
             // This Text assignment goes through the TextBox Text property, which already carries
             // the binding, so it sets the shown text without pushing it to EditValue.
             if (node.DisplayFormat == (int)AttributeDisplayFormat.TIME)
             {
-                (obj as TextBox).MaxLength = 5;
+                textBox.MaxLength = 5;
                 // The decimal separator in val follows the current culture, so both comma and dot
                 // are tried; when both appear, the split on dot wins.
                 var val = node.ParamValue.ToString();
@@ -122,7 +122,7 @@ namespace SOLDERIA.Helpers
                             val = "0" + val;
                         }
 
-                        (obj as TextBox).Text = val + ":00";
+                        textBox.Text = val + ":00";
                     }
                     else if (timeValue.Count() > 0)
                     {
@@ -134,7 +134,7 @@ namespace SOLDERIA.Helpers
                                 myVal = "0" + myVal;
                             }
 
-                            (obj as TextBox).Text = myVal + ":00";
+                            textBox.Text = myVal + ":00";
                         }
 
                         if (timeValue.Count() == 2)
@@ -151,12 +151,12 @@ namespace SOLDERIA.Helpers
                                 myVal2 = "0" + myVal2;
                             }
 
-                            (obj as TextBox).Text = myVal1 + ":" + myVal2;
+                            textBox.Text = myVal1 + ":" + myVal2;
                         }
                     }
                     else
                     {
-                        (obj as TextBox).Text = "00:00";
+                        textBox.Text = "00:00";
                     }
                 }
 
@@ -182,31 +182,31 @@ namespace SOLDERIA.Helpers
                                 myVal2 = "0" + myVal2;
                             }
 
-                            (obj as TextBox).Text = myVal1 + "." + myVal2;
+                            textBox.Text = myVal1 + "." + myVal2;
                         }
                     }
                     else
                     {
-                        (obj as TextBox).Text = "01.01";
+                        textBox.Text = "01.01";
                     }
                 }
             }
 
-            return obj;
+            return textBox;
         }
 
         // DoubleUpDown creator
         private static object CreateDoubleUpDownControl(DeviceNode node)
         {
-            object obj = new DoubleUpDown();
-            (obj as DoubleUpDown).Height = (double)System.Windows.Application.Current.FindResource("DefaultTextBoxHeight");
-            (obj as DoubleUpDown).HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center;
-            (obj as DoubleUpDown).HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
-            (obj as DoubleUpDown).VerticalAlignment = System.Windows.VerticalAlignment.Center;
-            (obj as DoubleUpDown).AutoMoveFocus = true;
-            (obj as DoubleUpDown).Focusable = true;
-            (obj as DoubleUpDown).IsTabStop = true;
-            (obj as DoubleUpDown).FormatString = "G";
+            DoubleUpDown upDown = new DoubleUpDown();
+            upDown.Height = (double)System.Windows.Application.Current.FindResource("DefaultTextBoxHeight");
+            upDown.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center;
+            upDown.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
+            upDown.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+            upDown.AutoMoveFocus = true;
+            upDown.Focusable = true;
+            upDown.IsTabStop = true;
+            upDown.FormatString = "G";
             Binding myBinding = new Binding("EditValue");
             myBinding.UpdateSourceTrigger = UpdateSourceTrigger.Explicit;
             myBinding.Source = node;
@@ -217,45 +217,45 @@ namespace SOLDERIA.Helpers
             // invariant culture, so a dot is the decimal separator here.
             var max = double.Parse(node.ParamMinValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
             var min = double.Parse(node.ParamMaxValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
-            (obj as DoubleUpDown).Minimum = max;
-            (obj as DoubleUpDown).Maximum = min;
-            (obj as DoubleUpDown).Increment = 0.1;
+            upDown.Minimum = max;
+            upDown.Maximum = min;
+            upDown.Increment = 0.1;
             
             
             // This FormatString replaces the "G" set above for the formats listed; any other
             // format keeps "G".
             if (node.DisplayFormat == (int)AttributeDisplayFormat.ONE_DIGIT_WITH_SIGN)
             {
-                (obj as DoubleUpDown).FormatString = "0.0";
+                upDown.FormatString = "0.0";
             }
             else if(node.DisplayFormat == (int)AttributeDisplayFormat.FOUR_DIGITS_WITH_TWO_SIGNS || node.DisplayFormat == (int)AttributeDisplayFormat.NO_SIGN || node.DisplayFormat == (int)AttributeDisplayFormat.TWOS_DIGIT_WITH_SIGN )
             {
-                (obj as DoubleUpDown).FormatString = "0.00";
+                upDown.FormatString = "0.00";
             }
             
-            (obj as DoubleUpDown).SetBinding(DoubleUpDown.ValueProperty, myBinding);
-            (obj as DoubleUpDown).ValueChanged += ParamControlHelper_ValueChanged;
+            upDown.SetBinding(DoubleUpDown.ValueProperty, myBinding);
+            upDown.ValueChanged += ParamControlHelper_ValueChanged;
             // These checks only ever disable the control, so a non-user role, or attribute H02 or
             // H0A, always ends with the control disabled.
             if (!ApplicationManager.Instance.IsSpecialist)
             {
                 if (node.NodeAttribute == DataPointAttributeEnum.H02 || node.NodeAttribute == DataPointAttributeEnum.H100 || node.NodeAttribute == DataPointAttributeEnum.H180)
                 {
-                    (obj as DoubleUpDown).IsEnabled = false;
+                    upDown.IsEnabled = false;
                 }
             }
 
             if (!ApplicationManager.Instance.IsUser)
             {
-                (obj as DoubleUpDown).IsEnabled = false;
+                upDown.IsEnabled = false;
             }
 
             if (node.NodeAttribute == DataPointAttributeEnum.H02 || node.NodeAttribute == DataPointAttributeEnum.H0A)
             {
-                (obj as DoubleUpDown).IsEnabled = false;
+                upDown.IsEnabled = false;
             }
 
-            return obj;
+            return upDown;
         }
 
         /// <summary>
@@ -278,55 +278,55 @@ namespace SOLDERIA.Helpers
         // Integer updown creator
         private static object CreateIntegerUpDownControl(DeviceNode node)
         {
-            object obj = new IntegerUpDown();
-            (obj as IntegerUpDown).Height = (double)System.Windows.Application.Current.FindResource("DefaultTextBoxHeight");
-            (obj as IntegerUpDown).HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center;
-            (obj as IntegerUpDown).HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
-            (obj as IntegerUpDown).VerticalAlignment = System.Windows.VerticalAlignment.Center;
-            (obj as IntegerUpDown).AutoMoveFocus = true;
-            (obj as IntegerUpDown).FormatString = "G";
-            (obj as IntegerUpDown).IsTabStop = true;
-            (obj as IntegerUpDown).Focusable = true;
+            IntegerUpDown upDown = new IntegerUpDown();
+            upDown.Height = (double)System.Windows.Application.Current.FindResource("DefaultTextBoxHeight");
+            upDown.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center;
+            upDown.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
+            upDown.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+            upDown.AutoMoveFocus = true;
+            upDown.FormatString = "G";
+            upDown.IsTabStop = true;
+            upDown.Focusable = true;
             Binding myBinding = new Binding("EditValue");
             myBinding.UpdateSourceTrigger = UpdateSourceTrigger.Explicit;
             myBinding.Source = node;
             myBinding.Mode = BindingMode.TwoWay;
-            (obj as IntegerUpDown).Minimum = Convert.ToInt32(node.ParamMinValue);
-            (obj as IntegerUpDown).Maximum = Convert.ToInt32(node.ParamMaxValue);
-            (obj as IntegerUpDown).Increment = 1;
-            (obj as IntegerUpDown).SetBinding(IntegerUpDown.ValueProperty, myBinding);
-            (obj as IntegerUpDown).ValueChanged += ParamControlHelper_ValueChanged;
+            upDown.Minimum = Convert.ToInt32(node.ParamMinValue);
+            upDown.Maximum = Convert.ToInt32(node.ParamMaxValue);
+            upDown.Increment = 1;
+            upDown.SetBinding(IntegerUpDown.ValueProperty, myBinding);
+            upDown.ValueChanged += ParamControlHelper_ValueChanged;
             if (!ApplicationManager.Instance.IsSpecialist)
             {
                 if (node.NodeAttribute == DataPointAttributeEnum.H02 || node.NodeAttribute == DataPointAttributeEnum.H100 || node.NodeAttribute == DataPointAttributeEnum.H180)
                 {
-                    (obj as IntegerUpDown).IsEnabled = false;
+                    upDown.IsEnabled = false;
                 }
             }
 
             if (!ApplicationManager.Instance.IsUser)
             {
-                (obj as IntegerUpDown).IsEnabled = false;
+                upDown.IsEnabled = false;
             }
 
             if (node.NodeAttribute == DataPointAttributeEnum.H02 || node.NodeAttribute == DataPointAttributeEnum.H0A)
             {
-                (obj as IntegerUpDown).IsEnabled = false;
+                upDown.IsEnabled = false;
             }
 
-            return obj;
+            return upDown;
         }
 
         // ComboBox creator
         public static object CreateComboBoxControl(DeviceNode node)
         {
-            object obj = new ComboBox();
-            (obj as ComboBox).Height = (double)System.Windows.Application.Current.FindResource("DefaultTextBoxHeight");
-            (obj as ComboBox).HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center;
-            (obj as ComboBox).HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
-            (obj as ComboBox).VerticalAlignment = System.Windows.VerticalAlignment.Center;
-            (obj as ComboBox).FontSize = (double)System.Windows.Application.Current.FindResource("DefaultFontSize");
-            (obj as ComboBox).FontWeight = (FontWeight)System.Windows.Application.Current.FindResource("DefaultFontWeight");
+            ComboBox comboBox = new ComboBox();
+            comboBox.Height = (double)System.Windows.Application.Current.FindResource("DefaultTextBoxHeight");
+            comboBox.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center;
+            comboBox.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
+            comboBox.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+            comboBox.FontSize = (double)System.Windows.Application.Current.FindResource("DefaultFontSize");
+            comboBox.FontWeight = (FontWeight)System.Windows.Application.Current.FindResource("DefaultFontWeight");
 
             // Nodes with neither a dictionary nor a collection get an empty ComboBox with nothing
             // bound.
@@ -338,8 +338,8 @@ namespace SOLDERIA.Helpers
                     myItemssource.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
                     myItemssource.Source = node;
                     myItemssource.Mode = BindingMode.TwoWay;
-                    (obj as ComboBox).SelectedValuePath = "Key";
-                    (obj as ComboBox).SetBinding(ComboBox.ItemsSourceProperty, myItemssource);
+                    comboBox.SelectedValuePath = "Key";
+                    comboBox.SetBinding(ComboBox.ItemsSourceProperty, myItemssource);
 
                     // EditValue is bound to SelectedIndex, not SelectedValue, so it holds a
                     // position in the list; SelectedValuePath has no effect on this binding.
@@ -348,7 +348,7 @@ namespace SOLDERIA.Helpers
                     myBinding.Source = node;
                     myBinding.Mode = BindingMode.TwoWay;
 
-                    (obj as ComboBox).SetBinding(Selector.SelectedIndexProperty, myBinding);
+                    comboBox.SetBinding(Selector.SelectedIndexProperty, myBinding);
              
                 }
                 else if (node.NodeCollection.NodeCollection != null)
@@ -357,13 +357,13 @@ namespace SOLDERIA.Helpers
                     myItemssource.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
                     myItemssource.Source = node;
                     myItemssource.Mode = BindingMode.OneWay;
-                    (obj as ComboBox).SetBinding(ComboBox.ItemsSourceProperty, myItemssource);
+                    comboBox.SetBinding(ComboBox.ItemsSourceProperty, myItemssource);
                     Binding myBinding = new Binding("EditValue");
                     myBinding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
                     myBinding.Source = node;
                     myBinding.Mode = BindingMode.OneWay;
 
-                    (obj as ComboBox).SetBinding(Selector.SelectedIndexProperty, myBinding);
+                    comboBox.SetBinding(Selector.SelectedIndexProperty, myBinding);
                 }
             }
 
@@ -371,14 +371,14 @@ namespace SOLDERIA.Helpers
             // H02 and H0A branch blocks mouse input.
             if (!ApplicationManager.Instance.IsUser)
             {
-                (obj as ComboBox).IsHitTestVisible = true;
+                comboBox.IsHitTestVisible = true;
             }
 
             if (!ApplicationManager.Instance.IsSpecialist)
             {
                 if (node.NodeAttribute == DataPointAttributeEnum.H02 || node.NodeAttribute == DataPointAttributeEnum.H100 || node.NodeAttribute == DataPointAttributeEnum.H180)
                 {
-                    (obj as ComboBox).IsHitTestVisible = true;
+                    comboBox.IsHitTestVisible = true;
                 }
             }
 
@@ -386,11 +386,11 @@ namespace SOLDERIA.Helpers
             {
                 // The toggle button lookup has no effect on the control; it also finds nothing
                 // before the template is applied.
-                var myObj = GetFirstChildOfType<System.Windows.Controls.Primitives.ToggleButton>((obj as ComboBox));
-                (obj as ComboBox).IsHitTestVisible = false;
+                var myObj = GetFirstChildOfType<System.Windows.Controls.Primitives.ToggleButton>(comboBox);
+                comboBox.IsHitTestVisible = false;
             }
 
-            return obj;
+            return comboBox;
         }
 
         // get child of element
@@ -417,20 +417,20 @@ namespace SOLDERIA.Helpers
         // Text control creator
         public static object CreateTextControl(DeviceNode node)
         {
-            object obj = new TextBox();
-            (obj as TextBox).Height = (double)System.Windows.Application.Current.FindResource("DefaultTextBoxHeight");
-            (obj as TextBox).HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center;
-            (obj as TextBox).VerticalContentAlignment = System.Windows.VerticalAlignment.Center;
-            (obj as TextBox).HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
-            (obj as TextBox).VerticalAlignment = System.Windows.VerticalAlignment.Center;
-            (obj as TextBox).FontSize = (double)System.Windows.Application.Current.FindResource("DefaultFontSize");
-            (obj as TextBox).FontWeight = (FontWeight)System.Windows.Application.Current.FindResource("DefaultFontWeight");
-            (obj as TextBox).TextChanged += new TextChangedEventHandler(ParamControlHelper_TextChanged);
+            TextBox textBox = new TextBox();
+            textBox.Height = (double)System.Windows.Application.Current.FindResource("DefaultTextBoxHeight");
+            textBox.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center;
+            textBox.VerticalContentAlignment = System.Windows.VerticalAlignment.Center;
+            textBox.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
+            textBox.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+            textBox.FontSize = (double)System.Windows.Application.Current.FindResource("DefaultFontSize");
+            textBox.FontWeight = (FontWeight)System.Windows.Application.Current.FindResource("DefaultFontWeight");
+            textBox.TextChanged += new TextChangedEventHandler(ParamControlHelper_TextChanged);
             // IsReadOnly is only ever set to true below, so a read-only node cannot be made
             // editable by any role.
             if (node.IsReadOnly)
             {
-                (obj as TextBox).IsReadOnly = true;
+                textBox.IsReadOnly = true;
             }
 
             Binding myBinding = new Binding("EditValue");
@@ -450,24 +450,24 @@ namespace SOLDERIA.Helpers
                 myBinding.Converter = new DateOnlyValueConverter();
             }
 
-            (obj as TextBox).SetBinding(TextBox.TextProperty, myBinding);
+            textBox.SetBinding(TextBox.TextProperty, myBinding);
             if (!ApplicationManager.Instance.IsSpecialist)
             {
                 if (node.NodeAttribute == DataPointAttributeEnum.H02 || node.NodeAttribute == DataPointAttributeEnum.H100 || node.NodeAttribute == DataPointAttributeEnum.H180)
                 {
-                    (obj as TextBox).IsReadOnly = true;
+                    textBox.IsReadOnly = true;
                 }
             }
             if (!ApplicationManager.Instance.IsUser)
             {
-                (obj as TextBox).IsReadOnly = true;
+                textBox.IsReadOnly = true;
             }
             if (node.NodeAttribute == DataPointAttributeEnum.H02 || node.NodeAttribute == DataPointAttributeEnum.H0A)
             {
-                (obj as TextBox).IsReadOnly = true;
+                textBox.IsReadOnly = true;
             }
 
-            return obj;
+            return textBox;
         }
 
         private static void ParamControlHelper_TextChanged(object sender, TextChangedEventArgs e)
