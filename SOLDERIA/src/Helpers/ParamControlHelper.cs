@@ -212,13 +212,12 @@ namespace SOLDERIA.Helpers
             myBinding.Source = node;
             myBinding.StringFormat = "{0:0.0}";
             myBinding.Mode = BindingMode.TwoWay;
-            // The variable names are swapped, but the values still reach the right properties:
             // ParamMinValue goes to Minimum and ParamMaxValue goes to Maximum. Parsing uses the
             // invariant culture, so a dot is the decimal separator here.
-            var max = double.Parse(node.ParamMinValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
-            var min = double.Parse(node.ParamMaxValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
-            upDown.Minimum = max;
-            upDown.Maximum = min;
+            var min = double.Parse(node.ParamMinValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
+            var max = double.Parse(node.ParamMaxValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
+            upDown.Minimum = min;
+            upDown.Maximum = max;
             upDown.Increment = 0.1;
             
             
@@ -472,11 +471,11 @@ namespace SOLDERIA.Helpers
 
         private static void ParamControlHelper_TextChanged(object sender, TextChangedEventArgs e)
         {
-            var test = sender as TextBox;
+            var textBox = sender as TextBox;
             // The text is compared as a string, so "32767.00" or "32767,0" do not hide the box.
-            if (test.Text == "32767" || test.Text == "32767.0")
+            if (textBox.Text == "32767" || textBox.Text == "32767.0")
             {
-                test.Visibility = Visibility.Hidden;
+                textBox.Visibility = Visibility.Hidden;
             }
         }
 
