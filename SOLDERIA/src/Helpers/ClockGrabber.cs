@@ -21,7 +21,7 @@ namespace SOLDERIA.Helpers
     /// </summary>
     public sealed class ClockGrabber : IGrabber, IDisposable
     {
-        private bool cp;
+        private bool cancelPending;
         private List<TimeResponseModel> outputs;
         private IntToTimeConverter conv = new IntToTimeConverter();
         private bool disposedValue;
@@ -45,8 +45,8 @@ namespace SOLDERIA.Helpers
 
         public bool CancelPending
         {
-            get { return cp; }
-            set { this.cp = value; }
+            get { return cancelPending; }
+            set { this.cancelPending = value; }
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace SOLDERIA.Helpers
 
         private DataPointGetter valGetter = new DataPointGetter(ApplicationManager.Instance.Device);
 
-        private bool cp;
+        private bool cancelPending;
 
         private SOLDERIA.Converters.DeviceNodeValueConverter converter = new DeviceNodeValueConverter();
 
@@ -54,12 +54,12 @@ namespace SOLDERIA.Helpers
         {
             get
             {
-                return this.cp;
+                return this.cancelPending;
             }
 
             set
             {
-                this.cp = value;
+                this.cancelPending = value;
             }
         }
         /// <summary>

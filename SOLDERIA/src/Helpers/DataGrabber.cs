@@ -38,7 +38,7 @@ namespace SOLDERIA.Helpers
 
         public string started = string.Empty;
 
-        private bool cp;
+        private bool cancelPending;
 
         private DPDataGrabber datapoints;
 
@@ -115,14 +115,14 @@ namespace SOLDERIA.Helpers
         {
             get
             {
-                return this.cp;
+                return this.cancelPending;
             }
 
             // The flag is pushed into every sub-grabber still alive. Ones already disposed and set
             // to null are skipped, because each step checks the flag only between whole steps.
             set
             {
-                this.cp = value;
+                this.cancelPending = value;
                 if (this.datapoints != null)
                 {
                     this.datapoints.CancelPending = value;

@@ -18,11 +18,11 @@ namespace SOLDERIA.Helpers
     /// </summary>
     sealed class HolidayGrabber : IGrabber, IDisposable
     {
-        bool cp = false;
+        bool cancelPending = false;
         public bool CancelPending
         {
-            get { return cp; }
-            set { cp = value; }
+            get { return cancelPending; }
+            set { cancelPending = value; }
         } 
         private volatile List<DateResponseModel> outputs;
         HolidayProgramElementGetter ElementGetter = new HolidayProgramElementGetter(ApplicationManager.Instance.Device);
