@@ -23,11 +23,11 @@ namespace SOLDERIA.Helpers
     {
         private List<DeviceNode> nodes;
         private int max;
-        private int wh;
+        private int processed;
         private ManualResetEventSlim mres;
-        private int actual;
+        private int actualDataPointId;
         private DeviceNode actualNode;
-        private bool brk;
+        private bool cancelRequested;
 
         public BlockDataUploader(List<DeviceNode> nodes)
         {
@@ -51,7 +51,7 @@ namespace SOLDERIA.Helpers
         /// </summary>
         public void CancelUpload()
         {
-            brk = true;
+            cancelRequested = true;
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace SOLDERIA.Helpers
         /// </summary>
         internal void Upload()
         {
-            brk = false;
+            cancelRequested = false;
             // A modem link gets a ten times longer queue timeout than a direct connection; the
             // original interval is restored from TimeoutInterval after the loop.
             if (ApplicationManager.Instance.IsModemConnected)
@@ -76,8 +76,8 @@ namespace SOLDERIA.Helpers
             {
                 // Progress is reported for every node, including skipped ones, so the last report
                 // is always max of max.
-                wh++;
-                GetStatusEvent?.Invoke(wh, max);
+                processed++;
+                GetStatusEvent?.Invoke(processed, max);
                 if (item.NeedForStandartApp(ApplicationManager.Instance.DeviceName))
                 {
                     // The literal "NULL" marks a node with no data point id; such nodes and nodes
@@ -95,7 +95,7 @@ namespace SOLDERIA.Helpers
                             {
                                 // The event handler matches replies against this id, so it must be
                                 // set before the write is sent.
-                                actual = int.Parse(item.OId);
+                                actualDataPointId = int.Parse(item.OId);
                                 actualNode = item;
                                 // Reset before sending so a reply to the previous node cannot
                                 // release the wait for this one.
@@ -105,20 +105,20 @@ namespace SOLDERIA.Helpers
                                     // The value is taken as the text before the first colon, and a
                                     // decimal separator is inserted after its first character:
                                     // "215" becomes 2.15 in a culture using a dot.
-                                    string overwriteCorrection = item.ParamValue.ToString().Split(':')[0];
+                                    string valueText = item.ParamValue.ToString().Split(':')[0];
 
                                     // An empty prefix before the colon throws here and the node is
                                     // skipped by the outer catch.
-                                    string NoDecimal = overwriteCorrection[0].ToString() ?? "";
-                                    string remainderDecimals = overwriteCorrection.Remove(0, 1);
+                                    string integerPart = valueText[0].ToString() ?? "";
+                                    string remainderDecimals = valueText.Remove(0, 1);
 
                                     // The current culture's separator is used so that
                                     // float.TryParse in the same culture reads it back; a failed
                                     // parse sends zero.
-                                    string qwe = NoDecimal + System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + remainderDecimals;
+                                    string decimalText = integerPart + System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + remainderDecimals;
 
                                     float val = 0;
-                                    float.TryParse(qwe, out val);
+                                    float.TryParse(decimalText, out val);
 
                                     if (item.ApplicationId > 0)
                                     ApplicationManager.Instance.Device.SetDataPoint(Convert.ToInt32(item.OId), val, item.ApplicationId);
@@ -131,7 +131,7 @@ namespace SOLDERIA.Helpers
                                     {
                                         if (item.ParamType == SOLDERIA.Enums.ParamTypeEnum.T_STRING)
                                         {
-                                            if (brk)
+                                            if (cancelRequested)
                                             {
                                                 break;
                                             }
@@ -148,7 +148,7 @@ namespace SOLDERIA.Helpers
                                             if (index >= 0 && index < item.NodeCollection.NodeCollection.Count)
                                             {
                                                 var val = item.NodeCollection.NodeCollection[index];
-                                                if (brk)
+                                                if (cancelRequested)
                                                 {
                                                     break;
                                                 }
@@ -162,14 +162,14 @@ namespace SOLDERIA.Helpers
                                     // once per branch, with the same data point id.
                                     if (item.NodeCollection.NodeDictionary != null)
                                     {
-                                        int pt = Convert.ToInt32(item.ParamValue.ToString().Split(':')[0]);
+                                        int dictionaryKey = Convert.ToInt32(item.ParamValue.ToString().Split(':')[0]);
                                         {
-                                            if (brk)
+                                            if (cancelRequested)
                                             {
                                                 break;
                                             }
 
-                                            ApplicationManager.Instance.Device.SetDataPoint(dataPointId, pt, item.ApplicationId);
+                                            ApplicationManager.Instance.Device.SetDataPoint(dataPointId, dictionaryKey, item.ApplicationId);
                                         }
                                     }
                                 }
@@ -181,8 +181,8 @@ namespace SOLDERIA.Helpers
                                 {
                                     try
                                     {
-                                        double asd = 0;
-                                        if (!DeviceNodeValueConverter.DoubleTryParse(item.ParamValue.ToString(), out asd))
+                                        double parsed = 0;
+                                        if (!DeviceNodeValueConverter.DoubleTryParse(item.ParamValue.ToString(), out parsed))
                                         {
                                             // An unparsable number skips the wait, since nothing
                                             // was sent for this node.
@@ -192,10 +192,10 @@ namespace SOLDERIA.Helpers
                                         // The parsed value is written back into the node as a
                                         // float, so the node's stored value changes even when the
                                         // send fails.
-                                        item.ParamValue = (float)asd;
+                                        item.ParamValue = (float)parsed;
                                         if (PlatformHelper.IsNumeric(item.ParamValue))
                                         {
-                                            ApplicationManager.Instance.Device.SetDataPoint(dataPointId, (float)asd, item.ApplicationId);
+                                            ApplicationManager.Instance.Device.SetDataPoint(dataPointId, (float)parsed, item.ApplicationId);
                                         }
                                     }
                                     catch
@@ -254,7 +254,7 @@ namespace SOLDERIA.Helpers
         {
             // Replies for other data points are ignored, so only the node currently being written
             // can release the wait.
-            if (dataPointId == actual)
+            if (dataPointId == actualDataPointId)
             {
                 if (cType.ToString().Contains("SET") || cType.ToString().Contains("DOMAIN_STR"))
                 {
