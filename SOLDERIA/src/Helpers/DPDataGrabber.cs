@@ -32,11 +32,11 @@ namespace SOLDERIA.Helpers
 
         List<DeviceNode> outputList;
 
-        private int? oicounter;
+        private int? pendingCount;
 
         private int printableListCounter = 0;
-        private int wh = 0;
-        List<DeviceNode> tt = new List<DeviceNode>();
+        private int processed = 0;
+        List<DeviceNode> nodesById = new List<DeviceNode>();
         #endregion
 
         #region Event related stuff and handling
@@ -78,7 +78,7 @@ namespace SOLDERIA.Helpers
                 printableList.Clear();
                 return;
             }
-            PrintableDeviceNode ne = new PrintableDeviceNode
+            PrintableDeviceNode printableNode = new PrintableDeviceNode
             {
                 deepNode = deep,
                 isDisplayed = nodeToExt.IsVisible,
@@ -86,7 +86,7 @@ namespace SOLDERIA.Helpers
                 valueIsSet = false
             };
 
-            printableList.Add(ne);
+            printableList.Add(printableNode);
 
             deep++;
             if (nodeToExt.ChildNodes != null)
@@ -125,17 +125,17 @@ namespace SOLDERIA.Helpers
 
             //grab flat value
             outputList = GetFlatListDevice(ApplicationManager.Instance.Project.DeviceParameters[0]);
-            oicounter = outputList.Count;
-            this.wh = 0;
+            pendingCount = outputList.Count;
+            this.processed = 0;
             for (int j = 0; j < 10; j++)
             {
-                if (oicounter == 0)
+                if (pendingCount == 0)
                 {
                     break;
                 }
                 CommunicationManager.SendNext();
-                int k1 = 0;
-                foreach (DeviceNode nnn in outputList)
+                int position = 0;
+                foreach (DeviceNode node in outputList)
                 {
                    
                     if (this.CancelPending)
@@ -144,22 +144,22 @@ namespace SOLDERIA.Helpers
                         Timers.QueueTimeoutTimer.Interval = ApplicationManager.Instance.TimeoutInterval;
                         return;
                     }
-                    k1++;
+                    position++;
                     if (GetStatusEvent != null)
                     {
-                        this.GetStatusEvent(k1, oicounter.Value);
+                        this.GetStatusEvent(position, pendingCount.Value);
                     }
                     int dpid = 0;
-                    if (!nnn.OId.Contains("NULL"))
+                    if (!node.OId.Contains("NULL"))
                     {
                         
-                        bool b = ParamUnset(nnn.ParamValue) || nnn.IsLiveValue;
-                        if (b)
+                        bool needsValue = ParamUnset(node.ParamValue) || node.IsLiveValue;
+                        if (needsValue)
                         {
-                            int.TryParse(nnn.OId, out dpid);
+                            int.TryParse(node.OId, out dpid);
                             if (dpid > 0)
                             {
-                                this.valGetter.Run(nnn);
+                                this.valGetter.Run(node);
                             }
 
                         }
@@ -168,20 +168,20 @@ namespace SOLDERIA.Helpers
 
                 // Keeps only nodes still without a value for the next pass.
                 this.outputList = (from a in this.outputList where a.ParamValue == null && a.OId != "NULL" select a).ToList();
-                int oi1 = oicounter.Value;
-                oicounter = outputList.Count;
-                if (oi1 == oicounter) break;
+                int previousCount = pendingCount.Value;
+                pendingCount = outputList.Count;
+                if (previousCount == pendingCount) break;
             }
 
             ApplicationManager.Instance.IsGrabRunned = false;
             Timers.QueueTimeoutTimer.Interval = ApplicationManager.Instance.TimeoutInterval;
         }
 
-        private static DeviceNode SetValue(object data, DeviceNode nnn, List<DeviceNode> tt, int applicationId = 0)
+        private static DeviceNode SetValue(object data, DeviceNode node, List<DeviceNode> nodes, int applicationId = 0)
         {
-                foreach (var c in tt)
+                foreach (var c in nodes)
                 {
-                    nnn = c;
+                    node = c;
                     if (!(bool)data)
                     {
                         if (applicationId < 1 || applicationId > 24 ||
@@ -189,15 +189,15 @@ namespace SOLDERIA.Helpers
                     ApplicationManager.Instance.DeviceType != DevicesEnum.RDO3x3
                     && ApplicationManager.Instance.DeviceType != DevicesEnum.RDO3x4))
                         {
-                            if (nnn.ParamValue != null)
+                            if (node.ParamValue != null)
                             {
-                                string.IsNullOrEmpty(nnn.ParamValue.ToString());
+                                string.IsNullOrEmpty(node.ParamValue.ToString());
                             }
                         }
                     }
                 }
 
-            return nnn;
+            return node;
         }
         
         /// <summary>
@@ -211,7 +211,7 @@ namespace SOLDERIA.Helpers
             }
 
 
-            this.wh = 0;
+            this.processed = 0;
             this.rootnode = ApplicationManager.Instance.Project.DeviceParameters[0];
             uint counter = 1;
             if (this.CancelPending)
@@ -252,7 +252,7 @@ namespace SOLDERIA.Helpers
                 return null;
             }
 
-            this.wh = 0;
+            this.processed = 0;
             this.rootnode = ApplicationManager.Instance.Project.DeviceParameters[0];
             uint counter = 1;
             if (this.CancelPending)
@@ -427,9 +427,9 @@ namespace SOLDERIA.Helpers
             }
             if (firsttime)
             {
-                this.wh++;
+                this.processed++;
                 if (GetStatusEvent != null)
-                    GetStatusEvent(wh, printableListCounter);
+                    GetStatusEvent(processed, printableListCounter);
             }
             else if (GetStatusEvent != null)
             {
@@ -530,10 +530,10 @@ namespace SOLDERIA.Helpers
         public void SimpleGrabDataFromDataPoints(DeviceNode grabbingNode)
         {
             int counter = 0;
-            this.wh++;
+            this.processed++;
             if (this.GetStatusEvent != null)
             {
-                this.GetStatusEvent(wh, oicounter.Value);
+                this.GetStatusEvent(processed, pendingCount.Value);
             }
 
             int tmpoid = 0;
@@ -584,10 +584,10 @@ namespace SOLDERIA.Helpers
         #endregion
         public DeviceNode GetRootPoint(string xmlpath)
         {
-            Data.SolderiaProject prnNodesFromXML;
-            prnNodesFromXML = XMLHelper.BuildProjectbyXML(xmlpath, false);
+            Data.SolderiaProject project;
+            project = XMLHelper.BuildProjectbyXML(xmlpath, false);
 
-            return prnNodesFromXML.DeviceParameters[0];
+            return project.DeviceParameters[0];
         }
 
         /// <summary>
@@ -634,17 +634,17 @@ namespace SOLDERIA.Helpers
 
             if (int.TryParse(id, out d))
             {
-                List<PrintableDeviceNode> a = printableList.FindAll(x => x.devNode.OId == id);
-                if (a.Count == 0)
+                List<PrintableDeviceNode> found = printableList.FindAll(x => x.devNode.OId == id);
+                if (found.Count == 0)
                 {
-                    tt.Clear();
-                    ViewModels.ProjectControlModel.GetNodeById(id, ApplicationManager.Instance.Project.DeviceParameters[0], ref tt, 0);
-                    if (tt.Count > 0)
+                    nodesById.Clear();
+                    ViewModels.ProjectControlModel.GetNodeById(id, ApplicationManager.Instance.Project.DeviceParameters[0], ref nodesById, 0);
+                    if (nodesById.Count > 0)
                     {
-                        a = printableList.FindAll(x => x.devNode == tt[0]);
+                        found = printableList.FindAll(x => x.devNode == nodesById[0]);
                     }
                 }
-                return a;
+                return found;
             }
             else
             {
@@ -682,17 +682,17 @@ namespace SOLDERIA.Helpers
 
             if (int.TryParse(id, out d))
             {
-                List<PrintableDeviceNode> a = printableList.FindAll(x => x.devNode.OId == id && x.devNode.ApplicationId == appID);
-                if (a.Count == 0)
+                List<PrintableDeviceNode> found = printableList.FindAll(x => x.devNode.OId == id && x.devNode.ApplicationId == appID);
+                if (found.Count == 0)
                 {
-                    tt.Clear();
-                    ViewModels.ProjectControlModel.GetNodeById(id, ApplicationManager.Instance.Project.DeviceParameters[0], ref tt, appID);
-                    if (tt.Count > 0)
+                    nodesById.Clear();
+                    ViewModels.ProjectControlModel.GetNodeById(id, ApplicationManager.Instance.Project.DeviceParameters[0], ref nodesById, appID);
+                    if (nodesById.Count > 0)
                     {
-                        a = printableList.FindAll(x => x.devNode == tt[0]);
+                        found = printableList.FindAll(x => x.devNode == nodesById[0]);
                     }
                 }
-                return a;
+                return found;
             }
             else
             {
@@ -716,9 +716,9 @@ namespace SOLDERIA.Helpers
 
                 if (node.OId.Length == 4 && node.OId[0] == '8')
                 {
-                    int k = 0;
-                    node.OId = RDOHelper.TranslateDhwPoint(node.OId, node.OId[1].ToString(), out k);
-                    if (k > 0) node.ApplicationId = k + 20;
+                    int dhwIndex = 0;
+                    node.OId = RDOHelper.TranslateDhwPoint(node.OId, node.OId[1].ToString(), out dhwIndex);
+                    if (dhwIndex > 0) node.ApplicationId = dhwIndex + 20;
                 }
             }
         }
@@ -737,9 +737,9 @@ namespace SOLDERIA.Helpers
 
                 if (node.OId.Length == 4 && node.OId[0] == '8')
                 {
-                    int k =0;
-                    node.OId = RDOHelper.TranslateDhwPoint(node.OId, node.OId[1].ToString(),out k);
-                    if(k > 0)node.ApplicationId = k + 20;
+                    int dhwIndex =0;
+                    node.OId = RDOHelper.TranslateDhwPoint(node.OId, node.OId[1].ToString(),out dhwIndex);
+                    if(dhwIndex > 0)node.ApplicationId = dhwIndex + 20;
                 }
 
                 if (node.OId.Length == 4 && node.OId[0] == '9')
