@@ -243,12 +243,12 @@ namespace SOLDERIA.Helpers
 
             var clockGetter = new ClockProgramGetter(ApplicationManager.Instance.Device);
             // Requests 33 to 39 are the seven day tables; replies carry days 21 to 27, which the
-            // retry step maps back with ndfns[day - 21].
+            // retry step maps back with dayRequests[day - 21].
             for (int i = 33; i < 40; i++)
             {
                 if (CancelPending) return;
                 ActualPt?.Invoke(zone, i);
-                clockGetter.Run(zone, i, (int)timeoutInterval);
+                clockGetter.Run(zone, i, timeoutInterval);
             }
 
             int j = 0;
@@ -428,9 +428,9 @@ namespace SOLDERIA.Helpers
             FreeTimeClockGetter fg = new FreeTimeClockGetter(ApplicationManager.Instance.Device);
             for (int i = 0; i < 7; i++)
             {
-                // 91 is passed as the zone in progress reports for the free time clock.
-                ActualPt?.Invoke(91, i);
-                fg.Run(33 + i, (int)ApplicationManager.ResponseTimeout);
+                // The free time channel's application id is passed as the zone in progress reports.
+                ActualPt?.Invoke(Commands.CommandManagerBase.FreeTimeAppId, i);
+                fg.Run(33 + i, ApplicationManager.ResponseTimeout);
             }
 
             int j = 0;
@@ -461,8 +461,8 @@ namespace SOLDERIA.Helpers
         /// </summary>
         private void fillEmptyFields(int zone)
         {
-            List<int> dnds = new List<int>() { 21, 22, 23, 24, 25, 26, 27 };
-            List<int> ndfns = new List<int>() { 33, 34, 35, 36, 37, 38, 39 };
+            List<int> missingDays = new List<int>() { 21, 22, 23, 24, 25, 26, 27 };
+            List<int> dayRequests = new List<int>() { 33, 34, 35, 36, 37, 38, 39 };
 
             lock (_lockObject)
             {
@@ -471,26 +471,26 @@ namespace SOLDERIA.Helpers
                     List<int> temp = item.data as List<int>;
 
                     // A reply whose data is not a list of ints throws here.
-                    dnds.Remove(temp[0]);
+                    missingDays.Remove(temp[0]);
                 }
             }
 
-            if (dnds.Count == 0)
+            if (missingDays.Count == 0)
                 return;
 
             ClockProgramGetter cpg = new ClockProgramGetter(ApplicationManager.Instance.Device);
 
-            foreach (var item in dnds)
+            foreach (var item in missingDays)
             {
-                cpg.Run(zone, ndfns[item - 21], (int)Timers.QueueTimeoutTimer.Interval);
+                cpg.Run(zone, dayRequests[item - 21], (int)Timers.QueueTimeoutTimer.Interval);
             }
         }
 
         private void fillEmptyFields()
         {
             FreeTimeClockGetter fg = new FreeTimeClockGetter(ApplicationManager.Instance.Device);
-            List<int> dnds = new List<int>() { 21, 22, 23, 24, 25, 26, 27 };
-            List<int> ndfns = new List<int>() { 33, 34, 35, 36, 37, 38, 39 };
+            List<int> missingDays = new List<int>() { 21, 22, 23, 24, 25, 26, 27 };
+            List<int> dayRequests = new List<int>() { 33, 34, 35, 36, 37, 38, 39 };
 
             lock (_lockObject)
             {
@@ -498,13 +498,13 @@ namespace SOLDERIA.Helpers
                 {
                     List<int> temp = item.data as List<int>;
 
-                    dnds.Remove(temp[0]);
+                    missingDays.Remove(temp[0]);
                 }
             }
 
-            foreach (var item in dnds)
+            foreach (var item in missingDays)
             {
-                fg.Run(ndfns[item - 21], (int)ApplicationManager.Instance.TimeoutInterval);
+                fg.Run(dayRequests[item - 21], ApplicationManager.Instance.TimeoutInterval);
             }
         }
 
