@@ -76,16 +76,16 @@ namespace SOLDERIA.Helpers
 
 
 
-                List<int> GetHolidayResponseData = data as List<int>;
+                List<int> holidayData = data as List<int>;
 
                 
                 // The final element is excluded from this loop. Values above 128, except 255, have
                 // 128 removed, so 133 becomes 5. 255 keeps meaning "not set".
-                for (int i = 0; GetHolidayResponseData != null && i < GetHolidayResponseData.Count - 1; i++)
+                for (int i = 0; holidayData != null && i < holidayData.Count - 1; i++)
                 {
-                    if (GetHolidayResponseData[i] != 255 && GetHolidayResponseData[i] > 128)
+                    if (holidayData[i] != 255 && holidayData[i] > 128)
                     {
-                        GetHolidayResponseData[i] = GetHolidayResponseData[i] - 128;
+                        holidayData[i] = holidayData[i] - 128;
                     }
                 }
 
@@ -96,11 +96,11 @@ namespace SOLDERIA.Helpers
                 // 4:  end year
                 // 5:  end month
                 // 6:  end day
-                if (GetHolidayResponseData != null && GetHolidayResponseData.Count == 7)
+                if (holidayData != null && holidayData.Count == 7)
                 {
-                    responseModel.RecordID = GetHolidayResponseData[0];
+                    responseModel.RecordID = holidayData[0];
 
-                    if (GetHolidayResponseData[1] == 255)
+                    if (holidayData[1] == 255)
                     {
                         responseModel.startDate = null;
                         
@@ -109,11 +109,11 @@ namespace SOLDERIA.Helpers
                     {
                         // The year is an offset from 2000, so 24 becomes 2024. An invalid month or
                         // day makes the DateTime constructor throw.
-                        responseModel.startDate = new DateTime(GetHolidayResponseData[1] + 2000, GetHolidayResponseData[2], GetHolidayResponseData[3]);
+                        responseModel.startDate = new DateTime(holidayData[1] + 2000, holidayData[2], holidayData[3]);
                         
                     }
 
-                    if (GetHolidayResponseData[4] == 255)
+                    if (holidayData[4] == 255)
                     {
                         responseModel.resumeDate = null;
                         
@@ -121,7 +121,7 @@ namespace SOLDERIA.Helpers
                     else
                     {
 
-                        responseModel.resumeDate = new DateTime(GetHolidayResponseData[4] + 2000, GetHolidayResponseData[5], GetHolidayResponseData[6]);
+                        responseModel.resumeDate = new DateTime(holidayData[4] + 2000, holidayData[5], holidayData[6]);
                     }
                 }
                 else {
