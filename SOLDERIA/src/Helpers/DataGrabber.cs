@@ -345,29 +345,28 @@ namespace SOLDERIA.Helpers
         /// </summary>
         public static string GetECRDateTimeFromFloat(float data)
         {
-                       float f = Convert.ToSingle(data, System.Globalization.CultureInfo.InvariantCulture);
             // "R" round-trips the float; the separator is then detected because ToString uses the
             // current culture.
-            string sData = f.ToString("R");
-            string s = ",";
+            string sData = data.ToString("R");
+            string separator = ",";
 
             if (sData.Contains("."))
             {
-                s = ".";
+                separator = ".";
             }
-            string[] split = sData.Split(s[0]);
+            string[] split = sData.Split(separator[0]);
             if (split.Length == 2)
             {
                 int dayValue = Convert.ToInt32(split[0]);
-                double dayValue1 = 0;
+                double dayFraction = 0;
                 if (split.Length > 1)
                 {
-                    dayValue1 = Convert.ToDouble("0" + System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + split[1]);
+                    dayFraction = Convert.ToDouble("0" + System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + split[1]);
                 }
                 
                 DateTime dt = new DateTime(2000, 1, 1);
                 dt = dt.AddDays(dayValue);
-                dt = dt.AddSeconds(dayValue1 * 60.0 * 60.0 * 24.0);
+                dt = dt.AddSeconds(dayFraction * 60.0 * 60.0 * 24.0);
 
                 string min = dt.Minute.ToString();
                 if (min.Length == 1)
