@@ -139,20 +139,20 @@ namespace SOLDERIA.Helpers
         /// </summary>
         private static string TranslateStringStep1(string str)
         {
-            Match endsWithTailNum = endWithStarRegex.Match(str);
-            if (endsWithTailNum.Success)
+            Match endsWithStar = endWithStarRegex.Match(str);
+            if (endsWithStar.Success)
             {
 
-                string withoutFeature = str.Substring(0, str.Length - endsWithTailNum.Length);
+                string withoutFeature = str.Substring(0, str.Length - endsWithStar.Length);
 
                 if (ApplicationManager.Instance.DeviceTranslateDictionary.ContainsKey(withoutFeature))
                 {
-                    return ApplicationManager.Instance.DeviceTranslateDictionary[withoutFeature].TrimEnd() + endsWithTailNum.Value;
+                    return ApplicationManager.Instance.DeviceTranslateDictionary[withoutFeature].TrimEnd() + endsWithStar.Value;
                 }
                 var tempresult = TranslateStringStep2(withoutFeature);
                 if (tempresult != null)
                 {
-                    return tempresult + endsWithTailNum.Value;
+                    return tempresult + endsWithStar.Value;
                 }
             }
             return TranslateStringStep2(str);
