@@ -153,16 +153,16 @@ namespace SOLDERIA.Helpers
                         // containing "-9999" are never printed.
                         if (printableDeviceNode.valueIsSet || printableDeviceNode.devNode.ChildNodes != null)
                         {
-                            string stringType = printableDeviceNode.devNode.Name;
+                            string nodeName = printableDeviceNode.devNode.Name;
                                 if (!temp.Contains("-9999"))
                                 {
                                     // Nodes whose OId contains "NULL" are printed as a highlighted
                                     // header, for example "\n* Name *".
                                     if (printableDeviceNode.devNode.OId.Contains("NULL"))
                                     {
-                                        stringType = "\n* " + stringType + " *";
+                                        nodeName = "\n* " + nodeName + " *";
                                     }
-                                    sw.WriteLine(new string('\t', (int)printableDeviceNode.deepNode) + stringType + ": " + temp);
+                                    sw.WriteLine(new string('\t', (int)printableDeviceNode.deepNode) + nodeName + ": " + temp);
                                     if (temp.Contains("*:"))
                                     {
                                         sw.WriteLine();
@@ -223,9 +223,9 @@ namespace SOLDERIA.Helpers
         /// <returns> the root point of the device tree </returns>
         public DeviceNode GetRootPoint(String xmlpath)
         {
-            SolderiaProject temp = XMLHelper.BuildProjectbyXML(xmlpath, false);
+            SolderiaProject project = XMLHelper.BuildProjectbyXML(xmlpath, false);
             // Only the first root of the project's device parameters is dumped.
-            return temp.DeviceParameters[0];
+            return project.DeviceParameters[0];
         }
         /// <summary>
         /// for tab separated dump, there is a seperated list just for it
@@ -253,14 +253,14 @@ namespace SOLDERIA.Helpers
         private void preparePrintableNode(DeviceNode nodeToExt, uint deep)
         {
             //adding myself
-            PrintableDeviceNode devNode = new PrintableDeviceNode()
+            PrintableDeviceNode printableNode = new PrintableDeviceNode()
             {
                 deepNode = deep,
                 isDisplayed = nodeToExt.IsVisible,
                 devNode = nodeToExt,
                 valueIsSet = false
             };
-            printableList.Add(devNode);
+            printableList.Add(printableNode);
            
             deep++;
             
