@@ -218,16 +218,16 @@ namespace SOLDERIA.Helpers
                         node.CollectionRefName = item.DataPoint.CollectionRefName.Trim();
                         // The list source is the top-level row whose trimmed name equals the
                         // reference. Its direct children become the items.
-                        var rootNodeAddres = importedData.Where(l => l.Name.Trim() == node.CollectionRefName && l.ParentAdress == null).FirstOrDefault();
+                        var collectionRoot = importedData.Where(l => l.Name.Trim() == node.CollectionRefName && l.ParentAdress == null).FirstOrDefault();
 
-                        if (rootNodeAddres != null)
+                        if (collectionRoot != null)
                         {
-                            var colItems = importedData.Where(l => l.ParentAdress != null && l.ParentAdress.Trim() == rootNodeAddres.Adress.Trim()).ToList();
+                            var colItems = importedData.Where(l => l.ParentAdress != null && l.ParentAdress.Trim() == collectionRoot.Adress.Trim()).ToList();
 
                             if (colItems.Count > 0)
                             {
                                 DeviceNodeCollection nodeCollection = new DeviceNodeCollection();
-                                nodeCollection.Name = rootNodeAddres.Name;
+                                nodeCollection.Name = collectionRoot.Name;
 
                                 bool isDictionary;
 
@@ -471,16 +471,16 @@ namespace SOLDERIA.Helpers
                         // Collection should be added from root node
 
                         node.CollectionRefName = data.DataPoint.CollectionRefName.Trim();
-                        var rootNodeAddres = importedData.Where(l => l.Name.Trim() == node.CollectionRefName && l.ParentAdress == null).FirstOrDefault();
+                        var collectionRoot = importedData.Where(l => l.Name.Trim() == node.CollectionRefName && l.ParentAdress == null).FirstOrDefault();
 
-                        if (rootNodeAddres != null)
+                        if (collectionRoot != null)
                         {
-                            var colItems = importedData.Where(l => l.ParentAdress != null && l.ParentAdress.Trim() == rootNodeAddres.Adress.Trim()).ToList();
+                            var colItems = importedData.Where(l => l.ParentAdress != null && l.ParentAdress.Trim() == collectionRoot.Adress.Trim()).ToList();
 
                             if (colItems.Count > 0)
                             {
                                 DeviceNodeCollection nodeCollection = new DeviceNodeCollection();
-                                nodeCollection.Name = rootNodeAddres.Name;
+                                nodeCollection.Name = collectionRoot.Name;
 
                                 bool isDictionary;
 
