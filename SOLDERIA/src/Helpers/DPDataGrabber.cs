@@ -758,8 +758,8 @@ namespace SOLDERIA.Helpers
             if (oid.Contains("NULL")) return false;
             if (oid.Length == 4)
             {
-                int dev = int.Parse(oid[0].ToString());
-                if (dev > 0 && dev < 8)
+                int firstDigit = int.Parse(oid[0].ToString());
+                if (firstDigit > 0 && firstDigit < 8)
                 {
                     return true;
                 }

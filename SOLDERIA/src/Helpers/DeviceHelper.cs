@@ -11,8 +11,8 @@ namespace SOLDERIA.Helpers
     {
         public static void UploadDeviceParameters(string filePath)
         {
-            Data.SolderiaProject dp = XMLHelper.BuildProjectbyXML(filePath, false);
-            XMLHelper.GetDeviceTree(dp.DeviceParameters, TransMode.NoTranslation, null, false);
+            Data.SolderiaProject project = XMLHelper.BuildProjectbyXML(filePath, false);
+            XMLHelper.GetDeviceTree(project.DeviceParameters, TransMode.NoTranslation, null, false);
         }
     }
 }

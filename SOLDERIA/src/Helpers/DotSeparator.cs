@@ -16,9 +16,9 @@ namespace SOLDERIA.Helpers
         {
             // Clones because a culture in use may be read-only; only the decimal separator
             // changes.
-            CultureInfo sp = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
-            sp.NumberFormat.NumberDecimalSeparator = ".";
-            Thread.CurrentThread.CurrentCulture = sp;
+            CultureInfo dotCulture = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
+            dotCulture.NumberFormat.NumberDecimalSeparator = ".";
+            Thread.CurrentThread.CurrentCulture = dotCulture;
         }
 
         public void Dispose()

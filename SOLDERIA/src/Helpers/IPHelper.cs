@@ -26,13 +26,13 @@ namespace SOLDERIA.Helpers
             {
                 return false;
             }
-            int x;
-            if (!int.TryParse(portString, out x))
+            int port;
+            if (!int.TryParse(portString, out port))
             {
                 return false;
             }
 
-            return ValidatePortNumber(x);
+            return ValidatePortNumber(port);
         }
 
         /// <summary>

@@ -53,8 +53,8 @@ namespace SOLDERIA.Helpers
             }
             if(oid.Length == 4)
             {
-                var a = int.Parse(oid[0].ToString());
-                if (a > 0 && a < 8)
+                var firstDigit = int.Parse(oid[0].ToString());
+                if (firstDigit > 0 && firstDigit < 8)
                     return true;
             }
             return false;
