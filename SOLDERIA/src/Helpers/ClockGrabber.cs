@@ -55,18 +55,18 @@ namespace SOLDERIA.Helpers
         /// </summary>
         public void Grab(bool downloadAll = false)
         {
-            var mm = ApplicationManager.Instance;
+            var manager = ApplicationManager.Instance;
             // Unsubscribe before subscribing so that repeated Grab calls never attach the handler
             // twice.
-            mm.Device.PrepairedDataEvent -= Device_PrepairedDataEvent;
-            mm.Device.PrepairedDataEvent += Device_PrepairedDataEvent;
+            manager.Device.PrepairedDataEvent -= Device_PrepairedDataEvent;
+            manager.Device.PrepairedDataEvent += Device_PrepairedDataEvent;
 
             // The report uses the UI culture for the day names and number formats written below.
             Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture;
-            if (mm.IsModemConnected)
+            if (manager.IsModemConnected)
             {
                 Timers.QueueTimeoutTimer.Interval = 1500;
-                mm.Device.man.ClearQueue();
+                manager.Device.man.ClearQueue();
             }
             else
             if(Timers.QueueTimeoutTimer.Interval>100)
@@ -77,7 +77,7 @@ namespace SOLDERIA.Helpers
                 str.WriteLine(Resources.Clockprogram + ":");
             }
 
-            if (mm.DeviceType == DevicesEnum.RDO244)
+            if (manager.DeviceType == DevicesEnum.RDO244)
             {
                 var clockMan = new ClockBlock();
                 outputs = new List<TimeResponseModel>();
@@ -147,31 +147,31 @@ namespace SOLDERIA.Helpers
                 if (CancelPending) return;
                 // RCM311 always reads three channels whatever its circuit count; other types read
                 // one zone per configured heating circuit, up to seven.
-                if (mm.NumberHeatingCircuits > 1 || mm.DeviceType == DevicesEnum.RCM311)
+                if (manager.NumberHeatingCircuits > 1 || manager.DeviceType == DevicesEnum.RCM311)
                     GetCurrentZone(2);
 
-                if (mm.NumberHeatingCircuits > 2 || mm.DeviceType == DevicesEnum.RCM311)
+                if (manager.NumberHeatingCircuits > 2 || manager.DeviceType == DevicesEnum.RCM311)
                     GetCurrentZone(3);
-                if (mm.DeviceType != DevicesEnum.RCM311)
+                if (manager.DeviceType != DevicesEnum.RCM311)
                 {
 
                     if (CancelPending) return;
-                    if (mm.NumberHeatingCircuits > 3)
+                    if (manager.NumberHeatingCircuits > 3)
                         GetCurrentZone(4);
 
                     if (CancelPending) return;
-                    if (mm.NumberHeatingCircuits > 4)
+                    if (manager.NumberHeatingCircuits > 4)
                         GetCurrentZone(5);
 
                     if (CancelPending) return;
-                    if (mm.NumberHeatingCircuits > 5)
+                    if (manager.NumberHeatingCircuits > 5)
                         GetCurrentZone(6);
 
                     if (CancelPending) return;
-                    if (mm.NumberHeatingCircuits > 6)
+                    if (manager.NumberHeatingCircuits > 6)
                         GetCurrentZone(7);
                 }
-                if (mm.DeviceType != DevicesEnum.RCM311)
+                if (manager.DeviceType != DevicesEnum.RCM311)
                 {
                     using (var str = File.AppendText(ExtSettings.tableStringPath))
                     {
@@ -185,21 +185,21 @@ namespace SOLDERIA.Helpers
 
 
                     if (CancelPending) return;
-                    if (mm.NumberDHWCircuits > 1)
+                    if (manager.NumberDHWCircuits > 1)
                         GetCurrentZone(22);
 
                     if (CancelPending) return;
-                    if (mm.NumberDHWCircuits > 2)
+                    if (manager.NumberDHWCircuits > 2)
                         GetCurrentZone(23);
 
                     if (CancelPending) return;
-                    if (mm.NumberDHWCircuits > 3)
+                    if (manager.NumberDHWCircuits > 3)
                         GetCurrentZone(24);
                 }
 
 
 
-                if (mm.DeviceType == DevicesEnum.ECR4xx || mm.DeviceType == DevicesEnum.ECR4x2 || mm.DeviceType == DevicesEnum.ECR3xx)
+                if (manager.DeviceType == DevicesEnum.ECR4xx || manager.DeviceType == DevicesEnum.ECR4x2 || manager.DeviceType == DevicesEnum.ECR3xx)
                 {
 
                     using (var str = File.AppendText(ExtSettings.tableStringPath))
@@ -213,9 +213,9 @@ namespace SOLDERIA.Helpers
                 }
                 // Only this branch unsubscribes here; after the RDO244 branch the handler stays
                 // attached until Dispose.
-                mm.Device.PrepairedDataEvent -= Device_PrepairedDataEvent;
+                manager.Device.PrepairedDataEvent -= Device_PrepairedDataEvent;
             }
-            Timers.QueueTimeoutTimer.Interval = mm.TimeoutInterval;
+            Timers.QueueTimeoutTimer.Interval = manager.TimeoutInterval;
         }
 
         /// <summary>
