@@ -213,14 +213,14 @@ namespace SOLDERIA.Helpers
 
             this.processed = 0;
             this.rootnode = ApplicationManager.Instance.Project.DeviceParameters[0];
-            uint counter = 1;
+            uint rootDepth = 1;
             if (this.CancelPending)
             {
                 return;
             }
 
             if (printableList != null) printableList.Clear();
-            this.preparePrintableNode(this.rootnode, counter);
+            this.preparePrintableNode(this.rootnode, rootDepth);
             printableListCounter = printableList.Count;
             if (this.CancelPending)
             {
@@ -254,14 +254,14 @@ namespace SOLDERIA.Helpers
 
             this.processed = 0;
             this.rootnode = ApplicationManager.Instance.Project.DeviceParameters[0];
-            uint counter = 1;
+            uint rootDepth = 1;
             if (this.CancelPending)
             {
                 return null;
             }
 
             if (printableList != null) printableList.Clear();
-            this.preparePrintableNode(this.rootnode, counter);
+            this.preparePrintableNode(this.rootnode, rootDepth);
             printableListCounter = printableList.Count;
             if (this.CancelPending)
             {
@@ -660,8 +660,8 @@ namespace SOLDERIA.Helpers
             {
                 printableList = new List<PrintableDeviceNode>();
                 rootnode = GetRootPoint(Data.Clipboard.xmlPath);
-                uint counter = 1;
-                this.preparePrintableNode(this.rootnode, counter);
+                uint rootDepth = 1;
+                this.preparePrintableNode(this.rootnode, rootDepth);
             }
         }
 

@@ -59,8 +59,8 @@ namespace SOLDERIA.Helpers
         /// </summary>
         public static string GetLastMethodName(int steps = 1)
         {
-            StackFrame CallStack = new StackFrame(steps);
-            var methodInfo = CallStack.GetMethod();
+            StackFrame callerFrame = new StackFrame(steps);
+            var methodInfo = callerFrame.GetMethod();
             return methodInfo.Name + " from " + methodInfo.DeclaringType.Name;
         }
 
