@@ -21,7 +21,7 @@ namespace SOLDERIA.Helpers
     /// </summary>
     public sealed class ClockGrabber : IGrabber, IDisposable
     {
-        private bool cp;
+        private bool cancelPending;
         private List<TimeResponseModel> outputs;
         private IntToTimeConverter conv = new IntToTimeConverter();
         private bool disposedValue;
@@ -45,8 +45,8 @@ namespace SOLDERIA.Helpers
 
         public bool CancelPending
         {
-            get { return cp; }
-            set { this.cp = value; }
+            get { return cancelPending; }
+            set { this.cancelPending = value; }
         }
 
         /// <summary>
@@ -55,18 +55,18 @@ namespace SOLDERIA.Helpers
         /// </summary>
         public void Grab(bool downloadAll = false)
         {
-            var mm = ApplicationManager.Instance;
+            var manager = ApplicationManager.Instance;
             // Unsubscribe before subscribing so that repeated Grab calls never attach the handler
             // twice.
-            mm.Device.PrepairedDataEvent -= Device_PrepairedDataEvent;
-            mm.Device.PrepairedDataEvent += Device_PrepairedDataEvent;
+            manager.Device.PrepairedDataEvent -= Device_PrepairedDataEvent;
+            manager.Device.PrepairedDataEvent += Device_PrepairedDataEvent;
 
             // The report uses the UI culture for the day names and number formats written below.
             Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture;
-            if (mm.IsModemConnected)
+            if (manager.IsModemConnected)
             {
                 Timers.QueueTimeoutTimer.Interval = 1500;
-                mm.Device.man.ClearQueue();
+                manager.Device.man.ClearQueue();
             }
             else
             if(Timers.QueueTimeoutTimer.Interval>100)
@@ -77,7 +77,7 @@ namespace SOLDERIA.Helpers
                 str.WriteLine(Resources.Clockprogram + ":");
             }
 
-            if (mm.DeviceType == DevicesEnum.RDO244)
+            if (manager.DeviceType == DevicesEnum.RDO244)
             {
                 var clockMan = new ClockBlock();
                 outputs = new List<TimeResponseModel>();
@@ -147,31 +147,31 @@ namespace SOLDERIA.Helpers
                 if (CancelPending) return;
                 // RCM311 always reads three channels whatever its circuit count; other types read
                 // one zone per configured heating circuit, up to seven.
-                if (mm.NumberHeatingCircuits > 1 || mm.DeviceType == DevicesEnum.RCM311)
+                if (manager.NumberHeatingCircuits > 1 || manager.DeviceType == DevicesEnum.RCM311)
                     GetCurrentZone(2);
 
-                if (mm.NumberHeatingCircuits > 2 || mm.DeviceType == DevicesEnum.RCM311)
+                if (manager.NumberHeatingCircuits > 2 || manager.DeviceType == DevicesEnum.RCM311)
                     GetCurrentZone(3);
-                if (mm.DeviceType != DevicesEnum.RCM311)
+                if (manager.DeviceType != DevicesEnum.RCM311)
                 {
 
                     if (CancelPending) return;
-                    if (mm.NumberHeatingCircuits > 3)
+                    if (manager.NumberHeatingCircuits > 3)
                         GetCurrentZone(4);
 
                     if (CancelPending) return;
-                    if (mm.NumberHeatingCircuits > 4)
+                    if (manager.NumberHeatingCircuits > 4)
                         GetCurrentZone(5);
 
                     if (CancelPending) return;
-                    if (mm.NumberHeatingCircuits > 5)
+                    if (manager.NumberHeatingCircuits > 5)
                         GetCurrentZone(6);
 
                     if (CancelPending) return;
-                    if (mm.NumberHeatingCircuits > 6)
+                    if (manager.NumberHeatingCircuits > 6)
                         GetCurrentZone(7);
                 }
-                if (mm.DeviceType != DevicesEnum.RCM311)
+                if (manager.DeviceType != DevicesEnum.RCM311)
                 {
                     using (var str = File.AppendText(ExtSettings.tableStringPath))
                     {
@@ -185,21 +185,21 @@ namespace SOLDERIA.Helpers
 
 
                     if (CancelPending) return;
-                    if (mm.NumberDHWCircuits > 1)
+                    if (manager.NumberDHWCircuits > 1)
                         GetCurrentZone(22);
 
                     if (CancelPending) return;
-                    if (mm.NumberDHWCircuits > 2)
+                    if (manager.NumberDHWCircuits > 2)
                         GetCurrentZone(23);
 
                     if (CancelPending) return;
-                    if (mm.NumberDHWCircuits > 3)
+                    if (manager.NumberDHWCircuits > 3)
                         GetCurrentZone(24);
                 }
 
 
 
-                if (mm.DeviceType == DevicesEnum.ECR4xx || mm.DeviceType == DevicesEnum.ECR4x2 || mm.DeviceType == DevicesEnum.ECR3xx)
+                if (manager.DeviceType == DevicesEnum.ECR4xx || manager.DeviceType == DevicesEnum.ECR4x2 || manager.DeviceType == DevicesEnum.ECR3xx)
                 {
 
                     using (var str = File.AppendText(ExtSettings.tableStringPath))
@@ -213,9 +213,9 @@ namespace SOLDERIA.Helpers
                 }
                 // Only this branch unsubscribes here; after the RDO244 branch the handler stays
                 // attached until Dispose.
-                mm.Device.PrepairedDataEvent -= Device_PrepairedDataEvent;
+                manager.Device.PrepairedDataEvent -= Device_PrepairedDataEvent;
             }
-            Timers.QueueTimeoutTimer.Interval = mm.TimeoutInterval;
+            Timers.QueueTimeoutTimer.Interval = manager.TimeoutInterval;
         }
 
         /// <summary>
@@ -243,12 +243,12 @@ namespace SOLDERIA.Helpers
 
             var clockGetter = new ClockProgramGetter(ApplicationManager.Instance.Device);
             // Requests 33 to 39 are the seven day tables; replies carry days 21 to 27, which the
-            // retry step maps back with ndfns[day - 21].
+            // retry step maps back with dayRequests[day - 21].
             for (int i = 33; i < 40; i++)
             {
                 if (CancelPending) return;
                 ActualPt?.Invoke(zone, i);
-                clockGetter.Run(zone, i, (int)timeoutInterval);
+                clockGetter.Run(zone, i, timeoutInterval);
             }
 
             int j = 0;
@@ -428,9 +428,9 @@ namespace SOLDERIA.Helpers
             FreeTimeClockGetter fg = new FreeTimeClockGetter(ApplicationManager.Instance.Device);
             for (int i = 0; i < 7; i++)
             {
-                // 91 is passed as the zone in progress reports for the free time clock.
-                ActualPt?.Invoke(91, i);
-                fg.Run(33 + i, (int)ApplicationManager.ResponseTimeout);
+                // The free time channel's application id is passed as the zone in progress reports.
+                ActualPt?.Invoke(Commands.CommandManagerBase.FreeTimeAppId, i);
+                fg.Run(33 + i, ApplicationManager.ResponseTimeout);
             }
 
             int j = 0;
@@ -461,8 +461,8 @@ namespace SOLDERIA.Helpers
         /// </summary>
         private void fillEmptyFields(int zone)
         {
-            List<int> dnds = new List<int>() { 21, 22, 23, 24, 25, 26, 27 };
-            List<int> ndfns = new List<int>() { 33, 34, 35, 36, 37, 38, 39 };
+            List<int> missingDays = new List<int>() { 21, 22, 23, 24, 25, 26, 27 };
+            List<int> dayRequests = new List<int>() { 33, 34, 35, 36, 37, 38, 39 };
 
             lock (_lockObject)
             {
@@ -471,26 +471,26 @@ namespace SOLDERIA.Helpers
                     List<int> temp = item.data as List<int>;
 
                     // A reply whose data is not a list of ints throws here.
-                    dnds.Remove(temp[0]);
+                    missingDays.Remove(temp[0]);
                 }
             }
 
-            if (dnds.Count == 0)
+            if (missingDays.Count == 0)
                 return;
 
             ClockProgramGetter cpg = new ClockProgramGetter(ApplicationManager.Instance.Device);
 
-            foreach (var item in dnds)
+            foreach (var item in missingDays)
             {
-                cpg.Run(zone, ndfns[item - 21], (int)Timers.QueueTimeoutTimer.Interval);
+                cpg.Run(zone, dayRequests[item - 21], (int)Timers.QueueTimeoutTimer.Interval);
             }
         }
 
         private void fillEmptyFields()
         {
             FreeTimeClockGetter fg = new FreeTimeClockGetter(ApplicationManager.Instance.Device);
-            List<int> dnds = new List<int>() { 21, 22, 23, 24, 25, 26, 27 };
-            List<int> ndfns = new List<int>() { 33, 34, 35, 36, 37, 38, 39 };
+            List<int> missingDays = new List<int>() { 21, 22, 23, 24, 25, 26, 27 };
+            List<int> dayRequests = new List<int>() { 33, 34, 35, 36, 37, 38, 39 };
 
             lock (_lockObject)
             {
@@ -498,13 +498,13 @@ namespace SOLDERIA.Helpers
                 {
                     List<int> temp = item.data as List<int>;
 
-                    dnds.Remove(temp[0]);
+                    missingDays.Remove(temp[0]);
                 }
             }
 
-            foreach (var item in dnds)
+            foreach (var item in missingDays)
             {
-                fg.Run(ndfns[item - 21], (int)ApplicationManager.Instance.TimeoutInterval);
+                fg.Run(dayRequests[item - 21], ApplicationManager.Instance.TimeoutInterval);
             }
         }
 
