@@ -20,7 +20,7 @@ namespace SOLDERIA.Converters
             string resultString = "";
             DeviceNode node = value as DeviceNode;
 
-            if (node.DisplayFormat == 24 && node.ParamValue != null)
+            if (node.DisplayFormat == (int)AttributeDisplayFormat.DATETIME && node.ParamValue != null)
             {
 
                 if (node.ParamValue.GetType() == typeof(float))
@@ -77,15 +77,15 @@ namespace SOLDERIA.Converters
 
                     if (Helpers.RDOHelper.IsRDO())
                     {
-                        if (node.DisplayFormat == 10 || (node.Name.Contains("Software release") is true))
+                        if (node.DisplayFormat == (int)AttributeDisplayFormat.FOUR_DIGITS_WITH_TWO_SIGNS || (node.Name.Contains("Software release") is true))
                         {
                             resultString = string.Format("{0:0.00}", node.ParamValue);
                         }
-                        else if (node.DisplayFormat == 1)
+                        else if (node.DisplayFormat == (int)AttributeDisplayFormat.ONE_DIGIT_WITH_SIGN)
                         {
                             resultString = string.Format("{0:0.0}", node.ParamValue);
                         }
-                        else if (node.DisplayFormat == 4 || node.DisplayFormat == 18)
+                        else if (node.DisplayFormat == (int)AttributeDisplayFormat.TWOS_DIGIT_WITH_SIGN || node.DisplayFormat == (int)AttributeDisplayFormat.NO_SIGN)
                         {
                             resultString = string.Format("{0:0.00}", node.ParamValue);
                         }
@@ -97,7 +97,7 @@ namespace SOLDERIA.Converters
                     if (resultString == "32767" || resultString == "32767.0")
                         resultString = "NA";
 
-                    if (node.DisplayFormat == 23)
+                    if (node.DisplayFormat == (int)AttributeDisplayFormat.JUST_DATE)
                     {
                         var words = resultString.Split(' ');
 
@@ -126,7 +126,7 @@ namespace SOLDERIA.Converters
                         return "NA";
 
                     //SHIFT_STOP& CYCLE_TIME
-                    if (node.DisplayFormat == 19)
+                    if (node.DisplayFormat == (int)AttributeDisplayFormat.TIME)
                     {
                         string[] lst = null;
 
@@ -193,19 +193,19 @@ namespace SOLDERIA.Converters
                     }
 
                     double tempFloat;
-                    if (DoubleTryParse(resultString.ToString(), out tempFloat))
+                    if (DoubleTryParse(resultString, out tempFloat))
                     {
                         if (Helpers.RDOHelper.IsRDO())
                         {
-                            if (node.DisplayFormat == 10 || (node.Name.Contains("Software release") is true))
+                            if (node.DisplayFormat == (int)AttributeDisplayFormat.FOUR_DIGITS_WITH_TWO_SIGNS || (node.Name.Contains("Software release") is true))
                             {
                                 resultString = string.Format("{0:0.00}", tempFloat);
                             }
-                            else if (node.DisplayFormat == 1)
+                            else if (node.DisplayFormat == (int)AttributeDisplayFormat.ONE_DIGIT_WITH_SIGN)
                             {
                                 resultString = string.Format("{0:0.0}", tempFloat);
                             }
-                            else if (node.DisplayFormat == 4 || node.DisplayFormat == 18)
+                            else if (node.DisplayFormat == (int)AttributeDisplayFormat.TWOS_DIGIT_WITH_SIGN || node.DisplayFormat == (int)AttributeDisplayFormat.NO_SIGN)
                             {
                                 resultString = string.Format("{0:0.00}", tempFloat);
                             }
@@ -231,7 +231,7 @@ namespace SOLDERIA.Converters
                     {
                         if (node.NodeCollection.NodeCollection != null)
                         {
-                            int x = 0;
+                            int index = 0;
                             try
                             {
                                 if (node.ParamValue == null)
@@ -240,23 +240,23 @@ namespace SOLDERIA.Converters
                                 if (node.ParamValue.ToString() == "")
                                     return "";
 
-                                x = System.Convert.ToInt32(node.ParamValue);
+                                index = System.Convert.ToInt32(node.ParamValue);
                             }
                             catch
                             {
                                 return node.ParamValue.ToString();
                             }
-                            resultString = node.NodeCollection.NodeCollection[x];
+                            resultString = node.NodeCollection.NodeCollection[index];
                             if (resultString == "32767" || resultString == "32767.0" || resultString == "-32767" || resultString == "-32767.0")
                                 resultString = "NA";
                         }
                         if (node.NodeCollection.NodeDictionary != null)
                         {
-                            int x = 0;
+                            int index = 0;
                             try
                             {
-                                x = System.Convert.ToInt32(node.ParamValue);
-                                if (x < -999)
+                                index = System.Convert.ToInt32(node.ParamValue);
+                                if (index < -999)
                                 {
                                     resultString = "";
                                     node.ParamValue = false;
@@ -268,8 +268,8 @@ namespace SOLDERIA.Converters
                             {
                                 return node.ParamValue.ToString();
                             }
-                            if (x >= 0 && x < node.NodeCollection.NodeDictionary.Count)
-                                resultString = node.NodeCollection.NodeDictionary.ElementAt(x).Key + ": " + node.NodeCollection.NodeDictionary.ElementAt(x).Value;
+                            if (index >= 0 && index < node.NodeCollection.NodeDictionary.Count)
+                                resultString = node.NodeCollection.NodeDictionary.ElementAt(index).Key + ": " + node.NodeCollection.NodeDictionary.ElementAt(index).Value;
                             if (resultString == "32767" || resultString == "32767.0" || resultString == "-32767" || resultString == "-32767.0")
                                 resultString = "NA";
                         }
@@ -281,18 +281,17 @@ namespace SOLDERIA.Converters
                     break;
             }
 
-            var bind = resultString;
             if (resultString == null)
                 return resultString;
             if (withUnit)
             {
                 if (node.ParamType == ParamTypeEnum.T_FLOAT || node.ParamType == ParamTypeEnum.T_INT)
                 {
-                    if (bind != null)
+                    if (resultString != null)
                     {
-                        if (!bind.Contains("NA"))
+                        if (!resultString.Contains("NA"))
                         {
-                            resultString = bind + " " + node.Unit;
+                            resultString = resultString + " " + node.Unit;
                         }
                     }
                 }
@@ -319,7 +318,7 @@ namespace SOLDERIA.Converters
                 var node = value as DeviceNode;
                 if (node.ParamType == ParamTypeEnum.TIMESTAMP)
                 {
-                    if (node.DisplayFormat == 23 || node.DisplayFormat == 24)
+                    if (node.DisplayFormat == (int)AttributeDisplayFormat.JUST_DATE || node.DisplayFormat == (int)AttributeDisplayFormat.DATETIME)
                     {
                         if (node.ParamValue != null)
                         {
@@ -335,7 +334,7 @@ namespace SOLDERIA.Converters
                     }
                 }
 
-                if(node.DisplayFormat == 19 && System.Diagnostics.Debugger.IsAttached)
+                if(node.DisplayFormat == (int)AttributeDisplayFormat.TIME && System.Diagnostics.Debugger.IsAttached)
                 {
                     System.Diagnostics.Debugger.Break();
                 }
