@@ -14,7 +14,7 @@ namespace SOLDERIA.Converters
                 return "Boiler " + (applicationId - 10);
             if (applicationId >= 21 && applicationId <= 29)
                 return "DHW " + (applicationId - 20);
-            if (applicationId == 91)
+            if (applicationId == Commands.CommandManagerBase.FreeTimeAppId)
                 return "Free time";
 
             return applicationId.ToString();

@@ -16,16 +16,16 @@ namespace SOLDERIA.Converters
             string text = "";
             switch (userType)
             {
-                case 0:
+                case (int)Enums.UserLevelEnum.USER:
                     text = "User";
                     break;
-                case 1:
+                case (int)Enums.UserLevelEnum.USER_READ_ONLY:
                     text = "User, read only";
                     break;
-                case 2:
+                case (int)Enums.UserLevelEnum.MANUFACTURER:
                     text = "Manufacturer";
                     break;
-                case 3:
+                case (int)Enums.UserLevelEnum.SPECIALIST:
                     text = "Specialist";
                     break;
             }
