@@ -23,18 +23,18 @@ namespace SOLDERIA.Converters
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             //Lets take his float value;
-            var x = value.ToString();
+            var text = value.ToString();
             //Is he inaccessable?
-            if (x == "32767" || x == "32767.0")
+            if (text == "32767" || text == "32767.0")
                 return "-";
 
             //Lets clear extra data.
-            var words = x.Split(' ');
+            var words = text.Split(' ');
 
             if (words.Count() > 1)
-                x = words[0].Replace(':', '.');
+                text = words[0].Replace(':', '.');
 
-            return x;
+            return text;
         }
 
         /// <summary>

@@ -15,11 +15,11 @@ namespace SOLDERIA.Converters
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            var x = value.ToString();
-            if (x == "32767" || x == "32767.0")
+            var text = value.ToString();
+            if (text == "32767" || text == "32767.0")
                 return "-";
 
-            var words = x.Split(' ');
+            var words = text.Split(' ');
             words[0] = words[0].Replace(':', '.');
 
             return string.Join(" ", words);

@@ -12,7 +12,7 @@ namespace SOLDERIA.Converters
     {
 
         StringBuilder stringBuilder = new StringBuilder();
-        HashSet<string> hashSet = new HashSet<string>();
+        HashSet<string> reportedItems = new HashSet<string>();
 
         /// <summary>
         ///  Aggregating messages for item if neccesary.
@@ -21,11 +21,11 @@ namespace SOLDERIA.Converters
         /// <param name="message">Meassage itself if all conditions for it are met</param>
         public void AddMessage(string itemName, string message)
         {
-            if (hashSet.Contains(itemName))
+            if (reportedItems.Contains(itemName))
                 return;
 
             stringBuilder.AppendLine(message);
-            hashSet.Add(itemName);
+            reportedItems.Add(itemName);
         }
 
         /// <summary>

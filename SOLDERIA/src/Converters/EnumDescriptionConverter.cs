@@ -30,9 +30,7 @@ namespace SOLDERIA.Converters
             if (value == null)
                 return null;
 
-            Enum myEnum = (Enum)value;
-            string description = GetEnumDescription(myEnum);
-            return description;
+            return GetEnumDescription((Enum)value);
         }
 
         object IValueConverter.ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
