@@ -36,7 +36,7 @@ namespace SOLDERIA.Database
 
         public static List<User> SelectUsers(SqlCeConnection conn)
         {
-            List<User> loads = new List<User>();
+            List<User> users = new List<User>();
 
             SqlCeCommand cmd = new SqlCeCommand("select * from [Users]", conn);
             SqlCeDataReader reader = cmd.ExecuteReader();
@@ -48,9 +48,9 @@ namespace SOLDERIA.Database
                 u.UserName = reader[1].ToString();
                 u.Password = reader[2].ToString();
                 u.IsAdmin = Convert.ToInt32(reader[3].ToString());
-                loads.Add(u);
+                users.Add(u);
             }
-            return loads;
+            return users;
         }
 
         public static void DeleteUser(SqlCeConnection conn, Guid id)
@@ -63,24 +63,22 @@ namespace SOLDERIA.Database
         #region DataSelector
         public static void InsertDataSelector(SqlCeConnection conn, DeviceNode node, DeviceCategoryEnum category, Guid id)
         {
-            string str1 = node.Name;
-            int category1 = (int)category;
+            string name = node.Name;
+            int categoryValue = (int)category;
 
 
             SqlCeCommand cmd = new SqlCeCommand("INSERT INTO " +
                                              "[Selectors] ([ID],[Name],[Category]) VALUES " +
                                              "(@id,@name,@category)", conn);
             cmd.Parameters.AddWithValue("@id", id.ToString());
-            cmd.Parameters.AddWithValue("@name", str1);
-            cmd.Parameters.AddWithValue("@category", category1);
+            cmd.Parameters.AddWithValue("@name", name);
+            cmd.Parameters.AddWithValue("@category", categoryValue);
             cmd.ExecuteNonQuery();
         }
 
         public static void InsertDataSelectorItem(SqlCeConnection conn, DeviceNode deviceNode, Guid id)
         {
-            string str1 = null;
-
-            str1 = deviceNode.Name;
+            string name = deviceNode.Name;
             int attribute = (int)deviceNode.NodeAttribute;
 
             SqlCeCommand cmd = new SqlCeCommand("INSERT INTO " +
@@ -88,7 +86,7 @@ namespace SOLDERIA.Database
                                              "(@id, @selectorId, @name, @attribute)", conn);
             cmd.Parameters.AddWithValue("@id", Guid.NewGuid().ToString());
             cmd.Parameters.AddWithValue("@selectorId", id.ToString());
-            cmd.Parameters.AddWithValue("@name", str1);
+            cmd.Parameters.AddWithValue("@name", name);
             cmd.Parameters.AddWithValue("@attribute", attribute);
             cmd.ExecuteNonQuery();
         }
@@ -141,26 +139,26 @@ namespace SOLDERIA.Database
         #region DataPoints
         public static void InsertDataPoint(SqlCeConnection conn, DeviceNode node, DeviceCategoryEnum category)
         {
-            string str1 = node.Name;
-            string str2 = "";
-            int category1 = (int)category;
+            string name = node.Name;
+            string selectionName = "";
+            int categoryValue = (int)category;
 
             if (node.CollectionRefName != null)
             {
-                str2 = node.CollectionRefName;
+                selectionName = node.CollectionRefName;
             }
 
             SqlCeCommand cmd = new SqlCeCommand("INSERT INTO [Datapoints]\r\n           ([ID]\r\n           ,[Name]\r\n           ,[DataPointID]\r\n           ,[MinValue]\r\n           ,[MaxValue]\r\n           ,[Attribute]\r\n           ,[Command]\r\n           ,[Unit]\r\n           ,[SelectionName]\r\n            ,[Category])\r\n     VALUES\r\n           (@id\r\n           ,@name\r\n           ,@dataPointId\r\n           ,@minValue\r\n           ,@maxValue\r\n           ,@attribute\r\n           ,@command\r\n           ,@unit\r\n           ,@selectionName\r\n            ,@category)", conn);
             cmd.Parameters.AddWithValue("@id", Guid.NewGuid().ToString());
-            cmd.Parameters.AddWithValue("@name", str1);
+            cmd.Parameters.AddWithValue("@name", name);
             cmd.Parameters.AddWithValue("@dataPointId", (object)node.OId ?? DBNull.Value);
             cmd.Parameters.AddWithValue("@minValue", (object)node.ParamMinValue ?? DBNull.Value);
             cmd.Parameters.AddWithValue("@maxValue", (object)node.ParamMaxValue ?? DBNull.Value);
             cmd.Parameters.AddWithValue("@attribute", (int)node.NodeAttribute);
             cmd.Parameters.AddWithValue("@command", (int)node.Command);
             cmd.Parameters.AddWithValue("@unit", (object)node.Unit ?? string.Empty);
-            cmd.Parameters.AddWithValue("@selectionName", str2);
-            cmd.Parameters.AddWithValue("@category", category1);
+            cmd.Parameters.AddWithValue("@selectionName", selectionName);
+            cmd.Parameters.AddWithValue("@category", categoryValue);
             cmd.ExecuteNonQuery();
         }
 
@@ -173,7 +171,7 @@ namespace SOLDERIA.Database
 
         public static List<DeviceNode> SelectDataPoints(SqlCeConnection conn)
         {
-            List<DeviceNode> loads = new List<DeviceNode>();
+            List<DeviceNode> dataPoints = new List<DeviceNode>();
 
             SqlCeCommand cmd = new SqlCeCommand("select * from [Datapoints]", conn);
             SqlCeDataReader reader = cmd.ExecuteReader();
@@ -190,17 +188,17 @@ namespace SOLDERIA.Database
                 deviceNode.Unit = reader[7].ToString();
                 deviceNode.CollectionRefName = reader[8].ToString();
                 deviceNode.Category = (DeviceCategoryEnum)Convert.ToInt32(reader[9]);
-                loads.Add(deviceNode);
+                dataPoints.Add(deviceNode);
             }
-            return loads;
+            return dataPoints;
         }
         public static List<DeviceNode> SelectDataPointsByName(SqlCeConnection conn, string name)
         {
-            List<DeviceNode> loads = new List<DeviceNode>();
+            List<DeviceNode> dataPoints = new List<DeviceNode>();
 
-            var sqlCeCommand = "select * from [Datapoints] where Name like @name";
+            var query = "select * from [Datapoints] where Name like @name";
 
-            SqlCeCommand cmd = new SqlCeCommand(sqlCeCommand, conn);
+            SqlCeCommand cmd = new SqlCeCommand(query, conn);
             cmd.Parameters.AddWithValue("@name", "%" + name + "%");
             SqlCeDataReader reader = cmd.ExecuteReader();
 
@@ -216,9 +214,9 @@ namespace SOLDERIA.Database
                 deviceNode.Unit = reader[7].ToString();
                 deviceNode.CollectionRefName = reader[8].ToString();
                 deviceNode.Category = (DeviceCategoryEnum)Convert.ToInt32(reader[9]);
-                loads.Add(deviceNode);
+                dataPoints.Add(deviceNode);
             }
-            return loads;
+            return dataPoints;
         }
 
         #endregion
