@@ -110,23 +110,21 @@ namespace SOLDERIA.Database
 
         public static List<DeviceNode> SelectDataPoints()
         {
-            List<DeviceNode> nodes = new List<DeviceNode>();
             if (Connect())
             {
-                List<DeviceNode> nodeEf = DataBaseCommands.SelectDataPoints(sqlConn);
+                List<DeviceNode> nodes = DataBaseCommands.SelectDataPoints(sqlConn);
                 Disconnect();
-                return nodeEf;
+                return nodes;
             }
             return null;
         }
         public static List<DeviceNode> SelectDataPointsByName(string name)
         {
-            List<DeviceNode> nodes = new List<DeviceNode>();
             if (Connect())
             {
-                List<DeviceNode> nodeEf = DataBaseCommands.SelectDataPointsByName(sqlConn, name);
+                List<DeviceNode> nodes = DataBaseCommands.SelectDataPointsByName(sqlConn, name);
                 Disconnect();
-                return nodeEf;
+                return nodes;
             }
             return null;
         }
@@ -181,12 +179,11 @@ namespace SOLDERIA.Database
 
         public static List<User> SelectUsers()
         {
-            List<User> users = new List<User>();
             if (Connect())
             {
-                List<User> userEf = DataBaseCommands.SelectUsers(sqlConn);
+                List<User> users = DataBaseCommands.SelectUsers(sqlConn);
                 Disconnect();
-                return userEf;
+                return users;
             }
             return null;
         }
