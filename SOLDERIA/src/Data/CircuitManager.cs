@@ -38,13 +38,13 @@ namespace SOLDERIA.Data
                 // The subscription spans the three reads so the counts are stored as the replies
                 // arrive.
                 ApplicationManager.Instance.Device.PrepairedDataEvent += Device_PrepairedDataEvent;
-                DPByIDGetter dG = new DPByIDGetter(ApplicationManager.Instance.Device)
+                DPByIDGetter getter = new DPByIDGetter(ApplicationManager.Instance.Device)
                 {
                     Requesttimeout = (int)(Timers.QueueTimeoutTimer.Interval * 2)
                 };
-                dG.Run(350);
-                dG.Run(351);
-                dG.Run(389);
+                getter.Run(350);
+                getter.Run(351);
+                getter.Run(389);
                 ApplicationManager.Instance.Device.PrepairedDataEvent -= Device_PrepairedDataEvent;
             }
         }
