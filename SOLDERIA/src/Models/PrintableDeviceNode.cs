@@ -46,17 +46,17 @@ namespace SOLDERIA.Models
         public uint GetDeep()
         {
             if (devNode == null) { return 0; }
-            uint deep = 0;
+            uint depth = 0;
             if (deepNode > 0) { return deepNode; }
-            deep = 1;
+            depth = 1;
 
-            if (devNode.Parent == null) { return deep; }
+            if (devNode.Parent == null) { return depth; }
             for (DeviceNode n = devNode.Parent; n != null; n = n.Parent)
             {
-                deep++;
+                depth++;
             }
 
-            return deep;
+            return depth;
             
         }
     }

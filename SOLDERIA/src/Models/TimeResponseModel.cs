@@ -50,22 +50,22 @@ namespace SOLDERIA.Models
         /// </summary>
         public TimeResponseModel GetCopy(int appid = 1)
         {
-            TimeResponseModel dd = new TimeResponseModel();
-            dd.applicationId = applicationId;
-            dd.a_on = a_on;
-            dd.a_off = a_off;
-            dd.b_on = b_on;
-            dd.b_off = b_off;
-            dd.c_on = c_on;
-            dd.c_off = c_off;
-            dd.applicationId = appid;
-            dd.data = GetDataFromObj();
-            dd.cType = cType;
-            dd.dataPointId = dataPointId;
+            TimeResponseModel copy = new TimeResponseModel();
+            copy.applicationId = applicationId;
+            copy.a_on = a_on;
+            copy.a_off = a_off;
+            copy.b_on = b_on;
+            copy.b_off = b_off;
+            copy.c_on = c_on;
+            copy.c_off = c_off;
+            copy.applicationId = appid;
+            copy.data = GetDataFromObj();
+            copy.cType = cType;
+            copy.dataPointId = dataPointId;
 
-            dd.Day = this.Day;
-            dd.isDisplayed = this.isDisplayed;
-            return dd;
+            copy.Day = this.Day;
+            copy.isDisplayed = this.isDisplayed;
+            return copy;
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace SOLDERIA.Models
             List<int> newList = new List<int>();
             if (this.data is List<int>)
             {
-                foreach (int jj in (this.data as List<int>)) { newList.Add(jj); }
+                foreach (int point in (this.data as List<int>)) { newList.Add(point); }
             }
             else
             {
