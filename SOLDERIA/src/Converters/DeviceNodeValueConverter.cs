@@ -128,18 +128,18 @@ namespace SOLDERIA.Converters
                     //SHIFT_STOP& CYCLE_TIME
                     if (node.DisplayFormat == (int)AttributeDisplayFormat.TIME)
                     {
-                        string[] lst = null;
+                        string[] parts = null;
 
                         if (resultString.Contains(","))
-                            lst = resultString.Split(',');
+                            parts = resultString.Split(',');
                         if (resultString.Contains("."))
-                            lst = resultString.Split('.');
+                            parts = resultString.Split('.');
                         if (resultString.Contains(":"))
-                            lst = resultString.Split(':');
+                            parts = resultString.Split(':');
 
                         if (node.OId == "9003")
                         {
-                            if (lst == null)
+                            if (parts == null)
                             {
                                 if (resultString.Count() == 1)
                                 {
@@ -148,9 +148,9 @@ namespace SOLDERIA.Converters
                                 return resultString + ':' + "00";
                             }
 
-                            if (lst.Length == 1)
+                            if (parts.Length == 1)
                             {
-                                var hour = lst[0];
+                                var hour = parts[0];
                                 if (hour.Length == 1)
                                     hour = "0" + hour;
 
@@ -158,10 +158,10 @@ namespace SOLDERIA.Converters
                             }
 
 
-                            if (lst.Length == 2)
+                            if (parts.Length == 2)
                             {
-                                var hour = lst[0];
-                                var minutes = lst[1];
+                                var hour = parts[0];
+                                var minutes = parts[1];
                                 if (hour.Length == 1)
                                     hour = "0" + hour;
                                 if (minutes.Length == 1)
@@ -172,12 +172,12 @@ namespace SOLDERIA.Converters
                         }
                         else if (node.OId == "9004")
                         {
-                            if (lst == null)
+                            if (parts == null)
                                 return resultString;
-                            if (lst.Length == 2)
+                            if (parts.Length == 2)
                             {
-                                var minutes = lst[0];
-                                var seconds = lst[1];
+                                var minutes = parts[0];
+                                var seconds = parts[1];
                                 if (minutes.Length == 1)
                                     minutes = '0' + minutes;
                                 if (seconds.Length == 1)
