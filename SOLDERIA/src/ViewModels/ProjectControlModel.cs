@@ -352,21 +352,21 @@ namespace SOLDERIA.ViewModels
             {
                 grid.ContextMenu = new System.Windows.Controls.ContextMenu();
                 grid.ContextMenu.Tag = node;
-                MenuItem mItem1 = new MenuItem();
-                mItem1.Header = "Add to chart";
-                grid.ContextMenu.Items.Add(mItem1);
-                mItem1.Click -= mItem1_Click;
-                mItem1.Click += mItem1_Click;
-                MenuItem mItem2 = new MenuItem();
-                mItem2.Header = "Remove from chart";
-                grid.ContextMenu.Items.Add(mItem2);
-                mItem2.Click -= mItem2_Click;
-                mItem2.Click += mItem2_Click;
-                MenuItem mItem3 = new MenuItem();
-                mItem3.Header = "Show / Hide chart line";
-                grid.ContextMenu.Items.Add(mItem3);
-                mItem3.Click -= mItem3_Click;
-                mItem3.Click += mItem3_Click;
+                MenuItem addToChartItem = new MenuItem();
+                addToChartItem.Header = "Add to chart";
+                grid.ContextMenu.Items.Add(addToChartItem);
+                addToChartItem.Click -= AddToChartItem_Click;
+                addToChartItem.Click += AddToChartItem_Click;
+                MenuItem removeFromChartItem = new MenuItem();
+                removeFromChartItem.Header = "Remove from chart";
+                grid.ContextMenu.Items.Add(removeFromChartItem);
+                removeFromChartItem.Click -= RemoveFromChartItem_Click;
+                removeFromChartItem.Click += RemoveFromChartItem_Click;
+                MenuItem showHideChartItem = new MenuItem();
+                showHideChartItem.Header = "Show / Hide chart line";
+                grid.ContextMenu.Items.Add(showHideChartItem);
+                showHideChartItem.Click -= ShowHideChartItem_Click;
+                showHideChartItem.Click += ShowHideChartItem_Click;
             }
 
             if (control is IntegerUpDown)
@@ -793,7 +793,7 @@ namespace SOLDERIA.ViewModels
         public delegate void ShowHideFromChartDelegate(DeviceNode node);
 
         public event ShowHideFromChartDelegate ShowHideFromChartEvent;
-        private void mItem1_Click(object sender, RoutedEventArgs e)
+        private void AddToChartItem_Click(object sender, RoutedEventArgs e)
         {
             var cpw = new ColorPickerWindow();
             if (cpw.ShowDialog() == true)
@@ -806,7 +806,7 @@ namespace SOLDERIA.ViewModels
             }
         }
 
-        private void mItem2_Click(object sender, RoutedEventArgs e)
+        private void RemoveFromChartItem_Click(object sender, RoutedEventArgs e)
         {
             if (System.Windows.MessageBox.Show(SOLDERIA.Resources.Resources.Suretoremovepointfromchart, SOLDERIA.Resources.Resources.Question, MessageBoxButton.YesNo) != MessageBoxResult.No)
             {
@@ -818,7 +818,7 @@ namespace SOLDERIA.ViewModels
             }
         }
 
-        private void mItem3_Click(object sender, RoutedEventArgs e)
+        private void ShowHideChartItem_Click(object sender, RoutedEventArgs e)
         {
             var node = (((sender as MenuItem).Parent as System.Windows.Controls.ContextMenu).Tag as DeviceNode);
             if (ShowHideFromChartEvent != null)
