@@ -866,35 +866,35 @@ namespace SOLDERIA.ViewModels
         {
             if (e == null || e.Key == System.Windows.Input.Key.Return)
             {
-                var temp = sender as IntegerUpDown;
-                var temp1 = sender as DoubleUpDown;
+                var integerUpDown = sender as IntegerUpDown;
+                var doubleUpDown = sender as DoubleUpDown;
 
-                var temp2 = sender as System.Windows.Controls.TextBox;
+                var textBox = sender as System.Windows.Controls.TextBox;
                 DeviceNode node;
-                if (temp != null)
+                if (integerUpDown != null)
                 {
-                    node = temp.Tag as DeviceNode;
+                    node = integerUpDown.Tag as DeviceNode;
                 }
-                else if (temp1 != null)
+                else if (doubleUpDown != null)
                 {
-                    node = temp1.Tag as DeviceNode;
+                    node = doubleUpDown.Tag as DeviceNode;
                 }
                 else
                 {
-                    node = temp2.Tag as DeviceNode;
+                    node = textBox.Tag as DeviceNode;
                 }
-                if ((temp != null && temp.Value != null) || (temp1 != null && temp1.Value != null) || (temp2 != null && temp2.Text != null))
+                if ((integerUpDown != null && integerUpDown.Value != null) || (doubleUpDown != null && doubleUpDown.Value != null) || (textBox != null && textBox.Text != null))
                 {
 
 
                     if (sender is IntegerUpDown)
                     {
-                        temp.IsEnabled = false;//set editing lock
+                        integerUpDown.IsEnabled = false;//set editing lock
                         ApplicationManager.Instance.StartLoading();
                         switch (node.Command)
                         {
                             case CommandTypeEnum.DATAPOINT:
-                                int val = temp.Value.Value;
+                                int val = integerUpDown.Value.Value;
                                 if (node.ApplicationId > 0)
                                 {
                                     ApplicationManager.Instance.Device.SetDataPoint(Convert.ToInt32(node.OId), val, node.ApplicationId);
@@ -930,20 +930,20 @@ namespace SOLDERIA.ViewModels
                         CmdMGR.ExecuteNodeCommand(node, true);
                         ApplicationManager.Instance.StopLoading();
 
-                        temp.IsEnabled = true;
+                        integerUpDown.IsEnabled = true;
 
                         //set editing unlock
                     }
                     else if (sender is DoubleUpDown)
                     {
-                        temp1.IsEnabled = false;//set editing lock
+                        doubleUpDown.IsEnabled = false;//set editing lock
                         ApplicationManager.Instance.StartLoading();
                         switch (node.Command)
                         {
                             case CommandTypeEnum.DATAPOINT:
-                                if (temp1.Value != null)
+                                if (doubleUpDown.Value != null)
                                 {
-                                    double value = temp1.Value.Value;
+                                    double value = doubleUpDown.Value.Value;
                                     // The value is rounded to an int for circuit points and
                                     // non-float types. Only T_FLOAT points with no circuit are
                                     // sent as a float.
@@ -971,13 +971,13 @@ namespace SOLDERIA.ViewModels
                                 break;
                         }
                         ApplicationManager.Instance.StopLoading();
-                        if (temp != null)
+                        if (integerUpDown != null)
                         {
-                            temp.IsEnabled = true;
+                            integerUpDown.IsEnabled = true;
                         }
-                        if (temp1 != null)
+                        if (doubleUpDown != null)
                         {
-                            temp1.IsEnabled = true;
+                            doubleUpDown.IsEnabled = true;
                         }
                         //set editing unlock
 
@@ -1092,30 +1092,30 @@ namespace SOLDERIA.ViewModels
                                 // Any other point takes the typed number. Text that is not a
                                 // number is reset to the current value.
                                 double typed;
-                                if (DeviceNodeValueConverter.DoubleTryParse(temp2.Text, out typed))
+                                if (DeviceNodeValueConverter.DoubleTryParse(textBox.Text, out typed))
                                 {
                                     ApplicationManager.Instance.Device.SetDataPoint(Convert.ToInt32(node.OId), (float)typed);
                                 }
                                 else
                                 {
-                                    temp2.Text = Convert.ToString(node.ParamValue);
+                                    textBox.Text = Convert.ToString(node.ParamValue);
                                 }
                             }
                             await Task.Delay((1 * 1000));
                             CmdMGR.ExecuteNodeCommand(node, true);
                         }
 
-                        temp2.IsEnabled = false;//set editing lock
-                        temp2.IsReadOnly = true;
+                        textBox.IsEnabled = false;//set editing lock
+                        textBox.IsReadOnly = true;
                         //set reportning lock
                         ApplicationManager.Instance.StartLoading();
                         switch (node.Command)
                         {
                             case CommandTypeEnum.DOMAIN_STR:
-                                if (!string.IsNullOrEmpty(temp2.Text))
+                                if (!string.IsNullOrEmpty(textBox.Text))
                                 {
-                                    var str = temp2.Text;
-                                    ApplicationManager.Instance.Device.SetDataPoint(Convert.ToInt32(node.OId), temp2.Text, node.ApplicationId);
+                                    var str = textBox.Text;
+                                    ApplicationManager.Instance.Device.SetDataPoint(Convert.ToInt32(node.OId), textBox.Text, node.ApplicationId);
                                 }
                                 else
                                 {
@@ -1128,28 +1128,28 @@ namespace SOLDERIA.ViewModels
                                 break;
                         }
                         ApplicationManager.Instance.StopLoading();
-                        if (temp != null)
+                        if (integerUpDown != null)
                         {
-                            temp.IsEnabled = true;
+                            integerUpDown.IsEnabled = true;
                         }
-                        if (temp1 != null)
+                        if (doubleUpDown != null)
                         {
-                            temp1.IsEnabled = true;
+                            doubleUpDown.IsEnabled = true;
                         }
-                        if (temp2 != null)
+                        if (textBox != null)
                         {
-                            temp2.IsEnabled = true;
+                            textBox.IsEnabled = true;
                         }
-                        temp2.IsReadOnly = false;
+                        textBox.IsReadOnly = false;
                         //set reportning unlock
                     }
 
                 }
                 else
                 {
-                    if (temp != null)
+                    if (integerUpDown != null)
                     {
-                        temp.IsEnabled = true;
+                        integerUpDown.IsEnabled = true;
                     }
                 }
             }
