@@ -621,7 +621,7 @@ namespace SOLDERIA.ViewModels
                     return;
                 }
             }
-            var isEnabled = !control.IsEnabled;
+            var wasDisabled = !control.IsEnabled;
             control.IsEnabled = true;
             if (dn.IsVisible)
             {
@@ -733,7 +733,7 @@ namespace SOLDERIA.ViewModels
                 }
             }
 
-            if (isEnabled)
+            if (wasDisabled)
             {
                 control.IsEnabled = false;
             }
@@ -1043,22 +1043,22 @@ namespace SOLDERIA.ViewModels
                                     return;
                                 }
 
-                                var tempstr0 = int.Parse(strs[0]);
-                                if (tempstr0 > 0 && tempstr0 < 32)
+                                var day = int.Parse(strs[0]);
+                                if (day > 0 && day < 32)
                                 {
-                                    var tempstr1 = int.Parse(strs[1]);
-                                    if (tempstr1 > 0 && tempstr1 < 13)
+                                    var monthNumber = int.Parse(strs[1]);
+                                    if (monthNumber > 0 && monthNumber < 13)
                                     {
-                                        if (DayOk(tempstr1, tempstr0))
+                                        if (DayOk(monthNumber, day))
                                         {
-                                            var month = tempstr1 + string.Empty;
-                                            if (tempstr1 < 10)
+                                            var month = monthNumber + string.Empty;
+                                            if (monthNumber < 10)
                                             {
                                                 month = "0" + month;
                                             }
                                             // Day and month are packed as day.month in the current
                                             // culture. For example 5/3 becomes 5.03.
-                                            var f = tempstr0 + System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + month;
+                                            var f = day + System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + month;
 
                                             if (f.StartsWith("0"))
                                             {
@@ -1259,10 +1259,10 @@ namespace SOLDERIA.ViewModels
                 if (dataPointId == 10) return;
             }
 
-            List<DeviceNode> dpp = new List<DeviceNode>();
-            GetNodeById(dataPointId.ToString(), deviceParameters[0], ref dpp);
+            List<DeviceNode> nodes = new List<DeviceNode>();
+            GetNodeById(dataPointId.ToString(), deviceParameters[0], ref nodes);
             // A single match with no value yet is not reported.
-            if (dpp.Count == 1 && dpp[0].ParamValue == null)
+            if (nodes.Count == 1 && nodes[0].ParamValue == null)
             {
                 Dispatcher.Run();
                 return;
@@ -1299,7 +1299,7 @@ namespace SOLDERIA.ViewModels
             }
 
             // Per-circuit points are noted in the list but produce no window.
-            foreach (var item in dpp)
+            foreach (var item in nodes)
             {
                 if (item.ApplicationId > 0)
                 {
@@ -2449,16 +2449,16 @@ namespace SOLDERIA.ViewModels
                             {
                                 isDisplayed = false;
                             }
-                            var Day = vals[0].ToString();
-                            if (Day.Length == 1)
+                            var day = vals[0].ToString();
+                            if (day.Length == 1)
                             {
-                                Day = "0" + Day;
+                                day = "0" + day;
                             }
                             var month = vals[1].ToString();
                             if (month.Length == 1)
                                 month = "0" + month;
                             var year = vals[2].ToString();
-                            var stringvalue = Day + "." + month + "." + year;
+                            var stringvalue = day + "." + month + "." + year;
                             node1.ParamValue = stringvalue;
                             node1.EditValue = node1.ParamValue;
                         }
@@ -2568,7 +2568,7 @@ namespace SOLDERIA.ViewModels
                             }
                             if (node1.ApplicationId > 19)
                             {
-                                bool extraHdw = false;
+                                bool extraDhw = false;
                                 if (node1.OId == "116")
                                 {
                                     var nodeCol = node1.NodeCollection;
@@ -2576,7 +2576,7 @@ namespace SOLDERIA.ViewModels
 
                                     // For DHW point 116, a "0" key in its dictionary keeps the row
                                     // visible whatever the DHW count.
-                                    extraHdw = nodeCol?.NodeDictionary?.ContainsKey("0") == true;
+                                    extraDhw = nodeCol?.NodeDictionary?.ContainsKey("0") == true;
 
 
 
@@ -2584,7 +2584,7 @@ namespace SOLDERIA.ViewModels
                                 }
                                 if (VisibleNode != null)
                                 {
-                                    VisibleNode(node1, RDODHWNumber >= (node1.ApplicationId - 20) || extraHdw || ApplicationManager.Instance.AlwaysDisplayed);
+                                    VisibleNode(node1, RDODHWNumber >= (node1.ApplicationId - 20) || extraDhw || ApplicationManager.Instance.AlwaysDisplayed);
                                 }
                             }
                         }
