@@ -1694,7 +1694,7 @@ namespace SOLDERIA.ViewModels
                             {
                                 var tb = grid.Children[2] as System.Windows.Controls.TextBox;
                                 tb.Visibility = DPValueHelper.ValueToVisibility(tb.Text);
-                                tb.LostFocus += D_LostFocus;
+                                tb.LostFocus += TextBox_LostFocus;
                             }
                             panel.Children.Add(grid);
                         }
@@ -1765,7 +1765,7 @@ namespace SOLDERIA.ViewModels
             }
         }
 
-        private void D_LostFocus(object sender, RoutedEventArgs e)
+        private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
             if ((sender as System.Windows.Controls.TextBox).Tag is DeviceNode)
                 ((sender as System.Windows.Controls.TextBox).Tag as DeviceNode).EditValue = (sender as System.Windows.Controls.TextBox).Text;
@@ -1918,7 +1918,7 @@ namespace SOLDERIA.ViewModels
         /// <summary>
         /// Loading stays shown until the last parallel read finishes.
         /// </summary>
-        private void IncreseGetnodeValuesWorkers()
+        private void IncreaseGetnodeValuesWorkers()
         {
             lock (getNodesValuesCountLock)
             {
@@ -1928,7 +1928,7 @@ namespace SOLDERIA.ViewModels
             }
         }
 
-        private void DecreaseGetnodeValuesWorkerst()
+        private void DecreaseGetnodeValuesWorkers()
         {
             lock (getNodesValuesCountLock)
             {
@@ -1949,7 +1949,7 @@ namespace SOLDERIA.ViewModels
                 return;
 
             this.IsReady = false;
-            IncreseGetnodeValuesWorkers();
+            IncreaseGetnodeValuesWorkers();
             await Task.Run(() =>
             {
                 try
@@ -2017,34 +2017,34 @@ namespace SOLDERIA.ViewModels
 
             this.IsReady = true;
             ApplicationManager.Instance.SetDefaultAppStatement();
-            DecreaseGetnodeValuesWorkerst();
+            DecreaseGetnodeValuesWorkers();
         }
         /// <summary>
         /// Depth-first search that collects matches and does not search under a matched node. An
         /// applicationId of 0 matches any circuit. A match with the wrong circuit is not searched
         /// any further.
         /// </summary>
-        public static void GetNodeById(string id, DeviceNode parent, ref List<DeviceNode> node, int applicationId = 0)
+        public static void GetNodeById(string id, DeviceNode parent, ref List<DeviceNode> nodes, int applicationId = 0)
         {
-            var temp = parent.OId;
+            var oid = parent.OId;
             if (ECRHelper.IsECR())
             {
 
-                temp = ECRHelper.TranslateECRPoint(parent.OId, parent.ApplicationId.ToString());
+                oid = ECRHelper.TranslateECRPoint(parent.OId, parent.ApplicationId.ToString());
             }
-            if (temp == id)
+            if (oid == id)
             {
                 if (applicationId > 0)
                 {
                     if (applicationId == parent.ApplicationId)
                     {
-                        node.Add(parent);
+                        nodes.Add(parent);
                         return;
                     }
                 }
                 else
                 {
-                    node.Add(parent);
+                    nodes.Add(parent);
                     return;
                 }
             }
@@ -2054,7 +2054,7 @@ namespace SOLDERIA.ViewModels
                 {
                     foreach (DeviceNode cn in parent.ChildNodes)
                     {
-                        GetNodeById(id, cn, ref node, applicationId);
+                        GetNodeById(id, cn, ref nodes, applicationId);
                     }
                 }
             }
