@@ -395,77 +395,77 @@ namespace SOLDERIA.ViewModels
                 return new Grid();
             }
             (control as Control).HorizontalAlignment = HorizontalAlignment.Stretch;
-            var t = new TextBlock();
-            t.Text = node.Name;
+            var nameText = new TextBlock();
+            nameText.Text = node.Name;
 
             if (SOLDERIA.Helpers.RDOHelper.IsRDO())
             {
                 if (node.ApplicationId > 0)
                 {
-                    t.Text += "[Circuit: " + AppIdConverter.Convert(node.ApplicationId) + "]";
+                    nameText.Text += "[Circuit: " + AppIdConverter.Convert(node.ApplicationId) + "]";
                 }
                 if (SOLDERIA.ApplicationManager.Instance.DeviceType == DevicesEnum.RDO244)
                 {
                     if (node.OId == "300" || node.OId == "301" || node.OId == "302")
                     {
-                        t.Text = "* " + t.Text;
+                        nameText.Text = "* " + nameText.Text;
                     }
                     if (node.OId == "303" || node.OId == "304" || node.OId == "305")
                     {
-                        t.Text = "+ " + t.Text;
+                        nameText.Text = "+ " + nameText.Text;
                     }
                 }
             }
 
-            t.FontSize = (double)Application.Current.FindResource("DefaultFontSize");
-            t.FontWeight = (FontWeight)Application.Current.FindResource("DefaultFontWeight");
-            t.Margin = (Thickness)Application.Current.FindResource("DefaultMargin");
-            t.HorizontalAlignment = HorizontalAlignment.Stretch;
-            t.VerticalAlignment = VerticalAlignment.Center;
-            t.MouseDown -= t_MouseDown;
-            t.MouseDown += t_MouseDown;
+            nameText.FontSize = (double)Application.Current.FindResource("DefaultFontSize");
+            nameText.FontWeight = (FontWeight)Application.Current.FindResource("DefaultFontWeight");
+            nameText.Margin = (Thickness)Application.Current.FindResource("DefaultMargin");
+            nameText.HorizontalAlignment = HorizontalAlignment.Stretch;
+            nameText.VerticalAlignment = VerticalAlignment.Center;
+            nameText.MouseDown -= NameText_MouseDown;
+            nameText.MouseDown += NameText_MouseDown;
 
-            var t1 = new TextBlock();
-            t1.FontSize = (double)Application.Current.FindResource("DefaultFontSize");
-            t1.FontWeight = (FontWeight)Application.Current.FindResource("DefaultFontWeight");
-            t1.Margin = (Thickness)Application.Current.FindResource("DefaultMargin");
-            t1.HorizontalAlignment = HorizontalAlignment.Left;
-            t1.VerticalAlignment = VerticalAlignment.Center;
+            var unitText = new TextBlock();
+            unitText.FontSize = (double)Application.Current.FindResource("DefaultFontSize");
+            unitText.FontWeight = (FontWeight)Application.Current.FindResource("DefaultFontWeight");
+            unitText.Margin = (Thickness)Application.Current.FindResource("DefaultMargin");
+            unitText.HorizontalAlignment = HorizontalAlignment.Left;
+            unitText.VerticalAlignment = VerticalAlignment.Center;
             if (node.ParamType == ParamTypeEnum.T_INT || node.ParamType == ParamTypeEnum.T_FLOAT)
             {
                 // A not-available value such as 32767 hides the unit, and the control is replaced
                 // with a red "NA".
                 if (node.ParamValue != null && !notAvailableValues.Contains(node.ParamValue.ToString()))
                 {
-                    t1.Text = node.Unit;
+                    unitText.Text = node.Unit;
                 }
             }
 
-            var b = new Button();
-            b.FontSize = (double)Application.Current.FindResource("DefaultFontSize");
-            b.FontWeight = (FontWeight)Application.Current.FindResource("DefaultFontWeight");
-            b.Margin = (Thickness)Application.Current.FindResource("DefaultMargin");
-            b.Tag = control;
-            b.Content = SOLDERIA.Resources.Resources.Write;
+            var writeButton = new Button();
+            writeButton.FontSize = (double)Application.Current.FindResource("DefaultFontSize");
+            writeButton.FontWeight = (FontWeight)Application.Current.FindResource("DefaultFontWeight");
+            writeButton.Margin = (Thickness)Application.Current.FindResource("DefaultMargin");
+            writeButton.Tag = control;
+            writeButton.Content = SOLDERIA.Resources.Resources.Write;
 
             // Write is disabled for non-users. Non-specialists also cannot write H100 or H180
             // points.
             if (!ApplicationManager.Instance.IsUser)
             {
-                b.IsEnabled = false;
+                writeButton.IsEnabled = false;
             }
             if (!ApplicationManager.Instance.IsSpecialist)
             {
                 if (node.NodeAttribute == DataPointAttributeEnum.H100 || node.NodeAttribute == DataPointAttributeEnum.H180)
                 {
-                    b.IsEnabled = false;
+                    writeButton.IsEnabled = false;
                 }
 
 
             }
             if (node != null && node.ParamValue != null && notAvailableValues.Contains(node.ParamValue.ToString()))
             {
-                TextBlock t2 = new TextBlock
+                TextBlock naText = new TextBlock
                 {
                     Text = "  NA",
                     Foreground = new SolidColorBrush(Colors.Red),
@@ -476,12 +476,12 @@ namespace SOLDERIA.ViewModels
                     FontSize = (double)Application.Current.FindResource("DefaultFontSize") + 2,
                     FontWeight = (FontWeight)Application.Current.FindResource("DefaultFontWeight")
                 };
-                Grid.SetColumnSpan(t2, 3);
-                control = t2;
+                Grid.SetColumnSpan(naText, 3);
+                control = naText;
             }
             if (node.NodeAttribute == DataPointAttributeEnum.H02 || node.NodeAttribute == DataPointAttributeEnum.H0A)
             {
-                b.Visibility = Visibility.Collapsed;
+                writeButton.Visibility = Visibility.Collapsed;
                 if (control is System.Windows.Controls.ComboBox)
                 {
                     bool need = false;
@@ -517,12 +517,12 @@ namespace SOLDERIA.ViewModels
                 }
             }
 
-            b.Click -= btnSave_Click;
-            b.Click += btnSave_Click;
+            writeButton.Click -= btnSave_Click;
+            writeButton.Click += btnSave_Click;
             // Any attributed point is read-only for non-specialists.
             if (node.NodeAttribute != DataPointAttributeEnum.NONE && ApplicationManager.Instance.IsSpecialist == false)
             {
-                b.Visibility = Visibility.Collapsed;
+                writeButton.Visibility = Visibility.Collapsed;
                 if (control is IntegerUpDown)
                 {
                     (control as IntegerUpDown).IsEnabled = false;
@@ -535,12 +535,12 @@ namespace SOLDERIA.ViewModels
             }
             if (!(control is IntegerUpDown) && !(control is DoubleUpDown) && !(control is System.Windows.Controls.TextBox))
             {
-                b.Visibility = Visibility.Collapsed;
+                writeButton.Visibility = Visibility.Collapsed;
             }
             if (node.EditValue is double)
             {
                 var val = Convert.ToDouble(node.EditValue);
-                b.Visibility = DPValueHelper.ValueToVisibility(val);
+                writeButton.Visibility = DPValueHelper.ValueToVisibility(val);
 
             }
 
@@ -551,16 +551,16 @@ namespace SOLDERIA.ViewModels
                 HorizontalAlignment = HorizontalAlignment.Stretch
             };
 
-            Grid.SetColumn(t, 0);
+            Grid.SetColumn(nameText, 0);
             Grid.SetColumn(spacer, 1);
             Grid.SetColumn(control as UIElement, 1);
-            Grid.SetColumn(t1, 2);
-            Grid.SetColumn(b, 3);
-            grid.Children.Add(t);
+            Grid.SetColumn(unitText, 2);
+            Grid.SetColumn(writeButton, 3);
+            grid.Children.Add(nameText);
             grid.Children.Add(spacer);
             grid.Children.Add(control as UIElement);
-            grid.Children.Add(t1);
-            grid.Children.Add(b);
+            grid.Children.Add(unitText);
+            grid.Children.Add(writeButton);
             grid.Tag = node;
             grid.MouseEnter -= grid_MouseEnter;
             grid.MouseMove -= grid_MouseMove;
@@ -831,7 +831,7 @@ namespace SOLDERIA.ViewModels
         /// Double-clicking the name removes the row from the panel. The node is also dropped from
         /// refresh unless its parent folder is expanded.
         /// </summary>
-        private void t_MouseDown(object sender, MouseButtonEventArgs e)
+        private void NameText_MouseDown(object sender, MouseButtonEventArgs e)
         {
             if (e.ClickCount == 2)
             {
