@@ -56,7 +56,7 @@ namespace SOLDERIA.ViewModels
         /// <summary>
         /// Rounding precision for RDO floats, keyed by DisplayFormat and giving decimal places.
         /// </summary>
-        public Dictionary<int, int> RDODFfloatprec = new Dictionary<int, int> { { 10, 2 }, { 1, 1 }, { 4, 2 }, { 18, 2 }, { 19, 2 } };
+        public Dictionary<int, int> RDODFfloatprec = new Dictionary<int, int> { { (int)AttributeDisplayFormat.FOUR_DIGITS_WITH_TWO_SIGNS, 2 }, { (int)AttributeDisplayFormat.ONE_DIGIT_WITH_SIGN, 1 }, { (int)AttributeDisplayFormat.TWOS_DIGIT_WITH_SIGN, 2 }, { (int)AttributeDisplayFormat.NO_SIGN, 2 }, { (int)AttributeDisplayFormat.TIME, 2 } };
 
         /// <summary>
         /// Values that mean "not available", as the value converter shows them.
@@ -986,7 +986,7 @@ namespace SOLDERIA.ViewModels
                     {
                         // DisplayFormat 19 means time or date points. Those are written here, and
                         // then also go through the general string path below.
-                        if (node.DisplayFormat == 19)
+                        if (node.DisplayFormat == (int)AttributeDisplayFormat.TIME)
                         {
 
                             // Point 9003 takes a time such as "7", which becomes "7:00". If that
@@ -1872,7 +1872,7 @@ namespace SOLDERIA.ViewModels
             }
             else if (current.ParamType == ParamTypeEnum.FOLDER)
             {
-                if (current.DisplayFormat == 19)
+                if (current.DisplayFormat == (int)AttributeDisplayFormat.TIME)
                 {
                     if (cancel == null || !cancel.StopSendingToDevice)
                     {
@@ -1969,7 +1969,7 @@ namespace SOLDERIA.ViewModels
                             {
                                 if (dn.ParamType == ParamTypeEnum.FOLDER)
                                 {
-                                    if (dn.DisplayFormat == 19)
+                                    if (dn.DisplayFormat == (int)AttributeDisplayFormat.TIME)
                                     {
                                         if (cancel == null || !cancel.StopSendingToDevice)
                                         {
@@ -2099,11 +2099,11 @@ namespace SOLDERIA.ViewModels
             {
                 if ((float)data == 255)
                 {
-                    data = (int)0;
+                    data = 0;
                 }
                 if ((float)data == -1)
                 {
-                    data = (int)0;
+                    data = 0;
                 }
             }
 
