@@ -490,10 +490,10 @@ namespace SOLDERIA.ViewModels
 
                     if (combo.SelectedIndex != -1)
                     {
-                        var temp = combo.SelectionBoxItem;
-                        if (temp is KeyValuePair<string, string>)
+                        var selectedItem = combo.SelectionBoxItem;
+                        if (selectedItem is KeyValuePair<string, string>)
                         {
-                            var kValue = (KeyValuePair<string, string>)temp;
+                            var kValue = (KeyValuePair<string, string>)selectedItem;
                             var value = kValue.Key + ", " + kValue.Value.Replace("\"", "").Trim();
                             combo.IsReadOnly = true;
                             if (need)
@@ -571,12 +571,12 @@ namespace SOLDERIA.ViewModels
             grid.Margin = new Thickness(1);
             // Explicit trigger: the row visibility follows node.IsVisible, and is only pushed back
             // when UpdateSource is called.
-            Binding visibilityBinding1 = new Binding("IsVisible");
-            visibilityBinding1.Converter = new BoolToVisibilityConverter();
-            visibilityBinding1.UpdateSourceTrigger = UpdateSourceTrigger.Explicit;
-            visibilityBinding1.Source = node;
-            visibilityBinding1.Mode = BindingMode.TwoWay;
-            grid.SetBinding(Grid.VisibilityProperty, visibilityBinding1);
+            Binding visibilityBinding = new Binding("IsVisible");
+            visibilityBinding.Converter = new BoolToVisibilityConverter();
+            visibilityBinding.UpdateSourceTrigger = UpdateSourceTrigger.Explicit;
+            visibilityBinding.Source = node;
+            visibilityBinding.Mode = BindingMode.TwoWay;
+            grid.SetBinding(Grid.VisibilityProperty, visibilityBinding);
             return grid;
         }
 
@@ -1114,7 +1114,6 @@ namespace SOLDERIA.ViewModels
                             case CommandTypeEnum.DOMAIN_STR:
                                 if (!string.IsNullOrEmpty(textBox.Text))
                                 {
-                                    var str = textBox.Text;
                                     ApplicationManager.Instance.Device.SetDataPoint(Convert.ToInt32(node.OId), textBox.Text, node.ApplicationId);
                                 }
                                 else
@@ -1307,10 +1306,10 @@ namespace SOLDERIA.ViewModels
                 }
             }
 
-            var isWindowShowed = window.ShowDialog();
+            var dialogResult = window.ShowDialog();
             // If the user ticks the option, further notices are turned off and the list of
             // rejected points is cleared.
-            if ((isWindowShowed == true) && window.IsRbChecked)
+            if ((dialogResult == true) && window.IsRbChecked)
             {
                 ApplicationManager.Instance.IsAcceptWindowDatapoints = false;
                 ApplicationManager.Instance.NotAcceptedDatapoints.Clear();
@@ -1324,7 +1323,7 @@ namespace SOLDERIA.ViewModels
         /// was rejected, so a notice is shown on its own STA thread. A true flag after
         /// DATAPOINT_SET reads the value back. Point 5 and point 201 are excluded.
         /// </summary>
-        void Device_PrepairedDataEvent_Response(CommandTypeEnum cType, int dataPointId, object data, bool isDisplayed, int applicationId, bool isACKor)
+        void Device_PrepairedDataEvent_Response(CommandTypeEnum cType, int dataPointId, object data, bool isDisplayed, int applicationId, bool isACKorNACK)
         {
             if (dataPointId <= 0)
             {
@@ -1410,9 +1409,9 @@ namespace SOLDERIA.ViewModels
                                     // are sent as 1.50. A decimal point is inserted after the
                                     // first digit.
                                     var str = kValue.Key;
-                                    string str1 = str[0] + string.Empty;
-                                    string str2 = str.Remove(0, 1);
-                                    var total = str1 + System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + str2;
+                                    string firstDigit = str[0] + string.Empty;
+                                    string otherDigits = str.Remove(0, 1);
+                                    var total = firstDigit + System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + otherDigits;
                                     var value = 0f;
                                     float.TryParse(total, out value);
                                     if (node.ApplicationId > 0)
