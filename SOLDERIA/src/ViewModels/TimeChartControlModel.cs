@@ -351,11 +351,11 @@ namespace SOLDERIA.ViewModels
                 // The data keeps being collected and the legend colour is left as it is.
                 if (primitive.LineColor != Colors.Transparent)
                 {
-                    (primitive as ChartPrimitiveXY).LineColor = Colors.Transparent;
+                    primitive.LineColor = Colors.Transparent;
                 }
                 else
                 {
-                    (primitive as ChartPrimitiveXY).LineColor = primitive.tmpColor;
+                    primitive.LineColor = primitive.tmpColor;
                 }
 
                 chart.RedrawPlotLines();
@@ -429,7 +429,7 @@ namespace SOLDERIA.ViewModels
 
             if (primitive != null)
             {
-                (primitive as ChartPrimitiveXY).LineColor = Colors.Transparent;
+                primitive.LineColor = Colors.Transparent;
                 primitive.LegendColor = Colors.Transparent;
                 // This removes from a copied list, not from chart.Primitives. The line is made
                 // invisible by its transparent colours, and its data stops only because the
@@ -564,11 +564,11 @@ namespace SOLDERIA.ViewModels
         /// Sets Y.
         /// </summary>
         /// <param name="chart">The chart.</param>
-        /// <param name="newX">The new X.</param>
-        public void SetY(ChartControl chart, double newX)
+        /// <param name="newY">The new Y.</param>
+        public void SetY(ChartControl chart, double newY)
         {
             Rect rect = chart.PrimitiveDataRange;
-            rect.Scale(newX, chart.PrimitiveDataRange.Y);
+            rect.Scale(newY, chart.PrimitiveDataRange.Y);
         }
 
         /// <summary>
