@@ -65,7 +65,7 @@ namespace SOLDERIA.ViewModels
         /// </summary>
         private List<ComDevice> FindDevices(string comName)
         {
-            List<ComDevice> tmpList = new List<ComDevice>();
+            List<ComDevice> devices = new List<ComDevice>();
             SerialPort serialPort = null;
             try
             {
@@ -100,16 +100,16 @@ namespace SOLDERIA.ViewModels
                         DevicesEnum device = ctb.GetControllerType(response.GetRange(8, 7).ToArray());
                         if (device != DevicesEnum.NONE && device != DevicesEnum.UNKNOWN)
                         {
-                            tmpList.Add(new ComDevice { PortName = comName, Device = device });
+                            devices.Add(new ComDevice { PortName = comName, Device = device });
                         }
                     }
                 }
 
                 // Any match other than RCM311 is final. After an RCM311 match the second probe
                 // still runs and may add another entry.
-                if (tmpList.Count > 0 && tmpList[0].Device != DevicesEnum.RCM311)
+                if (devices.Count > 0 && devices[0].Device != DevicesEnum.RCM311)
                 {
-                    return tmpList;
+                    return devices;
                 }
 
                 response = ReadFrame(serialPort, requestRCM4);
@@ -120,12 +120,12 @@ namespace SOLDERIA.ViewModels
                         DevicesEnum device = ctb.GetControllerType(response.GetRange(8, 7).ToArray());
                         if (device != DevicesEnum.NONE && device != DevicesEnum.UNKNOWN)
                         {
-                            tmpList.Add(new ComDevice { PortName = comName, Device = device });
+                            devices.Add(new ComDevice { PortName = comName, Device = device });
                         }
                     }
                 }
 
-                return tmpList;
+                return devices;
             }
             catch
             {
@@ -177,7 +177,7 @@ namespace SOLDERIA.ViewModels
             WaitForFreeLine(port);
 
             port.Write(dataToSend, 0, dataToSend.Length);
-            List<byte> readed = new List<byte>();
+            List<byte> frame = new List<byte>();
             Stopwatch sw = new Stopwatch();
             sw.Start();
 
@@ -186,30 +186,30 @@ namespace SOLDERIA.ViewModels
 
                 while (port.BytesToRead > 0)
                 {
-                    byte temp = (byte)port.ReadByte();
+                    byte received = (byte)port.ReadByte();
                     // Bytes before a 0x01 start marker are discarded.
-                    if (readed.Count == 0)
+                    if (frame.Count == 0)
                     {
-                        if (temp == 0x01)
+                        if (received == 0x01)
                         {
 
-                            readed.Add(temp);
+                            frame.Add(received);
                         }
                         continue;
                     }
 
-                    if (readed.Count > 0)
+                    if (frame.Count > 0)
                     {
-                        readed.Add(temp);
+                        frame.Add(received);
                     }
 
                     // A 0x04 at any position other than 18 is taken as frame data, and reading
                     // continues.
-                    if (temp == 0x04)
+                    if (received == 0x04)
                     {
-                        if (IsFrameCompleted(readed))
+                        if (IsFrameCompleted(frame))
                         {
-                            return readed;
+                            return frame;
                         }
                     }
                 }
