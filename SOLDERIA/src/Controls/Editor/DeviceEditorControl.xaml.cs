@@ -83,9 +83,9 @@ namespace SOLDERIA.Controls.Editor
                 ExpandParents(node.Parent);
         }
 
-        private void JumpToNode(TreeViewItem tvi, string NodeName)
+        private void JumpToNode(TreeViewItem tvi, string nodeName)
         {
-            if (tvi.Name == NodeName)
+            if (tvi.Name == nodeName)
             {
                 tvi.IsExpanded = true;
                 tvi.BringIntoView();
@@ -98,7 +98,7 @@ namespace SOLDERIA.Controls.Editor
                     foreach (var child in tvi.Items)
                     {
                         TreeViewItem tviChild = child as TreeViewItem;
-                        JumpToNode(tviChild, NodeName);
+                        JumpToNode(tviChild, nodeName);
                     }
                 }
             }
@@ -142,12 +142,11 @@ namespace SOLDERIA.Controls.Editor
                                                     System.Reflection.BindingFlags.NonPublic).Invoke(treeViewItem, new object[] { true });
                     break;
                 }
-                Models.DeviceNode selNode = n;
-                var twi = (tvItem == null ?
+                var tvi = (tvItem == null ?
                         (TreeViewItem)devTree.tvMain.ItemContainerGenerator.ContainerFromItem(n)
                         : (TreeViewItem)tvItem.ItemContainerGenerator.ContainerFromItem(n));
                 if (n.ChildNodes != null)
-                    SelectTreeViewNewItem(new List<Models.DeviceNode>(selNode.ChildNodes), twi);
+                    SelectTreeViewNewItem(new List<Models.DeviceNode>(n.ChildNodes), tvi);
             }
         }
 
@@ -362,10 +361,10 @@ namespace SOLDERIA.Controls.Editor
             if (ViewModel.SelectedNode.OId != "NULL")
             {
                 var dps = XMLHelper.GetDPTree(ViewModel.SelectedNode, TransMode.NoTranslation);
-                XElement DevTreeEl = new XElement("DeviceParams");
+                XElement devTreeElement = new XElement("DeviceParams");
                 foreach (var el in dps)
-                    DevTreeEl.Add(el);
-                string s = DevTreeEl.ToString();
+                    devTreeElement.Add(el);
+                string s = devTreeElement.ToString();
                 SaveFileDialog saveFile = new SaveFileDialog();
                 saveFile.RestoreDirectory = true;
                 saveFile.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
