@@ -75,14 +75,14 @@ namespace SOLDERIA.Controls
                 NodeCollapsed(node);
             }
         }
-        private void CollapseTreeviewItems(TreeViewItem Item)
+        private void CollapseTreeviewItems(TreeViewItem item)
         {
-            Item.IsExpanded = false;
-            foreach (object i in Item.Items)
+            item.IsExpanded = false;
+            foreach (object i in item.Items)
             {
                 // Containers exist only for generated items, so items that have never been
                 // realized are skipped.
-                DependencyObject d = Item.ItemContainerGenerator.ContainerFromItem(i);
+                DependencyObject d = item.ItemContainerGenerator.ContainerFromItem(i);
                 if (d != null)
                 {
                     if ((((TreeViewItem)d).HasItems))

@@ -1482,7 +1482,7 @@ namespace SOLDERIA.ViewModels
         /// <summary>
         /// For a folder, only the first visible non-folder child gets a row.
         /// </summary>
-        public Grid PrepareExternlParamControls(DeviceNode node)
+        public Grid PrepareExternalParamControls(DeviceNode node)
         {
             if (!node.IsVisible)
             {

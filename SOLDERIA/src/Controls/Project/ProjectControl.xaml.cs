@@ -140,7 +140,7 @@ namespace SOLDERIA.Controls.Project
             }
 
             var window = new ParamControlWindow { Owner = Window.GetWindow(this) };
-            Grid row = ViewModel.PrepareExternlParamControls(node);
+            Grid row = ViewModel.PrepareExternalParamControls(node);
             if (LastEventArgsForDoubleClick != null)
             {
                 Point position = PointToScreen(LastEventArgsForDoubleClick.GetPosition(this));
