@@ -151,7 +151,7 @@ namespace SOLDERIA.ViewModels
         /// </summary>
         /// <param name="chart">The chart.</param>
         /// <param name="node">The node.</param>
-        public void AddDataSource2(ChartControl chart, DeviceNode node, Color color)
+        public void AddDataSource(ChartControl chart, DeviceNode node, Color color)
         {
             // The loop runs once, so only arr[0] is filled. Colours are applied to that first
             // element after the loop.
@@ -170,7 +170,7 @@ namespace SOLDERIA.ViewModels
                 data.Data = new List<KeyValuePair<DateTime, double>>();
 
                 // The graph key built here must equal the primitive label built below. UpdateData2
-                // and RemoveDataSource2 find the line by that string. OIds 300 to 302 get a "* "
+                // and RemoveDataSource find the line by that string. OIds 300 to 302 get a "* "
                 // prefix and 303 to 305 get "+ ", only on RDO244. Otherwise a positive
                 // ApplicationId appends the circuit, e.g. "Temp[Circuit: X]".
                 if (RDOHelper.IsRDO())
@@ -367,7 +367,7 @@ namespace SOLDERIA.ViewModels
         /// </summary>
         /// <param name="chart">The chart.</param>
         /// <param name="node">The node.</param>
-        public void RemoveDataSource2(ChartControl chart, DeviceNode node)
+        public void RemoveDataSource(ChartControl chart, DeviceNode node)
         {
             ChartPrimitiveXY primitive = null;
 

@@ -48,8 +48,8 @@ namespace SOLDERIA.Controls.Project
 
             ViewModel.VisibleNode += ViewModel_VisibleNode;
             ViewModel.DataChanged += ViewModel_DataChanged;
-            ViewModel.AddToChartEvent += (node, color) => chartModel.AddDataSource2(chart, node, color);
-            ViewModel.RemoveFromChartEvent += node => chartModel.RemoveDataSource2(chart, node);
+            ViewModel.AddToChartEvent += (node, color) => chartModel.AddDataSource(chart, node, color);
+            ViewModel.RemoveFromChartEvent += node => chartModel.RemoveDataSource(chart, node);
             ViewModel.ShowHideFromChartEvent += node => chartModel.ShowHideDataSource(chart, node);
 
             ApplicationManager.Instance.StopSendingToDevice += () => Dispatcher.Invoke(() => updateValueTimer.Stop());
