@@ -56,7 +56,7 @@ namespace SOLDERIA.ViewModels
         /// <summary>
         /// Rounding precision for RDO floats, keyed by DisplayFormat and giving decimal places.
         /// </summary>
-        public Dictionary<int, int> RDODFfloatprec = new Dictionary<int, int> { { 10, 2 }, { 1, 1 }, { 4, 2 }, { 18, 2 }, { 19, 2 } };
+        public Dictionary<int, int> RDODFfloatprec = new Dictionary<int, int> { { (int)AttributeDisplayFormat.FOUR_DIGITS_WITH_TWO_SIGNS, 2 }, { (int)AttributeDisplayFormat.ONE_DIGIT_WITH_SIGN, 1 }, { (int)AttributeDisplayFormat.TWOS_DIGIT_WITH_SIGN, 2 }, { (int)AttributeDisplayFormat.NO_SIGN, 2 }, { (int)AttributeDisplayFormat.TIME, 2 } };
 
         /// <summary>
         /// Values that mean "not available", as the value converter shows them.
@@ -352,21 +352,21 @@ namespace SOLDERIA.ViewModels
             {
                 grid.ContextMenu = new System.Windows.Controls.ContextMenu();
                 grid.ContextMenu.Tag = node;
-                MenuItem mItem1 = new MenuItem();
-                mItem1.Header = "Add to chart";
-                grid.ContextMenu.Items.Add(mItem1);
-                mItem1.Click -= mItem1_Click;
-                mItem1.Click += mItem1_Click;
-                MenuItem mItem2 = new MenuItem();
-                mItem2.Header = "Remove from chart";
-                grid.ContextMenu.Items.Add(mItem2);
-                mItem2.Click -= mItem2_Click;
-                mItem2.Click += mItem2_Click;
-                MenuItem mItem3 = new MenuItem();
-                mItem3.Header = "Show / Hide chart line";
-                grid.ContextMenu.Items.Add(mItem3);
-                mItem3.Click -= mItem3_Click;
-                mItem3.Click += mItem3_Click;
+                MenuItem addToChartItem = new MenuItem();
+                addToChartItem.Header = "Add to chart";
+                grid.ContextMenu.Items.Add(addToChartItem);
+                addToChartItem.Click -= AddToChartItem_Click;
+                addToChartItem.Click += AddToChartItem_Click;
+                MenuItem removeFromChartItem = new MenuItem();
+                removeFromChartItem.Header = "Remove from chart";
+                grid.ContextMenu.Items.Add(removeFromChartItem);
+                removeFromChartItem.Click -= RemoveFromChartItem_Click;
+                removeFromChartItem.Click += RemoveFromChartItem_Click;
+                MenuItem showHideChartItem = new MenuItem();
+                showHideChartItem.Header = "Show / Hide chart line";
+                grid.ContextMenu.Items.Add(showHideChartItem);
+                showHideChartItem.Click -= ShowHideChartItem_Click;
+                showHideChartItem.Click += ShowHideChartItem_Click;
             }
 
             if (control is IntegerUpDown)
@@ -395,77 +395,77 @@ namespace SOLDERIA.ViewModels
                 return new Grid();
             }
             (control as Control).HorizontalAlignment = HorizontalAlignment.Stretch;
-            var t = new TextBlock();
-            t.Text = node.Name;
+            var nameText = new TextBlock();
+            nameText.Text = node.Name;
 
             if (SOLDERIA.Helpers.RDOHelper.IsRDO())
             {
                 if (node.ApplicationId > 0)
                 {
-                    t.Text += "[Circuit: " + AppIdConverter.Convert(node.ApplicationId) + "]";
+                    nameText.Text += "[Circuit: " + AppIdConverter.Convert(node.ApplicationId) + "]";
                 }
                 if (SOLDERIA.ApplicationManager.Instance.DeviceType == DevicesEnum.RDO244)
                 {
                     if (node.OId == "300" || node.OId == "301" || node.OId == "302")
                     {
-                        t.Text = "* " + t.Text;
+                        nameText.Text = "* " + nameText.Text;
                     }
                     if (node.OId == "303" || node.OId == "304" || node.OId == "305")
                     {
-                        t.Text = "+ " + t.Text;
+                        nameText.Text = "+ " + nameText.Text;
                     }
                 }
             }
 
-            t.FontSize = (double)Application.Current.FindResource("DefaultFontSize");
-            t.FontWeight = (FontWeight)Application.Current.FindResource("DefaultFontWeight");
-            t.Margin = (Thickness)Application.Current.FindResource("DefaultMargin");
-            t.HorizontalAlignment = HorizontalAlignment.Stretch;
-            t.VerticalAlignment = VerticalAlignment.Center;
-            t.MouseDown -= t_MouseDown;
-            t.MouseDown += t_MouseDown;
+            nameText.FontSize = (double)Application.Current.FindResource("DefaultFontSize");
+            nameText.FontWeight = (FontWeight)Application.Current.FindResource("DefaultFontWeight");
+            nameText.Margin = (Thickness)Application.Current.FindResource("DefaultMargin");
+            nameText.HorizontalAlignment = HorizontalAlignment.Stretch;
+            nameText.VerticalAlignment = VerticalAlignment.Center;
+            nameText.MouseDown -= NameText_MouseDown;
+            nameText.MouseDown += NameText_MouseDown;
 
-            var t1 = new TextBlock();
-            t1.FontSize = (double)Application.Current.FindResource("DefaultFontSize");
-            t1.FontWeight = (FontWeight)Application.Current.FindResource("DefaultFontWeight");
-            t1.Margin = (Thickness)Application.Current.FindResource("DefaultMargin");
-            t1.HorizontalAlignment = HorizontalAlignment.Left;
-            t1.VerticalAlignment = VerticalAlignment.Center;
+            var unitText = new TextBlock();
+            unitText.FontSize = (double)Application.Current.FindResource("DefaultFontSize");
+            unitText.FontWeight = (FontWeight)Application.Current.FindResource("DefaultFontWeight");
+            unitText.Margin = (Thickness)Application.Current.FindResource("DefaultMargin");
+            unitText.HorizontalAlignment = HorizontalAlignment.Left;
+            unitText.VerticalAlignment = VerticalAlignment.Center;
             if (node.ParamType == ParamTypeEnum.T_INT || node.ParamType == ParamTypeEnum.T_FLOAT)
             {
                 // A not-available value such as 32767 hides the unit, and the control is replaced
                 // with a red "NA".
                 if (node.ParamValue != null && !notAvailableValues.Contains(node.ParamValue.ToString()))
                 {
-                    t1.Text = node.Unit;
+                    unitText.Text = node.Unit;
                 }
             }
 
-            var b = new Button();
-            b.FontSize = (double)Application.Current.FindResource("DefaultFontSize");
-            b.FontWeight = (FontWeight)Application.Current.FindResource("DefaultFontWeight");
-            b.Margin = (Thickness)Application.Current.FindResource("DefaultMargin");
-            b.Tag = control;
-            b.Content = SOLDERIA.Resources.Resources.Write;
+            var writeButton = new Button();
+            writeButton.FontSize = (double)Application.Current.FindResource("DefaultFontSize");
+            writeButton.FontWeight = (FontWeight)Application.Current.FindResource("DefaultFontWeight");
+            writeButton.Margin = (Thickness)Application.Current.FindResource("DefaultMargin");
+            writeButton.Tag = control;
+            writeButton.Content = SOLDERIA.Resources.Resources.Write;
 
             // Write is disabled for non-users. Non-specialists also cannot write H100 or H180
             // points.
             if (!ApplicationManager.Instance.IsUser)
             {
-                b.IsEnabled = false;
+                writeButton.IsEnabled = false;
             }
             if (!ApplicationManager.Instance.IsSpecialist)
             {
                 if (node.NodeAttribute == DataPointAttributeEnum.H100 || node.NodeAttribute == DataPointAttributeEnum.H180)
                 {
-                    b.IsEnabled = false;
+                    writeButton.IsEnabled = false;
                 }
 
 
             }
             if (node != null && node.ParamValue != null && notAvailableValues.Contains(node.ParamValue.ToString()))
             {
-                TextBlock t2 = new TextBlock
+                TextBlock naText = new TextBlock
                 {
                     Text = "  NA",
                     Foreground = new SolidColorBrush(Colors.Red),
@@ -476,12 +476,12 @@ namespace SOLDERIA.ViewModels
                     FontSize = (double)Application.Current.FindResource("DefaultFontSize") + 2,
                     FontWeight = (FontWeight)Application.Current.FindResource("DefaultFontWeight")
                 };
-                Grid.SetColumnSpan(t2, 3);
-                control = t2;
+                Grid.SetColumnSpan(naText, 3);
+                control = naText;
             }
             if (node.NodeAttribute == DataPointAttributeEnum.H02 || node.NodeAttribute == DataPointAttributeEnum.H0A)
             {
-                b.Visibility = Visibility.Collapsed;
+                writeButton.Visibility = Visibility.Collapsed;
                 if (control is System.Windows.Controls.ComboBox)
                 {
                     bool need = false;
@@ -490,10 +490,10 @@ namespace SOLDERIA.ViewModels
 
                     if (combo.SelectedIndex != -1)
                     {
-                        var temp = combo.SelectionBoxItem;
-                        if (temp is KeyValuePair<string, string>)
+                        var selectedItem = combo.SelectionBoxItem;
+                        if (selectedItem is KeyValuePair<string, string>)
                         {
-                            var kValue = (KeyValuePair<string, string>)temp;
+                            var kValue = (KeyValuePair<string, string>)selectedItem;
                             var value = kValue.Key + ", " + kValue.Value.Replace("\"", "").Trim();
                             combo.IsReadOnly = true;
                             if (need)
@@ -517,12 +517,12 @@ namespace SOLDERIA.ViewModels
                 }
             }
 
-            b.Click -= btnSave_Click;
-            b.Click += btnSave_Click;
+            writeButton.Click -= btnSave_Click;
+            writeButton.Click += btnSave_Click;
             // Any attributed point is read-only for non-specialists.
             if (node.NodeAttribute != DataPointAttributeEnum.NONE && ApplicationManager.Instance.IsSpecialist == false)
             {
-                b.Visibility = Visibility.Collapsed;
+                writeButton.Visibility = Visibility.Collapsed;
                 if (control is IntegerUpDown)
                 {
                     (control as IntegerUpDown).IsEnabled = false;
@@ -535,12 +535,12 @@ namespace SOLDERIA.ViewModels
             }
             if (!(control is IntegerUpDown) && !(control is DoubleUpDown) && !(control is System.Windows.Controls.TextBox))
             {
-                b.Visibility = Visibility.Collapsed;
+                writeButton.Visibility = Visibility.Collapsed;
             }
             if (node.EditValue is double)
             {
                 var val = Convert.ToDouble(node.EditValue);
-                b.Visibility = DPValueHelper.ValueToVisibility(val);
+                writeButton.Visibility = DPValueHelper.ValueToVisibility(val);
 
             }
 
@@ -551,16 +551,16 @@ namespace SOLDERIA.ViewModels
                 HorizontalAlignment = HorizontalAlignment.Stretch
             };
 
-            Grid.SetColumn(t, 0);
+            Grid.SetColumn(nameText, 0);
             Grid.SetColumn(spacer, 1);
             Grid.SetColumn(control as UIElement, 1);
-            Grid.SetColumn(t1, 2);
-            Grid.SetColumn(b, 3);
-            grid.Children.Add(t);
+            Grid.SetColumn(unitText, 2);
+            Grid.SetColumn(writeButton, 3);
+            grid.Children.Add(nameText);
             grid.Children.Add(spacer);
             grid.Children.Add(control as UIElement);
-            grid.Children.Add(t1);
-            grid.Children.Add(b);
+            grid.Children.Add(unitText);
+            grid.Children.Add(writeButton);
             grid.Tag = node;
             grid.MouseEnter -= grid_MouseEnter;
             grid.MouseMove -= grid_MouseMove;
@@ -571,12 +571,12 @@ namespace SOLDERIA.ViewModels
             grid.Margin = new Thickness(1);
             // Explicit trigger: the row visibility follows node.IsVisible, and is only pushed back
             // when UpdateSource is called.
-            Binding visibilityBinding1 = new Binding("IsVisible");
-            visibilityBinding1.Converter = new BoolToVisibilityConverter();
-            visibilityBinding1.UpdateSourceTrigger = UpdateSourceTrigger.Explicit;
-            visibilityBinding1.Source = node;
-            visibilityBinding1.Mode = BindingMode.TwoWay;
-            grid.SetBinding(Grid.VisibilityProperty, visibilityBinding1);
+            Binding visibilityBinding = new Binding("IsVisible");
+            visibilityBinding.Converter = new BoolToVisibilityConverter();
+            visibilityBinding.UpdateSourceTrigger = UpdateSourceTrigger.Explicit;
+            visibilityBinding.Source = node;
+            visibilityBinding.Mode = BindingMode.TwoWay;
+            grid.SetBinding(Grid.VisibilityProperty, visibilityBinding);
             return grid;
         }
 
@@ -621,7 +621,7 @@ namespace SOLDERIA.ViewModels
                     return;
                 }
             }
-            var isEnabled = !control.IsEnabled;
+            var wasDisabled = !control.IsEnabled;
             control.IsEnabled = true;
             if (dn.IsVisible)
             {
@@ -733,7 +733,7 @@ namespace SOLDERIA.ViewModels
                 }
             }
 
-            if (isEnabled)
+            if (wasDisabled)
             {
                 control.IsEnabled = false;
             }
@@ -793,7 +793,7 @@ namespace SOLDERIA.ViewModels
         public delegate void ShowHideFromChartDelegate(DeviceNode node);
 
         public event ShowHideFromChartDelegate ShowHideFromChartEvent;
-        private void mItem1_Click(object sender, RoutedEventArgs e)
+        private void AddToChartItem_Click(object sender, RoutedEventArgs e)
         {
             var cpw = new ColorPickerWindow();
             if (cpw.ShowDialog() == true)
@@ -806,7 +806,7 @@ namespace SOLDERIA.ViewModels
             }
         }
 
-        private void mItem2_Click(object sender, RoutedEventArgs e)
+        private void RemoveFromChartItem_Click(object sender, RoutedEventArgs e)
         {
             if (System.Windows.MessageBox.Show(SOLDERIA.Resources.Resources.Suretoremovepointfromchart, SOLDERIA.Resources.Resources.Question, MessageBoxButton.YesNo) != MessageBoxResult.No)
             {
@@ -818,7 +818,7 @@ namespace SOLDERIA.ViewModels
             }
         }
 
-        private void mItem3_Click(object sender, RoutedEventArgs e)
+        private void ShowHideChartItem_Click(object sender, RoutedEventArgs e)
         {
             var node = (((sender as MenuItem).Parent as System.Windows.Controls.ContextMenu).Tag as DeviceNode);
             if (ShowHideFromChartEvent != null)
@@ -831,7 +831,7 @@ namespace SOLDERIA.ViewModels
         /// Double-clicking the name removes the row from the panel. The node is also dropped from
         /// refresh unless its parent folder is expanded.
         /// </summary>
-        private void t_MouseDown(object sender, MouseButtonEventArgs e)
+        private void NameText_MouseDown(object sender, MouseButtonEventArgs e)
         {
             if (e.ClickCount == 2)
             {
@@ -866,35 +866,35 @@ namespace SOLDERIA.ViewModels
         {
             if (e == null || e.Key == System.Windows.Input.Key.Return)
             {
-                var temp = sender as IntegerUpDown;
-                var temp1 = sender as DoubleUpDown;
+                var integerUpDown = sender as IntegerUpDown;
+                var doubleUpDown = sender as DoubleUpDown;
 
-                var temp2 = sender as System.Windows.Controls.TextBox;
+                var textBox = sender as System.Windows.Controls.TextBox;
                 DeviceNode node;
-                if (temp != null)
+                if (integerUpDown != null)
                 {
-                    node = temp.Tag as DeviceNode;
+                    node = integerUpDown.Tag as DeviceNode;
                 }
-                else if (temp1 != null)
+                else if (doubleUpDown != null)
                 {
-                    node = temp1.Tag as DeviceNode;
+                    node = doubleUpDown.Tag as DeviceNode;
                 }
                 else
                 {
-                    node = temp2.Tag as DeviceNode;
+                    node = textBox.Tag as DeviceNode;
                 }
-                if ((temp != null && temp.Value != null) || (temp1 != null && temp1.Value != null) || (temp2 != null && temp2.Text != null))
+                if ((integerUpDown != null && integerUpDown.Value != null) || (doubleUpDown != null && doubleUpDown.Value != null) || (textBox != null && textBox.Text != null))
                 {
 
 
                     if (sender is IntegerUpDown)
                     {
-                        temp.IsEnabled = false;//set editing lock
+                        integerUpDown.IsEnabled = false;//set editing lock
                         ApplicationManager.Instance.StartLoading();
                         switch (node.Command)
                         {
                             case CommandTypeEnum.DATAPOINT:
-                                int val = temp.Value.Value;
+                                int val = integerUpDown.Value.Value;
                                 if (node.ApplicationId > 0)
                                 {
                                     ApplicationManager.Instance.Device.SetDataPoint(Convert.ToInt32(node.OId), val, node.ApplicationId);
@@ -930,20 +930,20 @@ namespace SOLDERIA.ViewModels
                         CmdMGR.ExecuteNodeCommand(node, true);
                         ApplicationManager.Instance.StopLoading();
 
-                        temp.IsEnabled = true;
+                        integerUpDown.IsEnabled = true;
 
                         //set editing unlock
                     }
                     else if (sender is DoubleUpDown)
                     {
-                        temp1.IsEnabled = false;//set editing lock
+                        doubleUpDown.IsEnabled = false;//set editing lock
                         ApplicationManager.Instance.StartLoading();
                         switch (node.Command)
                         {
                             case CommandTypeEnum.DATAPOINT:
-                                if (temp1.Value != null)
+                                if (doubleUpDown.Value != null)
                                 {
-                                    double value = temp1.Value.Value;
+                                    double value = doubleUpDown.Value.Value;
                                     // The value is rounded to an int for circuit points and
                                     // non-float types. Only T_FLOAT points with no circuit are
                                     // sent as a float.
@@ -971,13 +971,13 @@ namespace SOLDERIA.ViewModels
                                 break;
                         }
                         ApplicationManager.Instance.StopLoading();
-                        if (temp != null)
+                        if (integerUpDown != null)
                         {
-                            temp.IsEnabled = true;
+                            integerUpDown.IsEnabled = true;
                         }
-                        if (temp1 != null)
+                        if (doubleUpDown != null)
                         {
-                            temp1.IsEnabled = true;
+                            doubleUpDown.IsEnabled = true;
                         }
                         //set editing unlock
 
@@ -986,7 +986,7 @@ namespace SOLDERIA.ViewModels
                     {
                         // DisplayFormat 19 means time or date points. Those are written here, and
                         // then also go through the general string path below.
-                        if (node.DisplayFormat == 19)
+                        if (node.DisplayFormat == (int)AttributeDisplayFormat.TIME)
                         {
 
                             // Point 9003 takes a time such as "7", which becomes "7:00". If that
@@ -1043,22 +1043,22 @@ namespace SOLDERIA.ViewModels
                                     return;
                                 }
 
-                                var tempstr0 = int.Parse(strs[0]);
-                                if (tempstr0 > 0 && tempstr0 < 32)
+                                var day = int.Parse(strs[0]);
+                                if (day > 0 && day < 32)
                                 {
-                                    var tempstr1 = int.Parse(strs[1]);
-                                    if (tempstr1 > 0 && tempstr1 < 13)
+                                    var monthNumber = int.Parse(strs[1]);
+                                    if (monthNumber > 0 && monthNumber < 13)
                                     {
-                                        if (DayOk(tempstr1, tempstr0))
+                                        if (DayOk(monthNumber, day))
                                         {
-                                            var month = tempstr1 + string.Empty;
-                                            if (tempstr1 < 10)
+                                            var month = monthNumber + string.Empty;
+                                            if (monthNumber < 10)
                                             {
                                                 month = "0" + month;
                                             }
                                             // Day and month are packed as day.month in the current
                                             // culture. For example 5/3 becomes 5.03.
-                                            var f = tempstr0 + System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + month;
+                                            var f = day + System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + month;
 
                                             if (f.StartsWith("0"))
                                             {
@@ -1092,30 +1092,29 @@ namespace SOLDERIA.ViewModels
                                 // Any other point takes the typed number. Text that is not a
                                 // number is reset to the current value.
                                 double typed;
-                                if (DeviceNodeValueConverter.DoubleTryParse(temp2.Text, out typed))
+                                if (DeviceNodeValueConverter.DoubleTryParse(textBox.Text, out typed))
                                 {
                                     ApplicationManager.Instance.Device.SetDataPoint(Convert.ToInt32(node.OId), (float)typed);
                                 }
                                 else
                                 {
-                                    temp2.Text = Convert.ToString(node.ParamValue);
+                                    textBox.Text = Convert.ToString(node.ParamValue);
                                 }
                             }
                             await Task.Delay((1 * 1000));
                             CmdMGR.ExecuteNodeCommand(node, true);
                         }
 
-                        temp2.IsEnabled = false;//set editing lock
-                        temp2.IsReadOnly = true;
+                        textBox.IsEnabled = false;//set editing lock
+                        textBox.IsReadOnly = true;
                         //set reportning lock
                         ApplicationManager.Instance.StartLoading();
                         switch (node.Command)
                         {
                             case CommandTypeEnum.DOMAIN_STR:
-                                if (!string.IsNullOrEmpty(temp2.Text))
+                                if (!string.IsNullOrEmpty(textBox.Text))
                                 {
-                                    var str = temp2.Text;
-                                    ApplicationManager.Instance.Device.SetDataPoint(Convert.ToInt32(node.OId), temp2.Text, node.ApplicationId);
+                                    ApplicationManager.Instance.Device.SetDataPoint(Convert.ToInt32(node.OId), textBox.Text, node.ApplicationId);
                                 }
                                 else
                                 {
@@ -1128,28 +1127,28 @@ namespace SOLDERIA.ViewModels
                                 break;
                         }
                         ApplicationManager.Instance.StopLoading();
-                        if (temp != null)
+                        if (integerUpDown != null)
                         {
-                            temp.IsEnabled = true;
+                            integerUpDown.IsEnabled = true;
                         }
-                        if (temp1 != null)
+                        if (doubleUpDown != null)
                         {
-                            temp1.IsEnabled = true;
+                            doubleUpDown.IsEnabled = true;
                         }
-                        if (temp2 != null)
+                        if (textBox != null)
                         {
-                            temp2.IsEnabled = true;
+                            textBox.IsEnabled = true;
                         }
-                        temp2.IsReadOnly = false;
+                        textBox.IsReadOnly = false;
                         //set reportning unlock
                     }
 
                 }
                 else
                 {
-                    if (temp != null)
+                    if (integerUpDown != null)
                     {
-                        temp.IsEnabled = true;
+                        integerUpDown.IsEnabled = true;
                     }
                 }
             }
@@ -1259,10 +1258,10 @@ namespace SOLDERIA.ViewModels
                 if (dataPointId == 10) return;
             }
 
-            List<DeviceNode> dpp = new List<DeviceNode>();
-            GetNodeById(dataPointId.ToString(), deviceParameters[0], ref dpp);
+            List<DeviceNode> nodes = new List<DeviceNode>();
+            GetNodeById(dataPointId.ToString(), deviceParameters[0], ref nodes);
             // A single match with no value yet is not reported.
-            if (dpp.Count == 1 && dpp[0].ParamValue == null)
+            if (nodes.Count == 1 && nodes[0].ParamValue == null)
             {
                 Dispatcher.Run();
                 return;
@@ -1299,7 +1298,7 @@ namespace SOLDERIA.ViewModels
             }
 
             // Per-circuit points are noted in the list but produce no window.
-            foreach (var item in dpp)
+            foreach (var item in nodes)
             {
                 if (item.ApplicationId > 0)
                 {
@@ -1307,10 +1306,10 @@ namespace SOLDERIA.ViewModels
                 }
             }
 
-            var isWindowShowed = window.ShowDialog();
+            var dialogResult = window.ShowDialog();
             // If the user ticks the option, further notices are turned off and the list of
             // rejected points is cleared.
-            if ((isWindowShowed == true) && window.IsRbChecked)
+            if ((dialogResult == true) && window.IsRbChecked)
             {
                 ApplicationManager.Instance.IsAcceptWindowDatapoints = false;
                 ApplicationManager.Instance.NotAcceptedDatapoints.Clear();
@@ -1324,7 +1323,7 @@ namespace SOLDERIA.ViewModels
         /// was rejected, so a notice is shown on its own STA thread. A true flag after
         /// DATAPOINT_SET reads the value back. Point 5 and point 201 are excluded.
         /// </summary>
-        void Device_PrepairedDataEvent_Response(CommandTypeEnum cType, int dataPointId, object data, bool isDisplayed, int applicationId, bool isACKor)
+        void Device_PrepairedDataEvent_Response(CommandTypeEnum cType, int dataPointId, object data, bool isDisplayed, int applicationId, bool isACKorNACK)
         {
             if (dataPointId <= 0)
             {
@@ -1410,9 +1409,9 @@ namespace SOLDERIA.ViewModels
                                     // are sent as 1.50. A decimal point is inserted after the
                                     // first digit.
                                     var str = kValue.Key;
-                                    string str1 = str[0] + string.Empty;
-                                    string str2 = str.Remove(0, 1);
-                                    var total = str1 + System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + str2;
+                                    string firstDigit = str[0] + string.Empty;
+                                    string otherDigits = str.Remove(0, 1);
+                                    var total = firstDigit + System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + otherDigits;
                                     var value = 0f;
                                     float.TryParse(total, out value);
                                     if (node.ApplicationId > 0)
@@ -1483,7 +1482,7 @@ namespace SOLDERIA.ViewModels
         /// <summary>
         /// For a folder, only the first visible non-folder child gets a row.
         /// </summary>
-        public Grid PrepareExternlParamControls(DeviceNode node)
+        public Grid PrepareExternalParamControls(DeviceNode node)
         {
             if (!node.IsVisible)
             {
@@ -1694,7 +1693,7 @@ namespace SOLDERIA.ViewModels
                             {
                                 var tb = grid.Children[2] as System.Windows.Controls.TextBox;
                                 tb.Visibility = DPValueHelper.ValueToVisibility(tb.Text);
-                                tb.LostFocus += D_LostFocus;
+                                tb.LostFocus += TextBox_LostFocus;
                             }
                             panel.Children.Add(grid);
                         }
@@ -1765,7 +1764,7 @@ namespace SOLDERIA.ViewModels
             }
         }
 
-        private void D_LostFocus(object sender, RoutedEventArgs e)
+        private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
             if ((sender as System.Windows.Controls.TextBox).Tag is DeviceNode)
                 ((sender as System.Windows.Controls.TextBox).Tag as DeviceNode).EditValue = (sender as System.Windows.Controls.TextBox).Text;
@@ -1872,7 +1871,7 @@ namespace SOLDERIA.ViewModels
             }
             else if (current.ParamType == ParamTypeEnum.FOLDER)
             {
-                if (current.DisplayFormat == 19)
+                if (current.DisplayFormat == (int)AttributeDisplayFormat.TIME)
                 {
                     if (cancel == null || !cancel.StopSendingToDevice)
                     {
@@ -1918,7 +1917,7 @@ namespace SOLDERIA.ViewModels
         /// <summary>
         /// Loading stays shown until the last parallel read finishes.
         /// </summary>
-        private void IncreseGetnodeValuesWorkers()
+        private void IncreaseGetnodeValuesWorkers()
         {
             lock (getNodesValuesCountLock)
             {
@@ -1928,7 +1927,7 @@ namespace SOLDERIA.ViewModels
             }
         }
 
-        private void DecreaseGetnodeValuesWorkerst()
+        private void DecreaseGetnodeValuesWorkers()
         {
             lock (getNodesValuesCountLock)
             {
@@ -1949,7 +1948,7 @@ namespace SOLDERIA.ViewModels
                 return;
 
             this.IsReady = false;
-            IncreseGetnodeValuesWorkers();
+            IncreaseGetnodeValuesWorkers();
             await Task.Run(() =>
             {
                 try
@@ -1969,7 +1968,7 @@ namespace SOLDERIA.ViewModels
                             {
                                 if (dn.ParamType == ParamTypeEnum.FOLDER)
                                 {
-                                    if (dn.DisplayFormat == 19)
+                                    if (dn.DisplayFormat == (int)AttributeDisplayFormat.TIME)
                                     {
                                         if (cancel == null || !cancel.StopSendingToDevice)
                                         {
@@ -2017,34 +2016,34 @@ namespace SOLDERIA.ViewModels
 
             this.IsReady = true;
             ApplicationManager.Instance.SetDefaultAppStatement();
-            DecreaseGetnodeValuesWorkerst();
+            DecreaseGetnodeValuesWorkers();
         }
         /// <summary>
         /// Depth-first search that collects matches and does not search under a matched node. An
         /// applicationId of 0 matches any circuit. A match with the wrong circuit is not searched
         /// any further.
         /// </summary>
-        public static void GetNodeById(string id, DeviceNode parent, ref List<DeviceNode> node, int applicationId = 0)
+        public static void GetNodeById(string id, DeviceNode parent, ref List<DeviceNode> nodes, int applicationId = 0)
         {
-            var temp = parent.OId;
+            var oid = parent.OId;
             if (ECRHelper.IsECR())
             {
 
-                temp = ECRHelper.TranslateECRPoint(parent.OId, parent.ApplicationId.ToString());
+                oid = ECRHelper.TranslateECRPoint(parent.OId, parent.ApplicationId.ToString());
             }
-            if (temp == id)
+            if (oid == id)
             {
                 if (applicationId > 0)
                 {
                     if (applicationId == parent.ApplicationId)
                     {
-                        node.Add(parent);
+                        nodes.Add(parent);
                         return;
                     }
                 }
                 else
                 {
-                    node.Add(parent);
+                    nodes.Add(parent);
                     return;
                 }
             }
@@ -2054,7 +2053,7 @@ namespace SOLDERIA.ViewModels
                 {
                     foreach (DeviceNode cn in parent.ChildNodes)
                     {
-                        GetNodeById(id, cn, ref node, applicationId);
+                        GetNodeById(id, cn, ref nodes, applicationId);
                     }
                 }
             }
@@ -2099,11 +2098,11 @@ namespace SOLDERIA.ViewModels
             {
                 if ((float)data == 255)
                 {
-                    data = (int)0;
+                    data = 0;
                 }
                 if ((float)data == -1)
                 {
-                    data = (int)0;
+                    data = 0;
                 }
             }
 
@@ -2449,16 +2448,16 @@ namespace SOLDERIA.ViewModels
                             {
                                 isDisplayed = false;
                             }
-                            var Day = vals[0].ToString();
-                            if (Day.Length == 1)
+                            var day = vals[0].ToString();
+                            if (day.Length == 1)
                             {
-                                Day = "0" + Day;
+                                day = "0" + day;
                             }
                             var month = vals[1].ToString();
                             if (month.Length == 1)
                                 month = "0" + month;
                             var year = vals[2].ToString();
-                            var stringvalue = Day + "." + month + "." + year;
+                            var stringvalue = day + "." + month + "." + year;
                             node1.ParamValue = stringvalue;
                             node1.EditValue = node1.ParamValue;
                         }
@@ -2568,7 +2567,7 @@ namespace SOLDERIA.ViewModels
                             }
                             if (node1.ApplicationId > 19)
                             {
-                                bool extraHdw = false;
+                                bool extraDhw = false;
                                 if (node1.OId == "116")
                                 {
                                     var nodeCol = node1.NodeCollection;
@@ -2576,7 +2575,7 @@ namespace SOLDERIA.ViewModels
 
                                     // For DHW point 116, a "0" key in its dictionary keeps the row
                                     // visible whatever the DHW count.
-                                    extraHdw = nodeCol?.NodeDictionary?.ContainsKey("0") == true;
+                                    extraDhw = nodeCol?.NodeDictionary?.ContainsKey("0") == true;
 
 
 
@@ -2584,7 +2583,7 @@ namespace SOLDERIA.ViewModels
                                 }
                                 if (VisibleNode != null)
                                 {
-                                    VisibleNode(node1, RDODHWNumber >= (node1.ApplicationId - 20) || extraHdw || ApplicationManager.Instance.AlwaysDisplayed);
+                                    VisibleNode(node1, RDODHWNumber >= (node1.ApplicationId - 20) || extraDhw || ApplicationManager.Instance.AlwaysDisplayed);
                                 }
                             }
                         }

@@ -151,7 +151,7 @@ namespace SOLDERIA.ViewModels
         /// </summary>
         /// <param name="chart">The chart.</param>
         /// <param name="node">The node.</param>
-        public void AddDataSource2(ChartControl chart, DeviceNode node, Color color)
+        public void AddDataSource(ChartControl chart, DeviceNode node, Color color)
         {
             // The loop runs once, so only arr[0] is filled. Colours are applied to that first
             // element after the loop.
@@ -170,7 +170,7 @@ namespace SOLDERIA.ViewModels
                 data.Data = new List<KeyValuePair<DateTime, double>>();
 
                 // The graph key built here must equal the primitive label built below. UpdateData2
-                // and RemoveDataSource2 find the line by that string. OIds 300 to 302 get a "* "
+                // and RemoveDataSource find the line by that string. OIds 300 to 302 get a "* "
                 // prefix and 303 to 305 get "+ ", only on RDO244. Otherwise a positive
                 // ApplicationId appends the circuit, e.g. "Temp[Circuit: X]".
                 if (RDOHelper.IsRDO())
@@ -351,11 +351,11 @@ namespace SOLDERIA.ViewModels
                 // The data keeps being collected and the legend colour is left as it is.
                 if (primitive.LineColor != Colors.Transparent)
                 {
-                    (primitive as ChartPrimitiveXY).LineColor = Colors.Transparent;
+                    primitive.LineColor = Colors.Transparent;
                 }
                 else
                 {
-                    (primitive as ChartPrimitiveXY).LineColor = primitive.tmpColor;
+                    primitive.LineColor = primitive.tmpColor;
                 }
 
                 chart.RedrawPlotLines();
@@ -367,7 +367,7 @@ namespace SOLDERIA.ViewModels
         /// </summary>
         /// <param name="chart">The chart.</param>
         /// <param name="node">The node.</param>
-        public void RemoveDataSource2(ChartControl chart, DeviceNode node)
+        public void RemoveDataSource(ChartControl chart, DeviceNode node)
         {
             ChartPrimitiveXY primitive = null;
 
@@ -429,7 +429,7 @@ namespace SOLDERIA.ViewModels
 
             if (primitive != null)
             {
-                (primitive as ChartPrimitiveXY).LineColor = Colors.Transparent;
+                primitive.LineColor = Colors.Transparent;
                 primitive.LegendColor = Colors.Transparent;
                 // This removes from a copied list, not from chart.Primitives. The line is made
                 // invisible by its transparent colours, and its data stops only because the
@@ -564,11 +564,11 @@ namespace SOLDERIA.ViewModels
         /// Sets Y.
         /// </summary>
         /// <param name="chart">The chart.</param>
-        /// <param name="newX">The new X.</param>
-        public void SetY(ChartControl chart, double newX)
+        /// <param name="newY">The new Y.</param>
+        public void SetY(ChartControl chart, double newY)
         {
             Rect rect = chart.PrimitiveDataRange;
-            rect.Scale(newX, chart.PrimitiveDataRange.Y);
+            rect.Scale(newY, chart.PrimitiveDataRange.Y);
         }
 
         /// <summary>
