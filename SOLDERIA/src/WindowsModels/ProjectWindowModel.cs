@@ -308,9 +308,9 @@ namespace SOLDERIA.WindowsModels
                         modem.Add(factorySettings);
                     }
                     var atCommands = new Regex(@"(AT-Befehle)(.*?)(\r)", RegexOptions.Singleline).Matches(oneModem);
-                    foreach (Match commands in atCommands)
+                    foreach (Match command in atCommands)
                     {
-                        string oneAT = commands.ToString();
+                        string oneAT = command.ToString();
                         string atCommand = new Regex(@"(=)(.*?)(\r)", RegexOptions.Singleline).Match(oneAT).Groups[2].ToString();
                         if (!string.IsNullOrEmpty(atCommand))
                         {
@@ -387,9 +387,9 @@ namespace SOLDERIA.WindowsModels
             }
             if (data is DevicesEnum)
             {
-                // Any device type reply releases a thread waiting on mres1, even when it is not
+                // Any device type reply releases a thread waiting on typeAnswered, even when it is not
                 // the selected type.
-                mres1?.Set();
+                typeAnswered?.Set();
                 if ((DevicesEnum)data == ApplicationManager.Instance.DeviceType)
                 {
                     this.IsSelectedDeviceConnected = true;
@@ -412,7 +412,7 @@ namespace SOLDERIA.WindowsModels
             {
                 return;
             }
-            if (device == 0)
+            if (device == DevicesEnum.NONE)
             {
                 error = Resources.Resources.averror1;
                 
@@ -428,8 +428,8 @@ namespace SOLDERIA.WindowsModels
 
 
                     IsSelectedDeviceConnected = false;
-                    DeviceTypeGetter cc = new DeviceTypeGetter(ApplicationManager.Instance.Device);
-                    DevicesEnum res = cc.Run();
+                    DeviceTypeGetter typeGetter = new DeviceTypeGetter(ApplicationManager.Instance.Device);
+                    DevicesEnum res = typeGetter.Run();
                     
                     if (res != DevicesEnum.UNKNOWN)
                     {
@@ -555,7 +555,7 @@ namespace SOLDERIA.WindowsModels
             ApplicationManager.Instance.SetDefaultAppStatement();
         }
         /// <summary>
-        /// Like FindDevices2, but it sends the type query at once and blocks on mres1 for up to
+        /// Like FindDevices2, but it sends the type query at once and blocks on typeAnswered for up to
         /// ResponseTimeout. This is done with the controller type set to RCM300.
         /// </summary>
         public async Task FindDevices3()
@@ -585,9 +585,9 @@ namespace SOLDERIA.WindowsModels
                     // The event is reset before the wait, so an earlier signal cannot end this
                     // wait early. The wait blocks the calling thread, which is why FindAllDevices
                     // runs this on the thread pool.
-                    mres1.Reset();
-                    mres1.Wait(ApplicationManager.ResponseTimeout);
-                    mres1.Reset();
+                    typeAnswered.Reset();
+                    typeAnswered.Wait(ApplicationManager.ResponseTimeout);
+                    typeAnswered.Reset();
                     CommunicationManager.LastAction = null;
                     
 
@@ -702,7 +702,7 @@ namespace SOLDERIA.WindowsModels
             try
             {
                 device = (DevicesEnum)data;
-                if (device != 0)
+                if (device != DevicesEnum.NONE)
                 {
                     this.com = ApplicationManager.Instance.Device.PortName;
                 }
@@ -791,7 +791,7 @@ namespace SOLDERIA.WindowsModels
             {
                 return;
             }
-            if (this.selectedDevice == 0 || this.selectedDevice == DevicesEnum.UNKNOWN)
+            if (this.selectedDevice == DevicesEnum.NONE || this.selectedDevice == DevicesEnum.UNKNOWN)
             {
                 return;
             }
@@ -826,7 +826,7 @@ namespace SOLDERIA.WindowsModels
                 try
                 {
                     device = (DevicesEnum)data;
-                    if (device != 0)
+                    if (device != DevicesEnum.NONE)
                     {
                         this.com = ApplicationManager.Instance.Device.PortName;
                     }
@@ -834,7 +834,7 @@ namespace SOLDERIA.WindowsModels
 
                     // The signal is sent even when the reply is zero or unknown, so FindDevices3
                     // stops waiting as soon as any type reply arrives.
-                    mres1?.Set();
+                    typeAnswered?.Set();
 
                 }
                 catch
@@ -843,7 +843,7 @@ namespace SOLDERIA.WindowsModels
                 }
             }
         }
-        ManualResetEventSlim mres1 = new ManualResetEventSlim(false);
+        ManualResetEventSlim typeAnswered = new ManualResetEventSlim(false);
        
 
     }
