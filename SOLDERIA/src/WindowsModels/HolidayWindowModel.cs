@@ -153,16 +153,16 @@ namespace SOLDERIA.WindowsModels
         /// </summary>
         private void Device_PrepairedDataEvent(CommandTypeEnum cType, int dataPointId, object data, bool isDisplayed, int applicationId, bool isACKorNACK = false)
         {
-            List<int> dat = data as List<int>;
+            List<int> record = data as List<int>;
             // The layout is [record id, start year, start month, start day, resume year, resume
             // month, resume day]. Any other type or length is silently ignored.
-            if (dat != null && dat.Count == 7)
+            if (record != null && record.Count == 7)
             {
                 // The download for a zone can still deliver replies after the user switches zones.
                 // This check keeps such replies from being written into the newly selected zone.
                 if (applicationId == SELECTED_ZONE)
                 {
-                    SetZoneDateTime(dat[0], dat[1], dat[2], dat[3], dat[4], dat[5], dat[6]);
+                    SetZoneDateTime(record[0], record[1], record[2], record[3], record[4], record[5], record[6]);
                 }
             }
         }
@@ -185,11 +185,11 @@ namespace SOLDERIA.WindowsModels
         /// SELECTED_ZONE picks the zone. For example, zone 3 with record 14 sets Zone34 and
         /// Zone34a. Other record ids, or a zone outside 1..7, change nothing.
         /// </summary>
-        void SetZoneDateTime(int zone, int y1, int m1, int d1, int y2, int m2, int d2)
+        void SetZoneDateTime(int recordId, int y1, int m1, int d1, int y2, int m2, int d2)
         {
             // Values are set through the properties rather than the fields, so bound controls are
             // notified. Each assignment raises its own change event.
-            switch (zone)
+            switch (recordId)
             {
                 case 11:
                     if (SELECTED_ZONE == 1)
@@ -804,14 +804,14 @@ namespace SOLDERIA.WindowsModels
         }
 
         /// <summary>
-        /// Asks the device to copy the periods of zone src into zone desc. As with clearing, the
+        /// Asks the device to copy the periods of zone src into zone dest. As with clearing, the
         /// shown fields stay as they were until the next download.
         /// </summary>
-        public async Task UploadCopiedZone(int src, int desc)
+        public async Task UploadCopiedZone(int src, int dest)
         {
             await Task.Run(() =>
             {
-                new HdayBlock().Copy(src, desc);
+                new HdayBlock().Copy(src, dest);
             });
         }
 
