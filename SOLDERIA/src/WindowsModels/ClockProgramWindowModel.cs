@@ -26,14 +26,14 @@ namespace SOLDERIA.WindowsModels
         /// Shared command block. All upload, download, copy and clear operations for heating zones
         /// and hot water go through it.
         /// </summary>
-        public ClockBlock bloksCommand = new ClockBlock();
+        public ClockBlock blockCommand = new ClockBlock();
         /// <summary>
         /// Compared with the applicationId of each incoming GET_HTIME reply. Replies for other
         /// zones are ignored, except on RCM311.
         /// </summary>
         public int SELECTED_ZONE = 1;
         /// <summary>
-        /// Compared with the applicationId of each reply in Device_PrepairedDataEvent2, so only the
+        /// Compared with the applicationId of each reply in Device_PrepairedDataEventDHW, so only the
         /// selected hot-water program fills the SZ2x fields.
         /// </summary>
         public int SELECTED_DWH;
@@ -215,7 +215,7 @@ namespace SOLDERIA.WindowsModels
             // RDO244 needs its output list prepared once, before any block command is sent.
             if (ApplicationManager.Instance.DeviceType == DevicesEnum.RDO244)
             {
-                ClockBlock.PrepareOutputListForRDO244(bloksCommand.outputs, 1);
+                ClockBlock.PrepareOutputListForRDO244(blockCommand.outputs, 1);
             }
         }
 
@@ -396,7 +396,7 @@ namespace SOLDERIA.WindowsModels
             // SetZone runs off the UI thread so the window stays responsive during the block
             // transfer.
             await Task.Run(() => {
-            bloksCommand.SetZone(zone, elements, excepts);
+            blockCommand.SetZone(zone, elements, excepts);
             // Keeps the handler subscribed for two more seconds after SetZone returns. Replies
             // still arriving in that window reach the fields.
             System.Threading.Thread.Sleep(2000);
@@ -412,25 +412,25 @@ namespace SOLDERIA.WindowsModels
         /// Sets correction flags for one day. The values arrive by copy, so this only changes the
         /// flags in ex, never the fields.
         /// </summary>
-        private void ValidOrderZoneElement(List<TimeResponseSendModel> ex, int num, int val1, int val2, int val3, int val4, int val5, int val6)
+        private void ValidOrderZoneElement(List<TimeResponseSendModel> ex, int recordnum, int val1, int val2, int val3, int val4, int val5, int val6)
         {
             // Arguments go off first, then on. The half-set test in SetInvalid is symmetric, so
             // the order does not change the result.
-            SetInvalid(ex, val2, val1, num, 1);
-            SetInvalid(ex, val4, val3, num, 2);
-            SetInvalid(ex, val6, val5, num, 3);
+            SetInvalid(ex, val2, val1, recordnum, 1);
+            SetInvalid(ex, val4, val3, recordnum, 2);
+            SetInvalid(ex, val6, val5, recordnum, 3);
 
             // If the periods are out of time order, all three are flagged, whatever was decided
             // above.
             if (!checkifFlowIsOK(val1, val2, val3, val4, val5, val6))
             {
-                SetToClear(num, ex);
+                SetToClear(recordnum, ex);
             }
             // Runs last so that a fully empty period is never flagged, even after SetToClear
             // flagged every period.
-            SetToForceClear(ex, val2, val1, num, 1);
-            SetToForceClear(ex, val4, val3, num, 2);
-            SetToForceClear(ex, val6, val5, num, 3);
+            SetToForceClear(ex, val2, val1, recordnum, 1);
+            SetToForceClear(ex, val4, val3, recordnum, 2);
+            SetToForceClear(ex, val6, val5, recordnum, 3);
         }
 
         /// <summary>
@@ -509,10 +509,10 @@ namespace SOLDERIA.WindowsModels
         /// Flags a period whose on time is not before its off time, for example on 40 ("10:00") and
         /// off 40, or on 50 and off 30. A period with an unset off value is never flagged here.
         /// </summary>
-        private TimeResponseSendModel CreateCorrectionElement(int num, ref int val1, ref int val2, ref int val3, ref int val4, ref int val5, ref int val6)
+        private TimeResponseSendModel CreateCorrectionElement(int recordnum, ref int val1, ref int val2, ref int val3, ref int val4, ref int val5, ref int val6)
         {
             TimeResponseSendModel e = new TimeResponseSendModel();
-            e.Recordnum = num;
+            e.Recordnum = recordnum;
             if (!isUnset(val2))
             {
                 if (val1 >= val2)
@@ -559,12 +559,12 @@ namespace SOLDERIA.WindowsModels
         /// Compacts one day, then builds its correction record. Flags are dropped when periods were
         /// moved or the device is RDO244, so only the checks in ValidOrderZoneElement can set them.
         /// </summary>
-        private TimeResponseSendModel ValidZoneElement(int num, ref int val1, ref int val2, ref int val3, ref int val4, ref int val5, ref int val6)
+        private TimeResponseSendModel ValidZoneElement(int recordnum, ref int val1, ref int val2, ref int val3, ref int val4, ref int val5, ref int val6)
         {
             // The converter is created but not used in this method.
             IntToTimeConverter itt = new IntToTimeConverter();
             bool moved = MoveToEmpty(ref val1, ref val2, ref val3, ref val4, ref val5, ref val6);
-            TimeResponseSendModel e = CreateCorrectionElement(num, ref val1, ref val2, ref val3, ref val4, ref val5, ref val6);
+            TimeResponseSendModel e = CreateCorrectionElement(recordnum, ref val1, ref val2, ref val3, ref val4, ref val5, ref val6);
             if (moved||ApplicationManager.Instance.DeviceType == DevicesEnum.RDO244)
             {
                 e.firstonoff = false;
@@ -590,7 +590,7 @@ namespace SOLDERIA.WindowsModels
             }
             await Task.Run(() =>
             {
-                bloksCommand.Copy(src, dest);
+                blockCommand.Copy(src, dest);
             });
         }
 
@@ -620,7 +620,7 @@ namespace SOLDERIA.WindowsModels
             ApplicationManager.Instance.Device.PrepairedDataEvent += Device_PrepairedDataEventFree;
             await Task.Run(() =>
             {
-                bloksCommand.SetFreeTimeZone(elements);
+                blockCommand.SetFreeTimeZone(elements);
             });
             ApplicationManager.Instance.Device.PrepairedDataEvent -= Device_PrepairedDataEventFree;
             IsBusy = true;
@@ -673,7 +673,7 @@ namespace SOLDERIA.WindowsModels
             ApplicationManager.Instance.StartLoading();
             // Runs on the calling thread, unlike the other downloads. The handler is detached as
             // soon as Get returns, so only replies raised before that point are applied.
-            bloksCommand.Get(zone);
+            blockCommand.Get(zone);
             ApplicationManager.Instance.StopLoading();
             ApplicationManager.Instance.Device.PrepairedDataEvent -= Device_PrepairedDataEvent;
             IsBusy = true;
@@ -692,7 +692,7 @@ namespace SOLDERIA.WindowsModels
             ApplicationManager.Instance.StartLoading();
             await Task.Run(() =>
             {
-                bloksCommand.GetFreeTime();
+                blockCommand.GetFreeTime();
             });
             ApplicationManager.Instance.Device.PrepairedDataEvent -= Device_PrepairedDataEventFree;
             ApplicationManager.Instance.StopLoading();
@@ -707,14 +707,14 @@ namespace SOLDERIA.WindowsModels
         public async Task DownloadDHW(int zone)
         {
             IsBusy = false;
-            ApplicationManager.Instance.Device.PrepairedDataEvent -= Device_PrepairedDataEvent2;
-            ApplicationManager.Instance.Device.PrepairedDataEvent += Device_PrepairedDataEvent2;
+            ApplicationManager.Instance.Device.PrepairedDataEvent -= Device_PrepairedDataEventDHW;
+            ApplicationManager.Instance.Device.PrepairedDataEvent += Device_PrepairedDataEventDHW;
             ApplicationManager.Instance.StartLoading();
             await Task.Run(() =>
             {
-                bloksCommand.Get(zone);
+                blockCommand.Get(zone);
             });
-            ApplicationManager.Instance.Device.PrepairedDataEvent -= Device_PrepairedDataEvent2;
+            ApplicationManager.Instance.Device.PrepairedDataEvent -= Device_PrepairedDataEventDHW;
             ApplicationManager.Instance.StopLoading();
             IsBusy = true;
 
@@ -748,7 +748,7 @@ namespace SOLDERIA.WindowsModels
             }
             await Task.Run(() =>
             {
-                bloksCommand.Clear(zone);
+                blockCommand.Clear(zone);
             });
         }
 
@@ -772,13 +772,13 @@ namespace SOLDERIA.WindowsModels
             elements.Add(GetTRMFromTimeData(zone, 26, sZ26_1, sZ26_2, sZ26_3, sZ26_4, sZ26_5, sZ26_6));
             elements.Add(GetTRMFromTimeData(zone, 27, sZ27_1, sZ27_2, sZ27_3, sZ27_4, sZ27_5, sZ27_6));
 
-            ApplicationManager.Instance.Device.PrepairedDataEvent -= Device_PrepairedDataEvent2;
-            ApplicationManager.Instance.Device.PrepairedDataEvent += Device_PrepairedDataEvent2;
+            ApplicationManager.Instance.Device.PrepairedDataEvent -= Device_PrepairedDataEventDHW;
+            ApplicationManager.Instance.Device.PrepairedDataEvent += Device_PrepairedDataEventDHW;
             await Task.Run(() =>
             {
-                bloksCommand.SetZone(zone, elements, excepts);
+                blockCommand.SetZone(zone, elements, excepts);
             });
-            ApplicationManager.Instance.Device.PrepairedDataEvent -= Device_PrepairedDataEvent2;
+            ApplicationManager.Instance.Device.PrepairedDataEvent -= Device_PrepairedDataEventDHW;
             IsBusy = true;
 
 
@@ -812,7 +812,7 @@ namespace SOLDERIA.WindowsModels
         /// </summary>
         internal void ClearEvents()
         {
-            ApplicationManager.Instance.Device.PrepairedDataEvent -= Device_PrepairedDataEvent2;
+            ApplicationManager.Instance.Device.PrepairedDataEvent -= Device_PrepairedDataEventDHW;
             ApplicationManager.Instance.Device.PrepairedDataEvent -= Device_PrepairedDataEvent;
             ApplicationManager.Instance.Device.PrepairedDataEvent -= Device_PrepairedDataEventFree;
         }
@@ -890,9 +890,9 @@ namespace SOLDERIA.WindowsModels
         /// <summary>
         /// Flags all three periods of a day. Used when the day's periods are out of order.
         /// </summary>
-        private void SetToClear(int v, List<TimeResponseSendModel> ex)
+        private void SetToClear(int recordnum, List<TimeResponseSendModel> ex)
         {
-            TimeResponseSendModel e = ex.Find(x => x.Recordnum == v);
+            TimeResponseSendModel e = ex.Find(x => x.Recordnum == recordnum);
             e.firstonoff = true;
             e.secondonoff = true;
             e.thirdonoff = true;
@@ -954,14 +954,14 @@ namespace SOLDERIA.WindowsModels
         /// values -1 and 97 become 255 for on slots and 127 for off slots. Values that are already
         /// 255 or 127 pass through unchanged.
         /// </summary>
-        private TimeResponseModel GetTRMFromTimeData(int appid, int eladdr, int a1, int a2, int a3, int a4, int a5, int a6)
+        private TimeResponseModel GetTRMFromTimeData(int appid, int day, int a1, int a2, int a3, int a4, int a5, int a6)
         {
             TimeResponseModel time = new TimeResponseModel()
             {
                 applicationId = appid,
                 dataPointId = 0,
                 isDisplayed = true,
-                Day = eladdr
+                Day = day
             };
             if (a1 == -1 || a1 == 97)
             {
@@ -987,7 +987,7 @@ namespace SOLDERIA.WindowsModels
             {
                 a6 = 127;
             }
-            time.data = new List<int>() { eladdr, a1, a2, a3, a4, a5, a6 };
+            time.data = new List<int>() { day, a1, a2, a3, a4, a5, a6 };
             time.a_on = a1;
             time.a_off = a2;
             time.b_on = a3;
@@ -1028,7 +1028,7 @@ namespace SOLDERIA.WindowsModels
             {
                 return;
             }
-            int num;
+            int day;
             // Negative values become 97 so the combo box shows the dash. The last list element is
             // not touched by this loop.
             for (int i = 0; i < res.Count - 1; i++)
@@ -1041,8 +1041,8 @@ namespace SOLDERIA.WindowsModels
             IsSuccess = true;
             // res[0] is the day record 21..27. Other values fall through the switch without
             // changing anything. A list shorter than seven elements throws on the indexers.
-            num = res[0];
-            switch (num)
+            day = res[0];
+            switch (day)
             {
                 case 21:
                     {
@@ -1153,7 +1153,7 @@ namespace SOLDERIA.WindowsModels
                     return;
                 }
                 IsSuccess = true;
-                int num = res[0];
+                int day = res[0];
                 for (int i = 0; i < res.Count-1; i++)
                 {
                     if (res[i] <= -1)
@@ -1161,7 +1161,7 @@ namespace SOLDERIA.WindowsModels
                         res[i] = 97;
                     }
                 }
-                switch (num)
+                switch (day)
                 {
                     case 21:
                         {
@@ -1921,7 +1921,7 @@ namespace SOLDERIA.WindowsModels
         /// Applies hot-water replies to the SZ2x fields. Only replies whose applicationId equals
         /// SELECTED_DWH are used, for every device type.
         /// </summary>
-        private void Device_PrepairedDataEvent2(Enums.CommandTypeEnum cType, int dataPointId, object data, bool isDisplayed, int applicationId, bool isACKorNACK = false)
+        private void Device_PrepairedDataEventDHW(Enums.CommandTypeEnum cType, int dataPointId, object data, bool isDisplayed, int applicationId, bool isACKorNACK = false)
         {
             if (cType == CommandTypeEnum.DATAPOINT)
             {
@@ -1952,9 +1952,9 @@ namespace SOLDERIA.WindowsModels
                         res[i] = 97;
                     }
                 }
-                int num;
-                num = res[0];
-                switch (num)
+                int day;
+                day = res[0];
+                switch (day)
                 {
                     case 21:
                         {
