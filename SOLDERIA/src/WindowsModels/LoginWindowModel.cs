@@ -26,15 +26,15 @@ namespace SOLDERIA.WindowsModels
         /// <param name="language">selected language from OpenWindow</param>
         public bool ValidateUserCredentials(string user, string pass, int language)
         {
-            User newUser = GetDefaultUser(user, pass);
-            if (newUser != null)
+            User defaultUser = GetDefaultUser(user, pass);
+            if (defaultUser != null)
             {
                 IsLogged = true;
                 // Settings.Default is changed in memory only here; nothing in this method saves
                 // it.
                 Properties.Settings.Default["CurrentLanguage"] = language; // save language
                 Properties.Settings.Default["DefaultUser"] = user;
-                ApplicationManager.Instance.CurrentUser = newUser;
+                ApplicationManager.Instance.CurrentUser = defaultUser;
                 Models.User.LastUsed = ApplicationManager.Instance.CurrentUser;
 
                 return true;

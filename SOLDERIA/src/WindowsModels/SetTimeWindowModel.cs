@@ -25,7 +25,7 @@ namespace SOLDERIA.WindowsModels
         /// Volatile because the timer callback runs on a thread-pool thread. While true, polling is
         /// skipped so it does not clash with a write or a close.
         /// </summary>
-        private volatile bool leaveit;
+        private volatile bool pollingPaused;
 
         private int year;
         private int month;
@@ -84,12 +84,12 @@ namespace SOLDERIA.WindowsModels
         }
 
         /// <summary>
-        /// leaveit is set first so that a timer tick already in flight returns early and does not
+        /// pollingPaused is set first so that a timer tick already in flight returns early and does not
         /// queue new requests.
         /// </summary>
         public void OnClose()
         {
-            leaveit = true;
+            pollingPaused = true;
             ApplicationManager.Instance.Device.man.ClearQueue(false);
             ApplicationManager.Instance.Device.PrepairedDataEvent -= dev_PrepairedDataEvent;
             ApplicationManager.Instance.IsSpecialWindowOpened = false;
@@ -148,7 +148,7 @@ namespace SOLDERIA.WindowsModels
         {
             ApplicationManager.Instance.Device.man.ClearQueue(false);
             // A close, or another write already running, aborts here.
-            if (leaveit)
+            if (pollingPaused)
             {
                 return;
             }
@@ -156,8 +156,8 @@ namespace SOLDERIA.WindowsModels
             // The queue timeout is shortened to 200 ms for the write and restored to
             // TimeoutInterval at the end.
             Timers.QueueTimeoutTimer.Interval = 200;
-            // Setting leaveit here also stops timer polling until the write finishes.
-            leaveit = true;
+            // Setting pollingPaused here also stops timer polling until the write finishes.
+            pollingPaused = true;
 
             int rep = 5;
             do
@@ -230,7 +230,7 @@ namespace SOLDERIA.WindowsModels
             }
 
             Timers.QueueTimeoutTimer.Interval = ApplicationManager.Instance.TimeoutInterval;
-            leaveit = false;
+            pollingPaused = false;
         }
 
         /// <summary>
@@ -274,7 +274,7 @@ namespace SOLDERIA.WindowsModels
         /// </summary>
         private void _timer_Elapsed(object stateInfo)
         {
-            if (leaveit)
+            if (pollingPaused)
             {
                 return;
             }
