@@ -38,7 +38,7 @@ namespace SOLDERIA.WindowsModels
         /// </summary>
         public int SELECTED_DWH;
         public bool isRDO244 = false;
-        FreeTimeBlock ftb;
+        FreeTimeBlock freeTimeBlock;
         /// <summary>
         /// True while no transfer runs. Every upload and download sets it false at the start and
         /// true at the end.
@@ -608,13 +608,13 @@ namespace SOLDERIA.WindowsModels
 
             // Free-time columns are taken across the period fields: ff1 is period 1, ff2 is period
             // 2, ff3 is period 3.
-            elements.Add(GetTRMFromTimeData(91, 21, ff1_1_on, ff1_1_off, ff2_1_on, ff2_1_off, ff3_1_on, ff3_1_off));
-            elements.Add(GetTRMFromTimeData(91, 22, ff1_2_on, ff1_2_off, ff2_2_on, ff2_2_off, ff3_2_on, ff3_2_off));
-            elements.Add(GetTRMFromTimeData(91, 23, ff1_3_on, ff1_3_off, ff2_3_on, ff2_3_off, ff3_3_on, ff3_3_off));
-            elements.Add(GetTRMFromTimeData(91, 24, ff1_4_on, ff1_4_off, ff2_4_on, ff2_4_off, ff3_4_on, ff3_4_off));
-            elements.Add(GetTRMFromTimeData(91, 25, ff1_5_on, ff1_5_off, ff2_5_on, ff2_5_off, ff3_5_on, ff3_5_off));
-            elements.Add(GetTRMFromTimeData(91, 26, ff1_6_on, ff1_6_off, ff2_6_on, ff2_6_off, ff3_6_on, ff3_6_off));
-            elements.Add(GetTRMFromTimeData(91, 27, ff1_7_on, ff1_7_off, ff2_7_on, ff2_7_off, ff3_7_on, ff3_7_off));
+            elements.Add(GetTRMFromTimeData(Commands.CommandManagerBase.FreeTimeAppId, 21, ff1_1_on, ff1_1_off, ff2_1_on, ff2_1_off, ff3_1_on, ff3_1_off));
+            elements.Add(GetTRMFromTimeData(Commands.CommandManagerBase.FreeTimeAppId, 22, ff1_2_on, ff1_2_off, ff2_2_on, ff2_2_off, ff3_2_on, ff3_2_off));
+            elements.Add(GetTRMFromTimeData(Commands.CommandManagerBase.FreeTimeAppId, 23, ff1_3_on, ff1_3_off, ff2_3_on, ff2_3_off, ff3_3_on, ff3_3_off));
+            elements.Add(GetTRMFromTimeData(Commands.CommandManagerBase.FreeTimeAppId, 24, ff1_4_on, ff1_4_off, ff2_4_on, ff2_4_off, ff3_4_on, ff3_4_off));
+            elements.Add(GetTRMFromTimeData(Commands.CommandManagerBase.FreeTimeAppId, 25, ff1_5_on, ff1_5_off, ff2_5_on, ff2_5_off, ff3_5_on, ff3_5_off));
+            elements.Add(GetTRMFromTimeData(Commands.CommandManagerBase.FreeTimeAppId, 26, ff1_6_on, ff1_6_off, ff2_6_on, ff2_6_off, ff3_6_on, ff3_6_off));
+            elements.Add(GetTRMFromTimeData(Commands.CommandManagerBase.FreeTimeAppId, 27, ff1_7_on, ff1_7_off, ff2_7_on, ff2_7_off, ff3_7_on, ff3_7_off));
 
             ApplicationManager.Instance.Device.PrepairedDataEvent -= Device_PrepairedDataEventFree;
             ApplicationManager.Instance.Device.PrepairedDataEvent += Device_PrepairedDataEventFree;
@@ -726,13 +726,13 @@ namespace SOLDERIA.WindowsModels
         /// </summary>
         public async Task UploadNullFreeTime()
         {
-            if (ftb == null)
+            if (freeTimeBlock == null)
             {
-                ftb = new FreeTimeBlock();
+                freeTimeBlock = new FreeTimeBlock();
             }
             await Task.Run(() =>
             {
-                    ftb.Clear(0);
+                    freeTimeBlock.Clear(0);
             });
         }
 
