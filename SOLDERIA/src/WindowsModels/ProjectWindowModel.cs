@@ -291,9 +291,9 @@ namespace SOLDERIA.WindowsModels
             using (StreamReader re = new StreamReader(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName)+ "\\modem.ini"))
             {
                 string input = re.ReadToEnd();
-                Regex rx1 = new Regex(@"(Modem)(.*?)(DSRaendern)", RegexOptions.Singleline);
+                Regex modemRegex = new Regex(@"(Modem)(.*?)(DSRaendern)", RegexOptions.Singleline);
                 // if not use RegexOptions.Singleline line breaks (\r\n) are considered an endpoint and there is no match
-                MatchCollection modems = rx1.Matches(input);
+                MatchCollection modems = modemRegex.Matches(input);
                 
                 foreach (Match match in modems)
                 {
