@@ -71,14 +71,14 @@ namespace SOLDERIA.Windows.EditorWindows
                 {
                     this.ViewModel.DataPoint.NodeCollection.NodeDictionary =
                         new SortedDictionary
-                            <string, string>((IComparer<string>)new NumericStringComparer());
+                            <string, string>(new NumericStringComparer());
                 }
                 // The copy uses the same comparer type, so the order on screen matches the
                 // model's.
                 this.dict =
                     new SortedDictionary<string, string>(
                         this.ViewModel.DataPoint.NodeCollection.NodeDictionary,
-                        (IComparer<string>)new NumericStringComparer());
+                        new NumericStringComparer());
             }
             this.DictionaryView.ItemsSource = this.dict;
             this.DictionaryView.Items.IsLiveSorting = new bool?(true);
@@ -100,14 +100,13 @@ namespace SOLDERIA.Windows.EditorWindows
 
         private void AddItemButton_Click(object sender, RoutedEventArgs e)
         {
-            string str = this.ViewModel.DataPoint.NodeCollection.Name;
-            bool flag2 = true;
+            string title = this.ViewModel.DataPoint.NodeCollection.Name;
+            bool isNew = true;
             bool? isChecked = this.DictBox.IsChecked;
-            NodeListElementWindow listElementWindow = new NodeListElementWindow(str, flag2, isChecked.Value);
+            NodeListElementWindow listElementWindow = new NodeListElementWindow(title, isNew, isChecked.Value);
             isChecked = listElementWindow.ShowDialog();
-            bool flag3 = true;
             // Only a true result counts. False or no value discards the dialog's input.
-            if ((isChecked.GetValueOrDefault() == flag3 ? (isChecked.HasValue ? 1 : 0) : 0) != 0)
+            if (isChecked == true)
             {
                 isChecked = this.DictBox.IsChecked;
                 if (!isChecked.Value)
@@ -162,25 +161,23 @@ namespace SOLDERIA.Windows.EditorWindows
 
         private void EditItemButton_Click(object sender, RoutedEventArgs e)
         {
-            string str = this.ViewModel.DataPoint.NodeCollection.Name;
-            bool flag1 = false;
+            string title = this.ViewModel.DataPoint.NodeCollection.Name;
+            bool isNew = false;
             bool? isChecked = this.DictBox.IsChecked;
-            NodeListElementWindow listElementWindow = new NodeListElementWindow(str, flag1, isChecked.Value);
+            NodeListElementWindow listElementWindow = new NodeListElementWindow(title, isNew, isChecked.Value);
             isChecked = this.DictBox.IsChecked;
-            string objA;
-            bool flag2;
+            string selectedValue;
             if ((!isChecked.Value))
             {
-                objA = this.listView.SelectedItem as string;
-                if (objA != null)
+                selectedValue = this.listView.SelectedItem as string;
+                if (selectedValue != null)
                 {
-                    listElementWindow.ValueString = objA;
+                    listElementWindow.ValueString = selectedValue;
                     isChecked = listElementWindow.ShowDialog();
-                    flag2 = true;
-                    if ((((isChecked.GetValueOrDefault() == flag2 ? (isChecked.HasValue ? 1 : 0) : 0) != 0
-                          && (listElementWindow.ValueString != objA)) ? 1 : 0) != 0)
+                    if (isChecked == true
+                          && (listElementWindow.ValueString != selectedValue))
                     {
-                        this.list[this.list.IndexOf(objA)] = listElementWindow.ValueString;
+                        this.list[this.list.IndexOf(selectedValue)] = listElementWindow.ValueString;
                         this.listView.Items.Refresh();
                     }
                 }
@@ -194,8 +191,7 @@ namespace SOLDERIA.Windows.EditorWindows
                 listElementWindow.KeyString = selectedItem.Key;
                 listElementWindow.ValueString = selectedItem.Value;
                 isChecked = listElementWindow.ShowDialog();
-                flag2 = true;
-                if ((isChecked.GetValueOrDefault() == flag2 ? (isChecked.HasValue ? 1 : 0) : 0) != 0)
+                if (isChecked == true)
                 {
                     // A renamed key is removed first, so the entry moves instead of being
                     // duplicated. The indexer below then overwrites any entry already stored under
@@ -217,10 +213,10 @@ namespace SOLDERIA.Windows.EditorWindows
         {
             if (!this.DictBox.IsChecked.Value)
             {
-                string objB = listView.SelectedItem as string;
-                if (objB != null)
+                string selectedValue = listView.SelectedItem as string;
+                if (selectedValue != null)
                 {
-                    this.list.Remove(objB);
+                    this.list.Remove(selectedValue);
                     this.listView.Items.Refresh();
                 }
             }
@@ -284,7 +280,7 @@ namespace SOLDERIA.Windows.EditorWindows
             if (dict == null)
             {
                 this.dict =
-                    new SortedDictionary<string, string>((IComparer<string>)new NumericStringComparer());
+                    new SortedDictionary<string, string>(new NumericStringComparer());
             }
             using (List<string>.Enumerator enumerator = this.list.GetEnumerator())
             {
