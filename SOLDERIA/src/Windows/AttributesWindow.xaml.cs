@@ -55,7 +55,7 @@ namespace SOLDERIA.Windows {
             Close();
         }
 
-        private void btn_Clear_Click(object sender, RoutedEventArgs e) {
+        private void btn_Ok_Click(object sender, RoutedEventArgs e) {
             DialogResult = true;
 
             // The first match wins, so cb1 takes precedence over every other box and combination.
