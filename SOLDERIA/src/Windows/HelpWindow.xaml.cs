@@ -28,7 +28,7 @@ namespace SOLDERIA.Windows
             try
             {
                 string[] resources = GetAllHelpNames("help/");
-                CoypFiles(resources, FPath);
+                CopyFiles(resources, FPath);
             }
             catch { }
           
@@ -58,7 +58,7 @@ namespace SOLDERIA.Windows
             }
         }
 
-        private void CoypFiles(string[] files, string path)
+        private void CopyFiles(string[] files, string path)
         {
             var assembly = System.Reflection.Assembly.GetEntryAssembly();
             var resourcesName = assembly.GetName().Name + ".g.resources";
@@ -68,18 +68,18 @@ namespace SOLDERIA.Windows
             {
                 foreach(string s in files)
                 {
-                    string FType;
-                    byte[] FString;
+                    string type;
+                    byte[] data;
                     // GetResourceData returns the stored bytes as-is: a help page is stored as a
                     // stream, which starts with its 4-byte length before the file content.
-                    reader.GetResourceData(s, out FType, out FString);
-                    if (FString != null)
+                    reader.GetResourceData(s, out type, out data);
+                    if (data != null)
                     {
                         // Only the last path segment is kept, so resources in subfolders under
                         // help/ all land in one flat folder, and a later file with the same name
                         // overwrites an earlier one.
                         string Fname = s.Split('/').Last();                        
-                        File.WriteAllBytes(path + "\\"+ Fname, FString.Skip(4).ToArray());                       
+                        File.WriteAllBytes(path + "\\"+ Fname, data.Skip(4).ToArray());                       
                     }
                    
                 }
