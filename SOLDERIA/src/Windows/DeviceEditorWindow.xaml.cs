@@ -109,13 +109,13 @@ namespace SOLDERIA.Windows
         private double GetSVFromDeviceList(System.Collections.Generic.List<Models.DeviceNode> deviceParameters)
         {
             // Looks for OId "2" at the top level first, then among the first node's children.
-            SOLDERIA.Models.DeviceNode o = deviceParameters.Find(x => x.OId == "2");
+            SOLDERIA.Models.DeviceNode svNode = deviceParameters.Find(x => x.OId == "2");
             try
             {
-                if (o == null)
-                    o = deviceParameters[0].ChildNodes.First(x => x.OId == "2");
-                if (o != null && o.ParamValue != null)
-                    return (double)o.ParamValue;
+                if (svNode == null)
+                    svNode = deviceParameters[0].ChildNodes.First(x => x.OId == "2");
+                if (svNode != null && svNode.ParamValue != null)
+                    return (double)svNode.ParamValue;
             }
             catch { }
             // Fallback when the list is empty, no node matches, or the value is not a double;

@@ -391,24 +391,24 @@ namespace SOLDERIA.Windows
         {
             StartCurrentLoading();
 
-            int parseLocation=0;
+            int targetZone=0;
 
             HolidayZoneHelper h;
 
             h = new HolidayZoneHelper();
 
-            parseLocation = this.ZoneToCopy.SelectedIndex + 1;
+            targetZone = this.ZoneToCopy.SelectedIndex + 1;
 
             // Copying a zone onto itself is skipped, but the selection is still reset and the
             // loading state is still ended.
-            if(ViewModel.SELECTED_ZONE==parseLocation)
+            if(ViewModel.SELECTED_ZONE==targetZone)
             {
                 this.ZoneToCopy.SelectedIndex = -1;
                 StopCurrentLoading();
                 return;
             }
 
-            await ViewModel.UploadCopiedZone(ViewModel.SELECTED_ZONE, parseLocation);            
+            await ViewModel.UploadCopiedZone(ViewModel.SELECTED_ZONE, targetZone);            
             
             // Resets the target so the next OK needs a fresh choice.
             this.ZoneToCopy.SelectedIndex = -1;

@@ -77,9 +77,9 @@ namespace SOLDERIA.Windows
                     var translations =
                         DataPointImporter.ImportDataPointsTranslation(d.FileName);
 
-                    foreach (var d1 in devices)
+                    foreach (var device in devices)
                     {
-                        nodes.Add(XMLHelper.BuildNode(d1, translations));
+                        nodes.Add(XMLHelper.BuildNode(device, translations));
                     }
 
                     // Nodes with a null or empty OId are dropped.

@@ -26,7 +26,7 @@ namespace SOLDERIA.Windows
         /// <summary>
         /// Filled by the worker thread and read by the completion handler.
         /// </summary>
-        private List<DeviceNode> tmp;
+        private List<DeviceNode> importedPoints;
         private string filePath = String.Empty;
         private string dataPointsPath = String.Empty;
         private readonly BackgroundWorker worker = new BackgroundWorker();
@@ -45,7 +45,7 @@ namespace SOLDERIA.Windows
         {
             string projectName;
             List<TreeNodeModel> devPoints = DataPointTreeImporter.ImportDeviceTree(out projectName, filePath, dataPointsPath);
-            tmp = XMLHelper.BuildDeviceTree(devPoints);
+            importedPoints = XMLHelper.BuildDeviceTree(devPoints);
         }
 
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -60,7 +60,7 @@ namespace SOLDERIA.Windows
             }
             else
             {
-                ViewModel.ImportedPoints = tmp;
+                ViewModel.ImportedPoints = importedPoints;
             }
             ApplicationManager.Instance.StopLoading();
             ViewModel.IsReady = e.Error == null;
@@ -168,8 +168,8 @@ namespace SOLDERIA.Windows
                     tmpParam.Add(device);
                     ApplicationManager.Instance.Project.DeviceParameters = tmpParam;
 
-                    string graphTitles = string.Empty;
-                    string xmlString = XMLHelper.BuildXML(out graphTitles, null, true).ToString();
+                    string error = string.Empty;
+                    string xmlString = XMLHelper.BuildXML(out error, null, true).ToString();
                     if (!Directory.Exists(opf.SelectedPath))
                     {
                         Directory.CreateDirectory(opf.SelectedPath);

@@ -284,10 +284,10 @@ namespace SOLDERIA.Windows.EditorWindows
 
             // The collection window shares this view model and is not modal, so its edits go
             // straight into the point; the name box is refreshed when it closes.
-            var NodeCollectionWindow = new NodeCollectionWindow { DataContext = this.ViewModel };
+            var nodeCollectionWindow = new NodeCollectionWindow { DataContext = this.ViewModel };
 
-            NodeCollectionWindow.Show();
-            NodeCollectionWindow.Closed += Window_Closed;
+            nodeCollectionWindow.Show();
+            nodeCollectionWindow.Closed += Window_Closed;
         }
 
         /// <summary>
