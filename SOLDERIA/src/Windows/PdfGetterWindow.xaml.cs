@@ -261,10 +261,10 @@ namespace SOLDERIA.Windows
                     StreamReader sr = new StreamReader(ExtSettings.stringPath);
                     // Both fonts use code page 1257 so Baltic characters in the collected text can
                     // be rendered. Only the Courier font is actually used for text.
-                    BaseFont bfTimes = BaseFont.CreateFont(iTextSharp.text.pdf.BaseFont.HELVETICA, BaseFont.CP1257, true);
+                    BaseFont bfHelvetica = BaseFont.CreateFont(iTextSharp.text.pdf.BaseFont.HELVETICA, BaseFont.CP1257, true);
                     BaseFont bf = BaseFont.CreateFont(iTextSharp.text.pdf.BaseFont.COURIER, BaseFont.CP1257, true);
-                    Font fTimes = new Font(bf, 8, Font.NORMAL, BaseColor.Black);
-                    Font fTime9 = new Font(bf, 9, Font.NORMAL, BaseColor.Black);
+                    Font fCourier8 = new Font(bf, 8, Font.NORMAL, BaseColor.Black);
+                    Font fCourier9 = new Font(bf, 9, Font.NORMAL, BaseColor.Black);
                     string fullStr = sr.ReadToEnd();
                     // Tabs are expanded to spaces so columns stay aligned in the fixed-width
                     // Courier font; iText does not lay out tab stops in a plain paragraph.
@@ -290,12 +290,12 @@ namespace SOLDERIA.Windows
                     writer.PageEvent = pageEventHelper;
                     
                     document.Open();
-                    document.Add(new Paragraph(fullStr, fTimes));
+                    document.Add(new Paragraph(fullStr, fCourier8));
                     
                     if (!ApplicationManager.Instance.IsOfflineMode && File.Exists(ExtSettings.tableStringPath))
                     {
-                        document.Add(new Paragraph("\n", fTime9));
-                        document.Add(new Paragraph(fullTableStr, fTime9));
+                        document.Add(new Paragraph("\n", fCourier9));
+                        document.Add(new Paragraph(fullTableStr, fCourier9));
                     }
                     // Closing the document triggers OnCloseDocument, which fills in the
                     // page-number footers.
