@@ -410,9 +410,9 @@ namespace SOLDERIA.Windows
             // The open races a 60 s delay; if the delay wins, the task keeps running in the
             // background and an empty response is returned, so the caller sees neither OK nor an
             // error.
-            var TimeoutTask = await Task.WhenAny(openResponseTask, Task.Delay(60000));
+            var finishedTask = await Task.WhenAny(openResponseTask, Task.Delay(60000));
 
-            if (TimeoutTask == openResponseTask)
+            if (finishedTask == openResponseTask)
             {
                 internetResponse = openResponseTask.Result;
                 if (internetResponse.state == IpModemState.Err)
@@ -566,7 +566,7 @@ namespace SOLDERIA.Windows
 
         }
 
-        private async Task<ExtModemResponse> DisconnectNew(bool v)
+        private async Task<ExtModemResponse> DisconnectNew(bool sendEscape)
         {
 
 
@@ -589,10 +589,10 @@ namespace SOLDERIA.Windows
             // sequence is skipped.
             if(gateway.LastOutput.Contains("^SIS:"))
             {
-                v = false;
+                sendEscape = false;
             }
 
-            if (v)
+            if (sendEscape)
             {
                 
                 var resp = await gateway.SendCommand("+++", 3000);
@@ -601,8 +601,8 @@ namespace SOLDERIA.Windows
             if (CancelHitted)
                 return new ExtModemResponse() { state = IpModemState.CanceledByUser, echo = string.Empty, raw = string.Empty };
 
-            var resp2 = await gateway.SendCommand("AT^SISC=0\r\n", 5000);
-            var resp3 = await gateway.SendCommand("AT^SISS=0,\"srvType\",\"none\"\r\n", 5000);
+            await gateway.SendCommand("AT^SISC=0\r\n", 5000);
+            var resetResponse = await gateway.SendCommand("AT^SISS=0,\"srvType\",\"none\"\r\n", 5000);
 
             // Both the close and the reset to "none" are always sent, whatever their results; the
             // return value reflects only the reset.
@@ -610,11 +610,11 @@ namespace SOLDERIA.Windows
             ClearModemState();
 
             started = false;
-            if (resp3 == null)
+            if (resetResponse == null)
             {
-                resp3 = new ExtModemResponse();
+                resetResponse = new ExtModemResponse();
             }
-            return resp3;
+            return resetResponse;
 
                
         }
