@@ -73,9 +73,9 @@ namespace SOLDERIA.Windows
         private bool save;
 
         /// <summary>
-        ///     The points
+        ///     The grabber
         /// </summary>
-        private DPDataGrabber points;
+        private DPDataGrabber grabber;
 
         /// <summary>
         /// The worker
@@ -169,12 +169,12 @@ namespace SOLDERIA.Windows
         /// </summary>
         private void LoadAndSaveToFile()
         {
-            this.points = new DPDataGrabber();
-            this.points.GetStatusEvent += this.Points_GetStatusEvent1;
+            this.grabber = new DPDataGrabber();
+            this.grabber.GetStatusEvent += this.Points_GetStatusEvent1;
             // Blocks this worker thread until the grab returns; the incoming values arrive through
             // Device_PrepairedDataEvent, not through this call's result.
-            this.points.GrabForSaveAsEdf();
-            this.points.Dispose();
+            this.grabber.GrabForSaveAsEdf();
+            this.grabber.Dispose();
             // On cancellation this returns before isCanceled is reset, so a true set by the Cancel
             // button survives for callers that read it.
             if (this.worker.CancellationPending)
@@ -252,8 +252,8 @@ namespace SOLDERIA.Windows
         {
             // Scales the count to 0..100 for the bar, e.g. 37 of 148 gives 25. A HowMuch of 0
             // divides as double, giving Infinity or NaN before the int cast.
-            var persent = (int)(1.0 * which / HowMuch * 100);
-            this.worker.ReportProgress(persent);
+            var percent = (int)(1.0 * which / HowMuch * 100);
+            this.worker.ReportProgress(percent);
             // Raised from a background thread, so the text is set through the dispatcher; the bar
             // goes through ReportProgress instead.
             Dispatcher.BeginInvoke(DispatcherPriority.DataBind, (Action)(() => this.textBlock.Text = ("" + which) + " / " + HowMuch));
@@ -326,13 +326,13 @@ namespace SOLDERIA.Windows
                     {
                         data = data.ToString() + "0";
                     }
-                    var SaizList = new List<DeviceNode>();
-                    ProjectControlModel.GetNodeById(dataPointId.ToString(), ApplicationManager.Instance.Project.DeviceParameters[0], ref SaizList, applicationId);
+                    var dictionaryNodes = new List<DeviceNode>();
+                    ProjectControlModel.GetNodeById(dataPointId.ToString(), ApplicationManager.Instance.Project.DeviceParameters[0], ref dictionaryNodes, applicationId);
                     // First() throws if no node with this id exists in the project.
-                    var SaizParam = SaizList.First();
-                    data= ParamControlHelper.GetDictionaryIndex(SaizParam.NodeCollection.NodeDictionary, Convert.ToInt32(data));
-                    SaizParam.ParamValue = data;
-                    SaizParam.EditValue = data;
+                    var dictionaryNode = dictionaryNodes.First();
+                    data= ParamControlHelper.GetDictionaryIndex(dictionaryNode.NodeCollection.NodeDictionary, Convert.ToInt32(data));
+                    dictionaryNode.ParamValue = data;
+                    dictionaryNode.EditValue = data;
                     return;
                 }
             }
@@ -342,9 +342,9 @@ namespace SOLDERIA.Windows
             if (data is bool)
             {
                 var val = data;
-                DeviceNode nnn = null;
+                DeviceNode lastNode = null;
 
-                List<DeviceNode> tt = new List<DeviceNode>();
+                List<DeviceNode> matchingNodes = new List<DeviceNode>();
 
                 // Under RDO, a two-digit id gets a leading zero before lookup, e.g. 42 is looked
                 // up as "042", for application ids 1 to 24.
@@ -353,26 +353,26 @@ namespace SOLDERIA.Windows
                     if (dataPointId.ToString().Length == 2)
                     {
                         ProjectControlModel.GetNodeById("0" + dataPointId.ToString(),
-                        ApplicationManager.Instance.Project.DeviceParameters[0], ref tt, applicationId);
+                        ApplicationManager.Instance.Project.DeviceParameters[0], ref matchingNodes, applicationId);
 
                     }
                     else
                     {
                         ProjectControlModel.GetNodeById(dataPointId.ToString(),
-                            ApplicationManager.Instance.Project.DeviceParameters[0], ref tt, applicationId);
+                            ApplicationManager.Instance.Project.DeviceParameters[0], ref matchingNodes, applicationId);
                     }
                 }
                 else
                 {
                     ProjectControlModel.GetNodeById(dataPointId.ToString(),
-                        ApplicationManager.Instance.Project.DeviceParameters[0], ref tt, applicationId);
+                        ApplicationManager.Instance.Project.DeviceParameters[0], ref matchingNodes, applicationId);
 
                 }
 
 
                 if (data != null)
                 {
-                    nnn = SetValue(val, nnn, tt, applicationId);
+                    lastNode = SetValue(val, lastNode, matchingNodes, applicationId);
                 }
 
                 return;
@@ -397,9 +397,9 @@ namespace SOLDERIA.Windows
                     }
                 }
             }
-            DeviceNode nn = null;
+            DeviceNode node = null;
 
-            List<DeviceNode> t = new List<DeviceNode>();
+            List<DeviceNode> nodes = new List<DeviceNode>();
 
 
             // Same zero padding as in the bool branch, but here only for application ids 1 to 7.
@@ -408,30 +408,30 @@ namespace SOLDERIA.Windows
                 if (dataPointId.ToString().Length == 2)
                 {
                     ProjectControlModel.GetNodeById("0" + dataPointId.ToString(),
-                        ApplicationManager.Instance.Project.DeviceParameters[0], ref t, applicationId);
+                        ApplicationManager.Instance.Project.DeviceParameters[0], ref nodes, applicationId);
                     
                 }
                 else
                 {
                     ProjectControlModel.GetNodeById(dataPointId.ToString(),
-                        ApplicationManager.Instance.Project.DeviceParameters[0], ref t, applicationId);
+                        ApplicationManager.Instance.Project.DeviceParameters[0], ref nodes, applicationId);
                 }
             }
             else
             {
                 ProjectControlModel.GetNodeById(dataPointId.ToString(),
-                    ApplicationManager.Instance.Project.DeviceParameters[0], ref t, applicationId);
+                    ApplicationManager.Instance.Project.DeviceParameters[0], ref nodes, applicationId);
             }
 
             // One id can match several nodes, and each gets the value. data can be rewritten in
             // one iteration, so later nodes see the changed value.
-            foreach (var nm in t)
+            foreach (var foundNode in nodes)
             {
-                nn = nm;
-                if (nn == null)
+                node = foundNode;
+                if (node == null)
                     return;
 
-                if (nn.ParamType == ParamTypeEnum.T_LIST && nn.NodeCollection != null)
+                if (node.ParamType == ParamTypeEnum.T_LIST && node.NodeCollection != null)
                 {
                     // On the RCM311, list values are first passed through GetStringInt, except for
                     // points 350, 351 and 389.
@@ -440,7 +440,7 @@ namespace SOLDERIA.Windows
                         data = ProjectControlModel.GetStringInt(data);
                     }
 
-                    if (nn.NodeCollection.NodeDictionary != null)
+                    if (node.NodeCollection.NodeDictionary != null)
                     {
                         try
                         {
@@ -449,55 +449,55 @@ namespace SOLDERIA.Windows
                                 // Unknown values of RCM311 nodes whose name starts with "P" are
                                 // added to the dictionary as their own label, so the lookup below
                                 // can find them.
-                                if ((!nn.NodeCollection.NodeDictionary.ContainsKey(data.ToString())) && nn.Name.StartsWith("P", StringComparison.Ordinal))
+                                if ((!node.NodeCollection.NodeDictionary.ContainsKey(data.ToString())) && node.Name.StartsWith("P", StringComparison.Ordinal))
                                 {
-                                    nn.NodeCollection.NodeDictionary.Add(data.ToString(), data.ToString());
+                                    node.NodeCollection.NodeDictionary.Add(data.ToString(), data.ToString());
                                 }
                             }
                             // The empty catch means a value that does not convert or cannot be
                             // found leaves this node's previous value unchanged.
-                            nn.ParamValue =
-                                 ParamControlHelper.GetDictionaryIndex(nn.NodeCollection.NodeDictionary, Convert.ToInt32(data));
-                            nn.EditValue = nn.ParamValue;
+                            node.ParamValue =
+                                 ParamControlHelper.GetDictionaryIndex(node.NodeCollection.NodeDictionary, Convert.ToInt32(data));
+                            node.EditValue = node.ParamValue;
                         }
                         catch { }
                     }
 
-                    if (nn.NodeCollection.NodeCollection != null)
+                    if (node.NodeCollection.NodeCollection != null)
                     {
                         
                             // Outside the try, so a value Convert.ToInt32 rejects throws out of
                             // this handler.
-                            nn.ParamValue =
-                                ParamControlHelper.GetListIndex(nn.NodeCollection.NodeCollection, Convert.ToInt32(data).ToString());
-                            nn.EditValue = nn.ParamValue;
+                            node.ParamValue =
+                                ParamControlHelper.GetListIndex(node.NodeCollection.NodeCollection, Convert.ToInt32(data).ToString());
+                            node.EditValue = node.ParamValue;
                        
                     }
                 }
-                else if (nn.ParamType == ParamTypeEnum.T_STRING && nn.NodeCollection != null)
+                else if (node.ParamType == ParamTypeEnum.T_STRING && node.NodeCollection != null)
                 {
-                    if (nn.NodeCollection.NodeDictionary != null)
+                    if (node.NodeCollection.NodeDictionary != null)
                     {
-                        nn.ParamValue =
-                            ParamControlHelper.GetDictionaryIndex(nn.NodeCollection.NodeDictionary, Convert.ToInt32(data));
-                        nn.EditValue = nn.ParamValue;
+                        node.ParamValue =
+                            ParamControlHelper.GetDictionaryIndex(node.NodeCollection.NodeDictionary, Convert.ToInt32(data));
+                        node.EditValue = node.ParamValue;
                     }
 
-                    if (nn.NodeCollection.NodeCollection != null)
+                    if (node.NodeCollection.NodeCollection != null)
                     {
-                        nn.ParamValue =
+                        node.ParamValue =
                             ParamControlHelper.GetListValue(
-                                nn.NodeCollection.NodeCollection,
+                                node.NodeCollection.NodeCollection,
                                 Convert.ToInt32(data).ToString());
-                        nn.EditValue = nn.ParamValue;
+                        node.EditValue = node.ParamValue;
                     }
                 }
-                else if (nn.ParamType == ParamTypeEnum.T_STRING)
+                else if (node.ParamType == ParamTypeEnum.T_STRING)
                 {
-                    nn.ParamValue = data.ToString();
-                    nn.EditValue = nn.ParamValue;
+                    node.ParamValue = data.ToString();
+                    node.EditValue = node.ParamValue;
                 }
-                else if (nn.ParamType == ParamTypeEnum.T_INT)
+                else if (node.ParamType == ParamTypeEnum.T_INT)
                 {
                         if (data != null)
                         {
@@ -515,8 +515,8 @@ namespace SOLDERIA.Windows
                                     Convert.ToInt32(
                                         data.ToString()
                                             .Remove(data.ToString().IndexOf(".", StringComparison.Ordinal)));
-                                nn.ParamValue = j;
-                                nn.EditValue = nn.ParamValue;
+                                node.ParamValue = j;
+                                node.EditValue = node.ParamValue;
                             }
                             else if (data.ToString().Contains((",")))
                             {
@@ -524,22 +524,22 @@ namespace SOLDERIA.Windows
                                     Convert.ToInt32(
                                         data.ToString()
                                             .Remove(data.ToString().IndexOf(",", StringComparison.Ordinal)));
-                                nn.ParamValue = j;
-                                nn.EditValue = nn.ParamValue;
+                                node.ParamValue = j;
+                                node.EditValue = node.ParamValue;
                             }
 
                             // Whole-number strings are stored again here, so this overwrites the
                             // truncated value only when there is no fraction.
                             if (int.TryParse(data.ToString(), out i))
                             {
-                                nn.ParamValue = Convert.ToInt32(data);
-                                nn.EditValue = nn.ParamValue;
+                                node.ParamValue = Convert.ToInt32(data);
+                                node.EditValue = node.ParamValue;
                             }
                         }
                         else
                             data = null;
                 }
-                else if (nn.ParamType == ParamTypeEnum.T_FLOAT)
+                else if (node.ParamType == ParamTypeEnum.T_FLOAT)
                 {
                     double f;
                     if (data != null && double.TryParse(data.ToString(), out f))
@@ -549,46 +549,46 @@ namespace SOLDERIA.Windows
                             // Under RDO the DisplayFormat selects the rounding: formats 4, 10, 18,
                             // 19, and 0 for "Software release", keep two decimals, format 1 keeps
                             // one, and every other format is stored as an int.
-                            if (nn.DisplayFormat == 10)
+                            if (node.DisplayFormat == 10)
                                 {
-                                    nn.ParamValue = Math.Round(Convert.ToDouble(data), 2);
-                                    nn.EditValue = nn.ParamValue;
+                                    node.ParamValue = Math.Round(Convert.ToDouble(data), 2);
+                                    node.EditValue = node.ParamValue;
                                 }
-                                else if (nn.DisplayFormat == 1)
+                                else if (node.DisplayFormat == 1)
                                 {
-                                    nn.ParamValue = Math.Round(Convert.ToDouble(data), 1);
-                                    nn.EditValue = nn.ParamValue;
+                                    node.ParamValue = Math.Round(Convert.ToDouble(data), 1);
+                                    node.EditValue = node.ParamValue;
                                 }
-                                else if (nn.DisplayFormat == 4 || nn.DisplayFormat == 18)
+                                else if (node.DisplayFormat == 4 || node.DisplayFormat == 18)
                                 {
-                                    nn.ParamValue = Math.Round(Convert.ToDouble(data), 2);
-                                    nn.EditValue = nn.ParamValue;
+                                    node.ParamValue = Math.Round(Convert.ToDouble(data), 2);
+                                    node.EditValue = node.ParamValue;
                                 }
-                            else if (nn.DisplayFormat == 0 && nn.Name.Contains("Software release"))
+                            else if (node.DisplayFormat == 0 && node.Name.Contains("Software release"))
                             {
-                                nn.ParamValue = Math.Round(Convert.ToDouble(data), 2);
-                                nn.EditValue = nn.ParamValue;
+                                node.ParamValue = Math.Round(Convert.ToDouble(data), 2);
+                                node.EditValue = node.ParamValue;
                             }
-                            else if (nn.DisplayFormat == 19)
+                            else if (node.DisplayFormat == 19)
                             {
-                                nn.ParamValue = Math.Round(Convert.ToDouble(data), 2);
-                                nn.EditValue = nn.ParamValue;
+                                node.ParamValue = Math.Round(Convert.ToDouble(data), 2);
+                                node.EditValue = node.ParamValue;
                             }
                             else
                             {
-                                nn.ParamValue = Convert.ToInt32(data);
-                                nn.EditValue = nn.ParamValue;
+                                node.ParamValue = Convert.ToInt32(data);
+                                node.EditValue = node.ParamValue;
                             }
                         }
                         else
                         {
                             // Other devices always keep two decimals.
-                            nn.ParamValue = Math.Round(Convert.ToDouble(data), 2);
-                            nn.EditValue = nn.ParamValue;
+                            node.ParamValue = Math.Round(Convert.ToDouble(data), 2);
+                            node.EditValue = node.ParamValue;
                         }
                     }
                 }
-                else if (nn.ParamType == ParamTypeEnum.TIMESTAMP)
+                else if (node.ParamType == ParamTypeEnum.TIMESTAMP)
                 {
                     if (RDOHelper.IsRDO())
                     {
@@ -611,8 +611,8 @@ namespace SOLDERIA.Windows
                             // Hour and minute are padded to two digits, seconds are not, e.g.
                             // [9,5,3] gives "09.05.3".
                             string value = hour + "." + min + "." + sec;
-                            nn.ParamValue = value;
-                            nn.EditValue = nn.ParamValue;
+                            node.ParamValue = value;
+                            node.EditValue = node.ParamValue;
                         }
                         else
                         {
@@ -621,13 +621,13 @@ namespace SOLDERIA.Windows
                                 var res = Convert.ToInt32(data);
                                 // An integer timestamp is shown with its binary form, taken from
                                 // its hex digits, in brackets.
-                                nn.ParamValue = data + " [ " + CommunicationHelper.HexToBinary(res.ToString("X")) + " ] ";
-                                nn.EditValue = nn.ParamValue;
+                                node.ParamValue = data + " [ " + CommunicationHelper.HexToBinary(res.ToString("X")) + " ] ";
+                                node.EditValue = node.ParamValue;
                             }
                             catch
                             {
-                                nn.ParamValue = data.GetType().ToString();
-                                nn.EditValue = nn.ParamValue;
+                                node.ParamValue = data.GetType().ToString();
+                                node.EditValue = node.ParamValue;
                             }
                         }
                     }
@@ -670,31 +670,31 @@ namespace SOLDERIA.Windows
                                      t_stampBase.Month.ToString().PadLeft(2, '0') + "-" +
                                      t_stampBase.Year + " " +
                                      hour + ":" + min;
-                            nn.ParamValue = result;
-                            nn.EditValue = nn.ParamValue;
+                            node.ParamValue = result;
+                            node.EditValue = node.ParamValue;
                         }
                     }
                 }
                 else
                 {
-                    nn.ParamValue = data;
-                    nn.EditValue = nn.ParamValue;
+                    node.ParamValue = data;
+                    node.EditValue = node.ParamValue;
                 }
             }
         }
 
         /// <summary>
-        /// Returns the last node in tt, or the nnn passed in when tt is empty; val and
-        /// applicationId are not read.
+        /// Returns the last node in matchingNodes, or the lastNode passed in when that list is
+        /// empty; val and applicationId are not read.
         /// </summary>
-        private static DeviceNode SetValue(object val, DeviceNode nnn, List<DeviceNode> tt, int applicationId = 0)
+        private static DeviceNode SetValue(object val, DeviceNode lastNode, List<DeviceNode> matchingNodes, int applicationId = 0)
         {
-            foreach (var nm in tt)
+            foreach (var foundNode in matchingNodes)
             {
-                nnn = nm;
+                lastNode = foundNode;
             }
 
-            return nnn;
+            return lastNode;
         }
 
         /// <summary>
@@ -756,9 +756,9 @@ namespace SOLDERIA.Windows
             if (this.worker.IsBusy)
             {
                 ApplicationManager.Instance.DatapointCollectionRunned = false;
-                if (this.points != null)
+                if (this.grabber != null)
                 {
-                    this.points.CancelPending = true;
+                    this.grabber.CancelPending = true;
                 }
 
                 this.worker.CancelAsync();
@@ -805,16 +805,16 @@ namespace SOLDERIA.Windows
         {
             // Pre-order walk: each node comes before its children, so parents are sent before
             // their descendants.
-            var parentList = new List<DeviceNode> { node };
+            var flatList = new List<DeviceNode> { node };
             if (node.ChildNodes != null)
             {
                 foreach (var childNode in node.ChildNodes)
                 {
-                    parentList.AddRange(this.GetFlatListDevice(childNode));
+                    flatList.AddRange(this.GetFlatListDevice(childNode));
                 }
             }
 
-            return parentList;
+            return flatList;
         }
 
         /// <summary>
@@ -840,9 +840,9 @@ namespace SOLDERIA.Windows
             if ( this.worker.IsBusy )
             {
                 this.isCanceled = true;
-                if ( this.points != null )
+                if ( this.grabber != null )
                 {
-                    this.points.CancelPending = true;
+                    this.grabber.CancelPending = true;
                 }
 
                 ApplicationManager.Instance.IsWriteToDevice = false;
