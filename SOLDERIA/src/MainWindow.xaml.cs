@@ -68,12 +68,12 @@ namespace SOLDERIA
 		/// <summary>
 		///     Disconnects the modem.
 		/// </summary>
-		/// <param name="v">The v.</param>
-		private void DisconnectModem(string v)
+		/// <param name="reason">The reason.</param>
+		private void DisconnectModem(string reason)
 		{
 			// This overload always uses the modal disconnect window, so the caller waits until the
 			// disconnect window closes.
-			DisconnectModem(true, v);
+			DisconnectModem(true, reason);
 		}
 
 		/// <summary>
@@ -189,21 +189,21 @@ namespace SOLDERIA
 		/// <param name="e">The <see cref="RoutedEventArgs" /> instance containing the event data.</param>
 		private void mItemNewProject_Click(object sender, RoutedEventArgs e)
 		{
-			var appmanumum = ApplicationManager.Instance;
+			var appManager = ApplicationManager.Instance;
 
 			// Loading, data point collection and any open connection are stopped before the
 			// project dialog opens, so the new device starts from an idle state.
-			appmanumum.StopLoading();
+			appManager.StopLoading();
 
-			appmanumum.DatapointCollectionRunned = false;
+			appManager.DatapointCollectionRunned = false;
 
-			appmanumum.Disconnect();
+			appManager.Disconnect();
 
 			ViewModel.SetEvents();
 
-			if (appmanumum.IsProjectOpen)
+			if (appManager.IsProjectOpen)
 			{
-				appmanumum.IsProjectOpen = false;
+				appManager.IsProjectOpen = false;
 			}
 
 			// Open project comes here too, with the project window in its open style.
@@ -212,20 +212,20 @@ namespace SOLDERIA
 
 			if (result == true)
 			{
-				if (appmanumum.Device == null)
+				if (appManager.Device == null)
 				{
-					appmanumum.ResetAppInstance();
+					appManager.ResetAppInstance();
 					return;
 				}
 
 				// Removing the handler before adding it keeps exactly one subscription, however
 				// often a project is created or opened.
-				appmanumum.Device.ModemDisconnected -= Device_ModemDisconnected;
-				appmanumum.Device.ModemDisconnected += Device_ModemDisconnected;
+				appManager.Device.ModemDisconnected -= Device_ModemDisconnected;
+				appManager.Device.ModemDisconnected += Device_ModemDisconnected;
 
-				appmanumum.IsProjectOpen = true;
+				appManager.IsProjectOpen = true;
 
-				appmanumum.IsProjectSaved = false;
+				appManager.IsProjectSaved = false;
 				// New project stays disabled while a project is open. It is enabled again by Close
 				// project and by the missing-file rollback below.
 				mItemNewProject.IsEnabled = false;
@@ -234,9 +234,9 @@ namespace SOLDERIA
 				// before any handler or timer is configured.
 				if (!File.Exists(projectWindow.DeviceXmlPath))
 				{
-					appmanumum.IsProjectOpen = false;
-					appmanumum.DeviceFileName = string.Empty;
-					appmanumum.Project = new SolderiaProject();
+					appManager.IsProjectOpen = false;
+					appManager.DeviceFileName = string.Empty;
+					appManager.Project = new SolderiaProject();
 					mItemNewProject.IsEnabled = true;
 
 					Focus();
@@ -246,24 +246,24 @@ namespace SOLDERIA
 					// The IP-modem flag is read before the modem is disconnected. Only non-IP
 					// connections get the extra Disconnect call.
 					var lastTcpIP = false;
-					if (appmanumum.IsIpModem)
+					if (appManager.IsIpModem)
 					{
 						lastTcpIP = true;
 					}
 
-					if (appmanumum.IsModemConnected)
+					if (appManager.IsModemConnected)
 					{
 						DisconnectModem("No .edf file");
 					}
 
 					if (!lastTcpIP)
 					{
-						appmanumum.Disconnect();
+						appManager.Disconnect();
 					}
 
 					ViewModel.IsLoading = false;
 
-					appmanumum.ResetAppInstance();
+					appManager.ResetAppInstance();
 
 					return;
 				}
@@ -324,16 +324,16 @@ namespace SOLDERIA
 				if (projectWindow.SelectedAction == ProjectWindow.Actions.New)
 				{
 					// On New, set the ActualLanguage
-					appmanumum.Project.Language = appmanumum.ActualLanguage.ToString();
+					appManager.Project.Language = appManager.ActualLanguage.ToString();
 				}
 				else
 				{
 					// On Open, check if the language is match with the open file's language (only if ActualLanguage was set in the edf!!!)
-					if (!string.IsNullOrEmpty(appmanumum.Project.Language))
+					if (!string.IsNullOrEmpty(appManager.Project.Language))
 					{
 						// The comparison runs only when the file stores a language. The user is
 						// warned and loading continues.
-						if (appmanumum.Project.Language != appmanumum.ActualLanguage.ToString())
+						if (appManager.Project.Language != appManager.ActualLanguage.ToString())
 						{
 							NolockMessageBox.Show(SOLDERIA.Resources.Resources.ProjectLanguageIsDifferentFromCurrentlyUsed, SOLDERIA.Resources.Resources.Warning);
 						}
@@ -434,14 +434,14 @@ namespace SOLDERIA
 		/// <param name="e">The <see cref="RoutedEventArgs" /> instance containing the event data.</param>
 		private void mItemSaveProject_Click(object sender, RoutedEventArgs e)
 		{
-			var xmlString = string.Empty;
+			var error = string.Empty;
 
 			CollectData();
 
-			// BuildXML reports failure through xmlString. Empty means the XML is usable, and any
+			// BuildXML reports failure through error. Empty means the XML is usable, and any
 			// other text is rethrown as an exception.
-			var xmlToWrite = XMLHelper.BuildXML(out xmlString, null, false);
-			if (string.IsNullOrEmpty(xmlString))
+			var xmlToWrite = XMLHelper.BuildXML(out error, null, false);
+			if (string.IsNullOrEmpty(error))
 			{
 				// The first save goes to a chosen or standard location. Later saves overwrite
 				// SavedProjectName without asking.
@@ -493,7 +493,7 @@ namespace SOLDERIA
 			}
 			else
 			{
-				throw new Exception(xmlString);
+				throw new Exception(error);
 			}
 		}
 
@@ -545,7 +545,7 @@ namespace SOLDERIA
 		/// <param name="e">The <see cref="RoutedEventArgs" /> instance containing the event data.</param>
 		private void mItemSaveAsProject_Click(object sender, RoutedEventArgs e)
 		{
-			var xmlString = string.Empty;
+			var error = string.Empty;
 			// Offline projects have no device to collect from, so Save As writes the current
 			// values. A cancelled collection aborts the save.
 			if (!ApplicationManager.Instance.IsOfflineMode)
@@ -557,9 +557,9 @@ namespace SOLDERIA
 
 			var convert = new EmptyConvertMessage();
 
-			var xmlToWrite = XMLHelper.BuildXML(out xmlString, convert, false);
+			var xmlToWrite = XMLHelper.BuildXML(out error, convert, false);
 
-			if (string.IsNullOrEmpty(xmlString))
+			if (string.IsNullOrEmpty(error))
 			{
 				// Conversion warnings are only shown, and the file is saved anyway.
 				if (convert.Message.Length > 0)
@@ -571,7 +571,7 @@ namespace SOLDERIA
 			}
 			else
 			{
-				throw new Exception(xmlString);
+				throw new Exception(error);
 			}
 		}
 
@@ -868,10 +868,10 @@ namespace SOLDERIA
 				// are not spaced apart.
 				foreach (var line in tBox.Text.Split(new[] { '\n' }))
 				{
-					var temp =
+					var paragraph =
 						new System.Windows.Documents.Paragraph(new System.Windows.Documents.Run(line));
-					temp.Margin = new Thickness(0);
-					doc.Blocks.Add(temp);
+					paragraph.Margin = new Thickness(0);
+					doc.Blocks.Add(paragraph);
 				}
 
 				var paginator = ((System.Windows.Documents.IDocumentPaginatorSource)doc).DocumentPaginator;
