@@ -194,7 +194,7 @@ namespace SOLDERIA
             set { isLoading = value; }
         }
         //System infos
-        public string GetSaveDitectory()
+        public string GetSaveDirectory()
         {
             System.Environment.SpecialFolder path = System.Environment.SpecialFolder.ApplicationData;
             string pathstr = System.Environment.GetFolderPath(path);
