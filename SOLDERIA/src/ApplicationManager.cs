@@ -83,7 +83,7 @@ namespace SOLDERIA
         private bool isWriteToDevice;
         private string deviceFileName;
         private string applicationStatement = string.Empty;
-        private int ti = 1000;
+        private int timeoutInterval = 1000;
 
         private DevicesEnum deviceType;
         private bool isDeviceConnected;
@@ -412,7 +412,7 @@ namespace SOLDERIA
             get
             {
                 // An IsAdmin value of 2 is the only one that counts as superuser.
-                if (this.CurrentUser.IsAdmin == 2)
+                if (this.CurrentUser.IsAdmin == (int)UserLevelEnum.MANUFACTURER)
                     return true;
                 else
                     return false;
@@ -423,7 +423,7 @@ namespace SOLDERIA
         {
             get
             {
-                if (this.CurrentUser.IsAdmin == 2 || this.CurrentUser.IsAdmin == 3)
+                if (this.CurrentUser.IsAdmin == (int)UserLevelEnum.MANUFACTURER || this.CurrentUser.IsAdmin == (int)UserLevelEnum.SPECIALIST)
                     return true;
                 else
                     return false;
@@ -436,7 +436,7 @@ namespace SOLDERIA
             {
                 // An IsAdmin value of 1, or any value other than 0, 2 or 3, is not treated as a
                 // user here.
-                if (this.CurrentUser.IsAdmin == 0 || this.CurrentUser.IsAdmin == 2 || this.CurrentUser.IsAdmin == 3)
+                if (this.CurrentUser.IsAdmin == (int)UserLevelEnum.USER || this.CurrentUser.IsAdmin == (int)UserLevelEnum.MANUFACTURER || this.CurrentUser.IsAdmin == (int)UserLevelEnum.SPECIALIST)
                     return true;
                 else
                     return false;
@@ -472,7 +472,7 @@ namespace SOLDERIA
                 if (deviceType == DevicesEnum.RDO244)
                     return 54;
 
-                if ((int)controllerTypeName == 0)
+                if (controllerTypeName == ControllerTypeEnum.DIRECTLY_CONNECTED)
                 {
                     return 50;
                 }
@@ -493,8 +493,8 @@ namespace SOLDERIA
 
         public int TimeoutInterval
         {
-            get { return ti; }
-            internal set { ti = value; }
+            get { return timeoutInterval; }
+            internal set { timeoutInterval = value; }
         }
         public bool DatapointCollectionRunned { get; set; } = false;
 
@@ -532,11 +532,11 @@ namespace SOLDERIA
                 // language entries override English ones. Keys are stored in lower case, so
                 // lookups must use lower case too.
                 string[] textdata = Regex.Split(s + "\n" + this.GetNewTranslation(this.ActualLanguage), "\n");
-                foreach (string tmp in textdata)
+                foreach (string line in textdata)
                 {
                     try
                     {
-                        string[] pair = Regex.Split(tmp, "=");
+                        string[] pair = Regex.Split(line, "=");
                         // Only lines with exactly one '=' are kept. Lines with no '=', or with an
                         // '=' inside the value, are skipped without notice.
                         if (pair.Length == 2)
@@ -651,7 +651,7 @@ namespace SOLDERIA
         /// the state update event. The serial path sets only the field, so no event is raised
         /// there.
         /// </summary>
-        public bool Connect(string portName, DevicesEnum dev, double ver = 6, bool higspeed = false)
+        public bool Connect(string portName, DevicesEnum dev, double ver = 6, bool highSpeed = false)
         {
             this.softwareVersion = ver;
             int result = 0;
@@ -663,7 +663,7 @@ namespace SOLDERIA
 
             int speed = 9600;
 
-            if (higspeed)
+            if (highSpeed)
             {
                 speed = 115200;
             }
@@ -703,7 +703,7 @@ namespace SOLDERIA
             else
                 return false;
         }
-        DateTime used;
+        DateTime lastDisconnectEvent;
 
         /// <summary>
         /// Only one DisconnectEvent is raised per 100 seconds, measured from the last one raised.
@@ -712,7 +712,7 @@ namespace SOLDERIA
         /// </summary>
         private void Man_DeviceDisconnected()
         {
-            if ((DateTime.Now - used).TotalSeconds < 100)
+            if ((DateTime.Now - lastDisconnectEvent).TotalSeconds < 100)
             {
                 return;
             }
@@ -720,7 +720,7 @@ namespace SOLDERIA
             {
                 DisconnectEvent(null, null);
             }
-            used = DateTime.Now;
+            lastDisconnectEvent = DateTime.Now;
         }
 
         public void Disconnect()
@@ -754,8 +754,8 @@ namespace SOLDERIA
         {
             get
             {
-                Version tmp = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
-                return String.Format("{0}.{1}", tmp.Major, tmp.Minor);
+                Version version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
+                return String.Format("{0}.{1}", version.Major, version.Minor);
             }
         }
         #endregion
