@@ -331,16 +331,16 @@ namespace SOLDERIA.Windows
         /// Switches all command controls together so no second send, clear or copy can start while
         /// one is in progress. UpdateLayout forces the change to show at once.
         /// </summary>
-        private void SetState(bool param)
+        private void SetState(bool enabled)
         {
-            this.btnDownAll.IsEnabled = param;
-            this.btnCancel.IsEnabled = param;
-            this.clearCurrentButton.IsEnabled = param;
-            this.clearAllButton.IsEnabled = param;
-            this.okbutton.IsEnabled = param;
-            this.ZoneToCopy.IsEnabled = param;
-            this.ViewModel.IsEnabled = param;
-            this.myTabControl.IsEnabled = param;
+            this.btnDownAll.IsEnabled = enabled;
+            this.btnCancel.IsEnabled = enabled;
+            this.clearCurrentButton.IsEnabled = enabled;
+            this.clearAllButton.IsEnabled = enabled;
+            this.okbutton.IsEnabled = enabled;
+            this.ZoneToCopy.IsEnabled = enabled;
+            this.ViewModel.IsEnabled = enabled;
+            this.myTabControl.IsEnabled = enabled;
             
             this.InvalidateVisual();
             this.UpdateLayout();

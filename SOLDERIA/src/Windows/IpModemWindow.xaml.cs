@@ -676,7 +676,7 @@ namespace SOLDERIA.Windows
         /// The serial device is always closed before the message is shown; response.raw is appended
         /// to the dialog text through FailRaw.
         /// </summary>
-        void FailNew(string message, ExtModemResponse response, bool UseStringForFunction = false)
+        void FailNew(string message, ExtModemResponse response, bool useMessage = false)
         {
             ApplicationManager.Instance.StopLoading();
             if (ApplicationManager.Instance.Device != null)
@@ -684,7 +684,7 @@ namespace SOLDERIA.Windows
 
             FailRaw = response.raw;
 
-            if (UseStringForFunction)
+            if (useMessage)
                 DropConn(false, message);
             else
                 DropConn(false);
