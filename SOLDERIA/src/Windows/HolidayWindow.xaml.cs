@@ -331,16 +331,16 @@ namespace SOLDERIA.Windows
         /// Switches all command controls together so no second send, clear or copy can start while
         /// one is in progress. UpdateLayout forces the change to show at once.
         /// </summary>
-        private void SetState(bool param)
+        private void SetState(bool enabled)
         {
-            this.btnDownAll.IsEnabled = param;
-            this.btnCancel.IsEnabled = param;
-            this.clearCurrentButton.IsEnabled = param;
-            this.clearAllButton.IsEnabled = param;
-            this.okbutton.IsEnabled = param;
-            this.ZoneToCopy.IsEnabled = param;
-            this.ViewModel.IsEnabled = param;
-            this.myTabControl.IsEnabled = param;
+            this.btnDownAll.IsEnabled = enabled;
+            this.btnCancel.IsEnabled = enabled;
+            this.clearCurrentButton.IsEnabled = enabled;
+            this.clearAllButton.IsEnabled = enabled;
+            this.okbutton.IsEnabled = enabled;
+            this.ZoneToCopy.IsEnabled = enabled;
+            this.ViewModel.IsEnabled = enabled;
+            this.myTabControl.IsEnabled = enabled;
             
             this.InvalidateVisual();
             this.UpdateLayout();
@@ -391,24 +391,24 @@ namespace SOLDERIA.Windows
         {
             StartCurrentLoading();
 
-            int parseLocation=0;
+            int targetZone=0;
 
             HolidayZoneHelper h;
 
             h = new HolidayZoneHelper();
 
-            parseLocation = this.ZoneToCopy.SelectedIndex + 1;
+            targetZone = this.ZoneToCopy.SelectedIndex + 1;
 
             // Copying a zone onto itself is skipped, but the selection is still reset and the
             // loading state is still ended.
-            if(ViewModel.SELECTED_ZONE==parseLocation)
+            if(ViewModel.SELECTED_ZONE==targetZone)
             {
                 this.ZoneToCopy.SelectedIndex = -1;
                 StopCurrentLoading();
                 return;
             }
 
-            await ViewModel.UploadCopiedZone(ViewModel.SELECTED_ZONE, parseLocation);            
+            await ViewModel.UploadCopiedZone(ViewModel.SELECTED_ZONE, targetZone);            
             
             // Resets the target so the next OK needs a fresh choice.
             this.ZoneToCopy.SelectedIndex = -1;
