@@ -1309,7 +1309,7 @@ namespace SOLDERIA.ViewModels
             var dialogResult = window.ShowDialog();
             // If the user ticks the option, further notices are turned off and the list of
             // rejected points is cleared.
-            if ((dialogResult == true) && window.IsRbChecked)
+            if ((dialogResult == true) && window.DoNotShowAgain)
             {
                 ApplicationManager.Instance.IsAcceptWindowDatapoints = false;
                 ApplicationManager.Instance.NotAcceptedDatapoints.Clear();

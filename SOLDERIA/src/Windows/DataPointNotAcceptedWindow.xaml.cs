@@ -11,7 +11,7 @@ namespace SOLDERIA.Windows
         /// True only when OK is pressed with "Do not show again" ticked; closing through the title
         /// bar leaves it false.
         /// </summary>
-        public bool IsRbChecked = false;
+        public bool DoNotShowAgain = false;
         public DataPointNotAcceptedWindow()
         {
             InitializeComponent();
@@ -25,7 +25,7 @@ namespace SOLDERIA.Windows
         {
             // IsChecked is a nullable bool, so only an explicit tick counts.
             if (cbShow.IsChecked == true)
-                IsRbChecked = true;
+                DoNotShowAgain = true;
             this.DialogResult = true;
             this.Close();
         }
