@@ -17,6 +17,7 @@ namespace SOLDERIA.BlockComm
         /// <summary>
         /// Список отриманих записів програми святкових днів
         /// </summary>
+        // Replies are added on the receive thread while the block reads the list, so every use locks it.
         List<DateResponseModel> responses = new List<DateResponseModel>();
         /// <summary>
         /// Команда вичитування згенерованої програми святкових днів
@@ -76,7 +77,7 @@ namespace SOLDERIA.BlockComm
                 else
                     drm.resumeDate = new DateTime(2000 + values[4], values[5], values[6]);
                 //Заносимо всі відповіді у список
-                responses.Add(drm);
+                lock (responses) responses.Add(drm);
             }
         }
         
@@ -90,7 +91,7 @@ namespace SOLDERIA.BlockComm
         {
             // Old replies are dropped so that ClearElement judges each record only on replies read
             // after this point.
-            responses.Clear();
+            lock (responses) responses.Clear();
             ApplicationManager.Instance.Device.PrepairedDataEvent += Device_PrepairedDataEvent;
             Get(zone);
             // Records 11 to 16 hold the six holiday periods, the same numbers Get reads as 10 + 1
@@ -114,7 +115,7 @@ namespace SOLDERIA.BlockComm
             DateResponseModel response = null;
             while (response == null)
             {
-                response = responses.Find(x => x.applicationId == zone && x.RecordID == recordID);
+                lock (responses) response = responses.Find(x => x.applicationId == zone && x.RecordID == recordID);
                 if (response == null)
                 {
                     //Вичитуємо елемент програми
@@ -135,7 +136,8 @@ namespace SOLDERIA.BlockComm
         {
             do
             {
-                DateResponseModel response = responses.Find(x => x.applicationId == zone && x.RecordID == recordID);
+                DateResponseModel response;
+                lock (responses) response = responses.Find(x => x.applicationId == zone && x.RecordID == recordID);
                 if (response == null)
                 {
                     //Вичитуємо елемент програми
@@ -145,7 +147,7 @@ namespace SOLDERIA.BlockComm
                 {
                     // The reply is removed before testing so that after a clear the loop waits for
                     // a new read-back instead of reusing it.
-                    responses.Remove(response);
+                    lock (responses) responses.Remove(response);
                     if (!response.startDate.HasValue && !response.resumeDate.HasValue)
                         break;
                     // After this clear the next pass finds no reply and requests the record again.
@@ -198,7 +200,7 @@ namespace SOLDERIA.BlockComm
             // written.
             ApplicationManager.Instance.Device.PrepairedDataEvent += Device_PrepairedDataEvent;
 
-            responses.Clear();
+            lock (responses) responses.Clear();
             Get(sourceZone);
             // The handler was detached by Get(sourceZone) and is attached again by Get(destZone).
             Get(destZone);
@@ -222,8 +224,12 @@ namespace SOLDERIA.BlockComm
             // checked by reading the destination again.
             while (true)
             {
-                DateResponseModel srcRecord = responses.Find(x => x.applicationId == sourceZone && x.RecordID == recordID);
-                DateResponseModel destRecord = responses.Find(x => x.applicationId == destZone && x.RecordID == recordID);
+                DateResponseModel srcRecord, destRecord;
+                lock (responses)
+                {
+                    srcRecord = responses.Find(x => x.applicationId == sourceZone && x.RecordID == recordID);
+                    destRecord = responses.Find(x => x.applicationId == destZone && x.RecordID == recordID);
+                }
                 if (srcRecord == null)
                 {
                     GetElement(sourceZone, recordID);
@@ -238,7 +244,7 @@ namespace SOLDERIA.BlockComm
                     // source record matches an empty destination.
                     if (srcRecord.startDate == destRecord.startDate && srcRecord.resumeDate == destRecord.resumeDate)
                         break;
-                    responses.Remove(destRecord);
+                    lock (responses) responses.Remove(destRecord);
                     List<int> values = srcRecord.data as List<int>;
                     // The write needs the raw start and resume bytes at indexes 1..6, so a short
                     // source reply is read again.
@@ -261,7 +267,7 @@ namespace SOLDERIA.BlockComm
         {
             // The handler is attached only where replies are awaited, so no return below leaves
             // it attached.
-            responses.Clear();
+            lock (responses) responses.Clear();
 
             if (src == null)
                 return;
@@ -295,7 +301,7 @@ namespace SOLDERIA.BlockComm
             while (current == null)
             {
                 //Перевіряємо наявність у списку отриманих відповідей
-                current = responses.Find(x => x.applicationId == src.applicationId && x.RecordID == src.RecordID);
+                lock (responses) current = responses.Find(x => x.applicationId == src.applicationId && x.RecordID == src.RecordID);
                 // GetElement runs even after a reply is found, so one extra read is always
                 // requested per pass.
                 GetElement(src.applicationId, src.RecordID);
@@ -305,7 +311,7 @@ namespace SOLDERIA.BlockComm
             while (src.startDate != current.startDate || src.resumeDate != current.resumeDate)
             {
                 //Видаляємо з колекції поточну відповідь
-                responses.RemoveAll(x => x == current);
+                lock (responses) responses.RemoveAll(x => x == current);
                 // Clearing current makes the inner loop below wait for a reply that arrives after
                 // this write.
                 current = null;
@@ -314,7 +320,7 @@ namespace SOLDERIA.BlockComm
                 while (current == null)
                 {
                     //Перевіряємо наявність у списку отриманих відповідей
-                    current = responses.Find(x => x.applicationId == src.applicationId && x.RecordID == src.RecordID);
+                    lock (responses) current = responses.Find(x => x.applicationId == src.applicationId && x.RecordID == src.RecordID);
                     GetElement(src.applicationId, src.RecordID);
                 }
             }
