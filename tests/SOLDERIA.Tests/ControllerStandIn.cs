@@ -75,7 +75,7 @@ refuse 0 16
 
             socat = Start("socat", "pty,raw,echo=0,link=" + portName + " pty,raw,echo=0,link=" + controllerEnd);
             // A loaded machine may take a while to start socat and mono.
-            WaitFor(() => File.Exists(portName) && File.Exists(controllerEnd), 30000);
+            WaitFor(() => File.Exists(portName) && File.Exists(controllerEnd));
 
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Controller.exe");
             string args = "--port " + controllerEnd + " --config " + configPath + " --state " + statePath + " --front " + front
@@ -84,7 +84,7 @@ refuse 0 16
             bool open = false;
             Action<string> onLine = line => open |= line != null && line.StartsWith("serial " + controllerEnd + " open");
             controller = Type.GetType("Mono.Runtime") != null ? Start("mono", exe + " " + args, onLine) : Start(exe, args, onLine);
-            WaitFor(() => open && File.Exists(statePath), 30000);
+            WaitFor(() => open && File.Exists(statePath));
         }
 
         private static Process Start(string file, string args, Action<string> onLine = null)
@@ -105,14 +105,18 @@ refuse 0 16
             return process;
         }
 
-        internal static void WaitFor(Func<bool> condition, int milliseconds = 10000)
+        /// <summary>
+        /// Waits up to 30 s for a condition: a loaded machine may be slow to start the stand-in or
+        /// to answer.
+        /// </summary>
+        internal static void WaitFor(Func<bool> condition)
         {
             var watch = Stopwatch.StartNew();
             while (!condition())
             {
-                if (watch.ElapsedMilliseconds > milliseconds)
+                if (watch.ElapsedMilliseconds > 30000)
                 {
-                    throw new TimeoutException("the stand-in did not start");
+                    throw new TimeoutException("the awaited state did not come in time");
                 }
 
                 Thread.Sleep(50);

@@ -127,7 +127,7 @@ namespace SOLDERIA.Tests
         {
             DeviceLinkTests.Connect(controller);
             var model = new HolidayWindowModel();
-            ControllerStandIn.WaitFor(() => model.IsEnabled, 30000);
+            ControllerStandIn.WaitFor(() => model.IsEnabled);
 
             model.Zone11 = new DateTime(2026, 7, 1);
             model.Zone11a = new DateTime(2026, 7, 15);
@@ -141,7 +141,7 @@ namespace SOLDERIA.Tests
             Assert.DoesNotContain(handlers.GetInvocationList(), h => h.Target is HdayBlock);
 
             var read = new HolidayWindowModel();
-            ControllerStandIn.WaitFor(() => read.IsEnabled, 30000);
+            ControllerStandIn.WaitFor(() => read.IsEnabled);
             Assert.Equal(new DateTime?[] { model.Zone11, model.Zone11a, null, null, model.Zone13, model.Zone13a },
                 new[] { read.Zone11, read.Zone11a, read.Zone12, read.Zone12a, read.Zone13, read.Zone13a });
 
